@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Game manager with no members of its own.
+/// </summary>
+class AudioManager : IGameManager
+{
+    public AudioManager(ILogger logger): base(logger)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// None is 0 and is the value of any unset field.
+/// </summary>
+enum GroundTileState
+{
+	None,
+	Move,
+	MoveAndHide,
+}

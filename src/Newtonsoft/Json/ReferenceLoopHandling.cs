@@ -1,0 +1,27 @@
+using System.Security;
+using System.Runtime.CompilerServices;
+using System.Dynamic;
+using System.Linq.Expressions;
+using System.Runtime.Serialization.Formatters;
+
+namespace Newtonsoft.Json
+{
+  /// <summary>
+  /// Specifies reference loop handling options for the <see cref="T:Newtonsoft.Json.JsonSerializer"/>.
+  /// </summary>
+  public enum ReferenceLoopHandling
+  {
+    /// <summary>
+    /// Throw a <see cref="T:Newtonsoft.Json.JsonSerializationException"/> when a loop is encountered.
+    /// </summary>
+    Error,
+    /// <summary>
+    /// Ignore loop references and do not serialize.
+    /// </summary>
+    Ignore,
+    /// <summary>
+    /// Serialize loop references.
+    /// </summary>
+    Serialize,
+  }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Security;
+using System.Runtime.CompilerServices;
+using System.Dynamic;
+using System.Linq.Expressions;
+using System.Runtime.Serialization.Formatters;
+
+namespace Newtonsoft.Json.Serialization
+{
+  /// <summary>
+  /// Used by <see cref="T:Newtonsoft.Json.JsonSerializer"/> to resolves a <see cref="T:Newtonsoft.Json.Serialization.JsonContract"/> for a given <see cref="T:System.Type"/>.
+  /// </summary>
+  public interface IContractResolver
+  {
+    /// <summary>
+    /// Resolves the contract for a given type.
+    /// </summary>
+    /// <param name="type">The type to resolve a contract for.</param>
+    /// <returns>The contract for a given type.</returns>
+    JsonContract ResolveContract(Type type);
+  }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Any is the single member and also the zero default.
+/// </summary>
+internal enum PersonType
+{
+	Any
+}
