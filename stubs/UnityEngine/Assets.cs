@@ -1,0 +1,434 @@
+// Stand-in for the Unity engine (not Unity's code): assets, asset bundles, Resources and WWW.
+// Missing art is a blank placeholder: an asset bundle here is a plain text file listing its
+// assets, one a line as "Type name" (e.g. "Sprite money_1", "Scene GuiLobby").
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		private readonly byte[] data;
+
+		public TextAsset() : this(new byte[0]) { }
+
+		internal TextAsset(byte[] data) { this.data = data; }
+
+		public string text { get { return Encoding.UTF8.GetString(data); } }
+
+		public byte[] bytes { get { return data; } }
+	}
+
+	public enum TextureFormat
+	{
+		Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12,
+		RGBA4444 = 13, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34
+	}
+
+	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
+
+	public class Texture : Object
+	{
+		public int width { get; protected set; } = 2;
+		public int height { get; protected set; } = 2;
+	}
+
+	public class Texture2D : Texture
+	{
+		public Texture2D() : this(2, 2) { }
+
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, false) { }
+
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		{
+			this.width = width;
+			this.height = height;
+			this.format = format;
+		}
+
+		public TextureFormat format { get; private set; }
+
+		public void Apply() { }
+
+		// Image bytes are not decoded here: the texture keeps a blank placeholder of its size.
+		public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
+	}
+
+	public class RenderTexture : Texture
+	{
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+		{
+			this.width = width;
+			this.height = height;
+		}
+
+		public bool Create() { return true; }
+
+		public void Release() { }
+	}
+
+	public class Sprite : Object
+	{
+		public Texture2D texture { get; internal set; }
+
+		public Rect rect { get; internal set; }
+
+		public Vector2 pivot { get; internal set; }
+
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+		{
+			return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
+		}
+
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+		{
+			return Create(texture, rect, pivot);
+		}
+	}
+
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+		private readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
+		private readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
+
+		public Material(Shader shader) { this.shader = shader; }
+
+		public Material(string contents) { shader = new Shader { name = contents }; }
+
+		public Material(Material source)
+		{
+			shader = source.shader;
+			color = source.color;
+			name = source.name;
+		}
+
+		internal Material() { }
+
+		public Shader shader { get; set; }
+
+		public Color color { get; set; } = Color.white;
+
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+
+		public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
+
+		public Texture GetTexture(string propertyName) { return textures.TryGetValue(propertyName, out Texture t) ? t : null; }
+
+		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
+
+		public Vector2 GetTextureOffset(string propertyName) { return offsets.TryGetValue(propertyName, out Vector2 v) ? v : Vector2.zero; }
+
+		public void SetTextureScale(string propertyName, Vector2 scale) { scales[propertyName] = scale; }
+
+		public Vector2 GetTextureScale(string propertyName) { return scales.TryGetValue(propertyName, out Vector2 v) ? v : Vector2.one; }
+
+		public void SetColor(string propertyName, Color c) { if (propertyName == "_Color") color = c; }
+
+		public void SetFloat(string propertyName, float value) { }
+	}
+
+	public class AudioClip : Object
+	{
+		public float length { get { return 0f; } }
+	}
+
+	public class AnimationClip : Object { }
+
+	public class Font : Object { }
+
+	/// <summary>A stand-in bundle: blank placeholder assets of the types and names its file lists.</summary>
+	public class AssetBundle : Object
+	{
+		private static readonly List<AssetBundle> loaded = new List<AssetBundle>();
+		private readonly List<Object> assets = new List<Object>();
+		private readonly List<string> scenes = new List<string>();
+
+		internal static AssetBundle FromBytes(byte[] data)
+		{
+			if (data == null || Array.IndexOf(data, (byte)0) >= 0) return null;
+			var bundle = new AssetBundle();
+			foreach (string raw in Encoding.UTF8.GetString(data).Split('\n'))
+			{
+				string line = raw.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) continue;
+				int space = line.IndexOf(' ');
+				if (space <= 0) return null;
+				string type = line.Substring(0, space);
+				string name = line.Substring(space + 1).Trim();
+				if (type == "Scene")
+				{
+					bundle.scenes.Add(name);
+					continue;
+				}
+				Object asset = Placeholder.Create(type, name);
+				if (asset == null) return null;
+				bundle.assets.Add(asset);
+			}
+			foreach (var s in bundle.scenes) Application.AddScene(s);
+			loaded.Add(bundle);
+			return bundle;
+		}
+
+		internal static void UnloadAll()
+		{
+			foreach (var b in loaded.ToArray()) b.Unload(false);
+		}
+
+		public Object mainAsset { get { return assets.Count > 0 ? assets[0] : null; } }
+
+		public bool isStreamedSceneAssetBundle { get { return scenes.Count > 0; } }
+
+		public Object[] LoadAll() { return assets.ToArray(); }
+
+		public Object[] LoadAll(Type type) { return assets.FindAll(type.IsInstanceOfType).ToArray(); }
+
+		public Object[] LoadAllAssets() { return LoadAll(); }
+
+		public Object Load(string name) { return assets.Find(a => a.name == name); }
+
+		public Object Load(string name, Type type) { return assets.Find(a => a.name == name && type.IsInstanceOfType(a)); }
+
+		public Object LoadAsset(string name) { return Load(name); }
+
+		public T LoadAsset<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
+
+		public bool Contains(string name) { return assets.Exists(a => a.name == name); }
+
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+			foreach (var s in scenes) Application.RemoveScene(s);
+			loaded.Remove(this);
+			if (unloadAllLoadedObjects)
+				foreach (var a in assets) a.destroyed = true;
+		}
+	}
+
+	internal static class Placeholder
+	{
+		internal static Object Create(string type, string name)
+		{
+			Object o;
+			switch (type)
+			{
+				case "GameObject": o = new GameObject(name, true); break;
+				case "Sprite": o = Sprite.Create(new Texture2D { name = name }, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)); break;
+				case "Texture2D": o = new Texture2D(); break;
+				case "Material": o = new Material(Shader.Find("Sprites/Default")); break;
+				case "AudioClip": o = new AudioClip(); break;
+				case "TextAsset": o = new TextAsset(); break;
+				case "AnimationClip": o = new AnimationClip(); break;
+				case "Font": o = new Font(); break;
+				case "Shader": o = new Shader(); break;
+				default: return null;
+			}
+			o.name = name;
+			return o;
+		}
+	}
+
+	/// <summary>
+	/// Loads from Application.dataPath/Resources: text files give TextAssets; art files
+	/// (.prefab, .png, .mat, .wav ...) give blank placeholders of their kind.
+	/// </summary>
+	public static class Resources
+	{
+		private static readonly List<Object> loaded = new List<Object>();
+
+		private static readonly Dictionary<string, string> kinds = new Dictionary<string, string>
+		{
+			{ ".txt", "TextAsset" }, { ".xml", "TextAsset" }, { ".json", "TextAsset" }, { ".bytes", "TextAsset" },
+			{ ".csv", "TextAsset" }, { ".html", "TextAsset" }, { ".prefab", "GameObject" }, { ".png", "Texture2D" },
+			{ ".jpg", "Texture2D" }, { ".psd", "Texture2D" }, { ".tga", "Texture2D" }, { ".mat", "Material" },
+			{ ".wav", "AudioClip" }, { ".mp3", "AudioClip" }, { ".ogg", "AudioClip" }, { ".anim", "AnimationClip" }
+		};
+
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			string dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path) ?? "");
+			if (!Directory.Exists(dir)) return null;
+			foreach (string file in Directory.GetFiles(dir, Path.GetFileName(path) + ".*"))
+			{
+				if (Path.GetFileNameWithoutExtension(file) != Path.GetFileName(path)) continue;
+				if (!kinds.TryGetValue(Path.GetExtension(file).ToLowerInvariant(), out string kind)) continue;
+				Object o;
+				if (kind == "TextAsset") o = new TextAsset(File.ReadAllBytes(file));
+				else if (kind == "Texture2D" && systemTypeInstance == typeof(Sprite)) o = Placeholder.Create("Sprite", path);
+				else o = Placeholder.Create(kind, path);
+				o.name = Path.GetFileName(path);
+				if (!systemTypeInstance.IsInstanceOfType(o)) continue;
+				loaded.Add(o);
+				return o;
+			}
+			return null;
+		}
+
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object
+		{
+			var list = new List<T>();
+			foreach (var o in loaded)
+				if (o is T t && !o.destroyed) list.Add(t);
+			foreach (var c in Host.AllComponents())
+				if (c is T t) list.Add(t);
+			return list.ToArray();
+		}
+
+		public static AsyncOperation UnloadUnusedAssets()
+		{
+			loaded.RemoveAll(o => o.destroyed);
+			var op = new AsyncOperation();
+			op.Complete();
+			return op;
+		}
+
+		public static void UnloadAsset(Object assetToUnload) { loaded.Remove(assetToUnload); }
+	}
+
+	/// <summary>
+	/// A path or file:// URL reads the file; http(s) URLs make real requests (GET, or POST with a
+	/// body and headers). The work runs in the background; isDone tells when it has ended.
+	/// </summary>
+	public class WWW : IDisposable
+	{
+		private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+		private readonly Task task;
+		private byte[] data;
+		private string err;
+		private AssetBundle bundle;
+		private bool bundleRead;
+
+		public WWW(string url) : this(url, null, (Dictionary<string, string>)null) { }
+
+		public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
+
+		public WWW(string url, byte[] postData, Hashtable headers) : this(url, postData, ToDictionary(headers)) { }
+
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			responseHeaders = new Dictionary<string, string>();
+			if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+				task = Task.Run(() => Request(url, postData, headers));
+			else
+				task = Task.Run(() => ReadFile(url));
+		}
+
+		private static Dictionary<string, string> ToDictionary(Hashtable headers)
+		{
+			if (headers == null) return null;
+			var d = new Dictionary<string, string>();
+			foreach (DictionaryEntry e in headers) d[e.Key.ToString()] = Convert.ToString(e.Value);
+			return d;
+		}
+
+		private void ReadFile(string location)
+		{
+			string path = location.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? Uri.UnescapeDataString(location.Substring(7)) : location;
+			int query = path.IndexOf('?');
+			if (query >= 0) path = path.Substring(0, query);
+			try
+			{
+				data = File.ReadAllBytes(path);
+			}
+			catch (Exception)
+			{
+				err = "Couldn't open file " + path;
+			}
+		}
+
+		private void Request(string address, byte[] postData, Dictionary<string, string> headers)
+		{
+			try
+			{
+				var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, address);
+				if (postData != null)
+				{
+					request.Content = new ByteArrayContent(postData);
+					request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+				}
+				if (headers != null)
+				{
+					foreach (var h in headers)
+					{
+						if (request.Content != null && h.Key.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
+						{
+							request.Content.Headers.Remove(h.Key);
+							request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+						}
+						else request.Headers.TryAddWithoutValidation(h.Key, h.Value);
+					}
+				}
+				using (var response = http.Send(request))
+				{
+					foreach (var h in response.Headers) responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+					data = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+					if (!response.IsSuccessStatusCode) err = (int)response.StatusCode + " " + response.ReasonPhrase;
+				}
+			}
+			catch (Exception e)
+			{
+				err = e.InnerException != null ? e.InnerException.Message : e.Message;
+			}
+		}
+
+		public string url { get; private set; }
+
+		public bool isDone { get { return task.IsCompleted; } }
+
+		public float progress { get { return isDone ? 1f : 0f; } }
+
+		public float uploadProgress { get { return isDone ? 1f : 0f; } }
+
+		public Dictionary<string, string> responseHeaders { get; private set; }
+
+		public string error { get { return isDone ? err : null; } }
+
+		public byte[] bytes { get { return isDone ? data : null; } }
+
+		public string text { get { return isDone && data != null ? Encoding.UTF8.GetString(data) : ""; } }
+
+		public Texture2D texture
+		{
+			get
+			{
+				var t = new Texture2D();
+				t.LoadImage(bytes);
+				return t;
+			}
+		}
+
+		public AssetBundle assetBundle
+		{
+			get
+			{
+				if (!bundleRead && isDone && err == null)
+				{
+					bundleRead = true;
+					bundle = AssetBundle.FromBytes(data);
+					if (bundle == null) Debug.LogError("The asset bundle '" + url + "' can't be loaded because it is not a valid asset bundle.");
+				}
+				return bundle;
+			}
+		}
+
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
+
+		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
+
+		public void Dispose() { }
+	}
+}
