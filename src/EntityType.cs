@@ -1,0 +1,9 @@
+/// <summary>
+/// Kinds of entity that the EntityManager keeps.
+/// </summary>
+enum EntityType
+{
+	Boss,
+	Pet,
+	Effect
+}
