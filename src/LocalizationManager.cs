@@ -51,6 +51,7 @@ class LocalizationManager : IGameManager
         this.pathBuilder = pathBuilder;
         _mts = new MessageTemplatesStorage();
         Ready = false;
+        Translator.Manager = this;
     }
 
     /// <summary>
