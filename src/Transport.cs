@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using ADL;
-using Jalvivio.Common.Serializer.JSON;
 using Newtonsoft.Json;
 
 using UnityEngine;
