@@ -56,7 +56,7 @@ class TimerController : MonoBehaviour
 		if (TimerText == null)
 			return;
 
-		string time = string.Format("{0:00}:{1:00}:{2:00}", seconds / 3600, seconds / 60 % 60, seconds % 60);
+		string time = Utils.getDateTime((int)seconds, false, true, true, true, true, true);
 		TimerText.text = string.IsNullOrEmpty(text) ? time : text + " " + time;
 	}
 }
