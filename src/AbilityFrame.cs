@@ -56,7 +56,7 @@ class AbilityFrame : GuiFrame
     public AbilityFrame(FormManager formManager, Match3Manager match3Manager, LocalizationManager localizationManager) : base(formManager)
     {
         this.match3Manager = match3Manager;
-        this.abu = localizationManager;
+        this.localizationManager = localizationManager;
     }
 
 
@@ -368,7 +368,7 @@ class AbilityFrame : GuiFrame
 
             if (petNameText != null)
             {
-                petNameText.text = abu.Translate("bird_" + ((int)data.PetType).ToString() + "_" + data.PetSubType);
+                petNameText.text = localizationManager.Translate("bird_" + ((int)data.PetType).ToString() + "_" + data.PetSubType);
             }
             // -1 means "reset to full", so every new pet starts with an empty charge.
             SetProgress(-1);
@@ -572,7 +572,7 @@ class AbilityFrame : GuiFrame
         abilityInfoPanel = null;
         showInfoButton = null;
 
-        abu = null;
+        localizationManager = null;
         match3Manager = null;
 
         base.Dispose();

@@ -23,7 +23,7 @@ class LevelGoalBigFrame : GuiFrame
         : base(formManager)
     {
         this.match3Manager = match3Manager;
-        this.abu = localizationManager;
+        this.localizationManager = localizationManager;
     }
     
     public override GuiSceneType Scene
@@ -92,7 +92,7 @@ class LevelGoalBigFrame : GuiFrame
         SetIcon(type);
         this.Count = count;
         if (goalText != null)
-            goalText.text = string.Format(" - {0} {1}", abu.Translate(text), count);
+            goalText.text = string.Format(" - {0} {1}", localizationManager.Translate(text), count);
     }
 
     void SetIcon(int type)

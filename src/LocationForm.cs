@@ -1065,7 +1065,7 @@ internal class LocationForm : GuiForm
 
             if (levelTitleText != null)
             {
-                levelTitleText.text = abt.Translate("location_level") + " " + match3Manager.boardData.Level;
+                levelTitleText.text = localizationManager.Translate("location_level") + " " + match3Manager.boardData.Level;
             }
 
             if((BackToMapButton != null) && (! BackToMapButton.gameObject.activeSelf))
@@ -5789,7 +5789,7 @@ internal class LocationForm : GuiForm
                 }
                 else
                 {
-                    AbilityFrame abilityFrame = new AbilityFrame(formManager, match3Manager, abt);
+                    AbilityFrame abilityFrame = new AbilityFrame(formManager, match3Manager, localizationManager);
                     abilityFrame.SetItemFrame(GetAbilityHolder(petType).transform);
                     abilityFrame.Data = data;
                     abilityFrame.OnShowInfoClick += onShowAbilityInfoClick;
@@ -7008,7 +7008,7 @@ internal class LocationForm : GuiForm
         if (isShow)
         {
             victoryMessage.Enable();
-            victoryMessage.SetMessage(abt.Translate("level_complete"), MessageFrame.MessageFrameType.Win, -1);
+            victoryMessage.SetMessage(localizationManager.Translate("level_complete"), MessageFrame.MessageFrameType.Win, -1);
         }
         else
         {
@@ -7029,7 +7029,7 @@ internal class LocationForm : GuiForm
             }
 
             complimentMessage.Enable();
-            complimentMessage.SetMessage(abt.Translate("compliment_" + complimentIdx), MessageFrame.MessageFrameType.Compliment, complimentIdx);
+            complimentMessage.SetMessage(localizationManager.Translate("compliment_" + complimentIdx), MessageFrame.MessageFrameType.Compliment, complimentIdx);
         }
     }
 

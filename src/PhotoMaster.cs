@@ -69,7 +69,7 @@ class PhotoMaster
 		cmrR.targetTexture = _rendTx;
 		// Renders only boss, HUD and holder layers; the three indices must differ, or the sum
 		// carries into another bit.
-		cmrR.cullingMask = (1 << Utils3D.boss_Layer) + (1 << Utils3D.hud_Layer) + (1<< Utils3D.holder_Layer);
+		cmrR.cullingMask = (1 << (int)LayerIndex.BOSS) + (1 << (int)LayerIndex.UI) + (1<< (int)LayerIndex.DEFAULT);
 		
 		// 5. create a light object
 		_light = new GameObject(_NAME_LGH);

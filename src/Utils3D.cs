@@ -273,7 +273,7 @@ internal static class Utils3D
 	{
 		switch (personType)
 		{
-			case PersonType.ALL:
+			case PersonType.Any:
 				return "Any";
 		}
 		return string.Empty;
