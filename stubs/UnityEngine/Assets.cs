@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (not Unity's code): assets, asset bundles, Resources and WWW.
 // Missing art is a blank placeholder: an asset bundle here is a plain text file listing its
-// assets, one a line as "Type name" (e.g. "Sprite money_1", "Scene GuiLobby").
+// assets, one a line as "Type name" (e.g. "Sprite money_1", "Scene GuiLobby"); a GameObject line may
+// name children and components: "GameObject boss_1/idle SpriteAnimationController".
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -158,6 +159,7 @@ namespace UnityEngine
 		{
 			if (data == null || Array.IndexOf(data, (byte)0) >= 0) return null;
 			var bundle = new AssetBundle();
+			var objects = new Dictionary<string, GameObject>();
 			foreach (string raw in Encoding.UTF8.GetString(data).Split('\n'))
 			{
 				string line = raw.Trim();
@@ -169,6 +171,13 @@ namespace UnityEngine
 				if (type == "Scene")
 				{
 					bundle.scenes.Add(name);
+					continue;
+				}
+				if (type == "GameObject")
+				{
+					GameObject go = Placeholder.CreateObject(name, objects);
+					if (go == null) return null;
+					if (go.transform.parent == null) bundle.assets.Add(go);
 					continue;
 				}
 				Object asset = Placeholder.Create(type, name);
@@ -216,6 +225,40 @@ namespace UnityEngine
 
 	internal static class Placeholder
 	{
+		/// <summary>
+		/// A "GameObject" line: "path [Component ...]". A path "a/b" makes b a child of the object a
+		/// listed before it; the words after the path name components to add, by type name
+		/// (UnityEngine's or the game's own, e.g. "GameObject boss_1/idle SpriteAnimationController").
+		/// Only objects without a parent are assets of the bundle.
+		/// </summary>
+		internal static GameObject CreateObject(string line, Dictionary<string, GameObject> objects)
+		{
+			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			string path = words[0];
+			int slash = path.LastIndexOf('/');
+			GameObject parent = null;
+			if (slash >= 0 && !objects.TryGetValue(path.Substring(0, slash), out parent)) return null;
+			var go = new GameObject(path.Substring(slash + 1), true);
+			if (parent != null) go.transform.SetParentInternal(parent.transform);
+			for (int i = 1; i < words.Length; i++)
+			{
+				Type t = ComponentType(words[i]);
+				if (t == null) return null;
+				go.AddComponent(t);
+			}
+			objects[path] = go;
+			return go;
+		}
+
+		private static Type ComponentType(string name)
+		{
+			Type t = typeof(Object).Assembly.GetType("UnityEngine." + name) ?? typeof(Object).Assembly.GetType("UnityEngine.UI." + name);
+			if (t == null)
+				foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
+					if ((t = a.GetType(name)) != null) break;
+			return t != null && typeof(Component).IsAssignableFrom(t) ? t : null;
+		}
+
 		internal static Object Create(string type, string name)
 		{
 			Object o;
