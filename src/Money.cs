@@ -29,12 +29,12 @@ internal class Money {
     }
 
     /// <summary>
-    /// Subtracts only when the balance is strictly greater than the amount, so an exact balance is
-    /// left untouched. Throws if the currency is missing.
+    /// Subtracts only when the balance covers the amount, so an exact balance goes to zero. Throws if
+    /// the currency is missing.
     /// </summary>
     public void RemoveMoneyByCurrencyType(CurrencyType ctype, int value) {
         int index = this.types.IndexOf((int)ctype);
-        if (this.values[index] > value)
+        if (this.values[index] >= value)
             this.values[index] -= value;
     }
 
