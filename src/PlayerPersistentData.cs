@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Blaze;
 using UnityEngine;
 
 /// <summary>
@@ -110,7 +109,7 @@ internal class PlayerPersistentData : MonoBehaviour
             var pData   = new PetData( petType, petSubType, p.currentLevel, GetPetPrototype( petType, petSubType ) );
             allAvailablePets.Add( pData );
             
-            if ( p.state == (int)PetState.SELECTED )
+            if ( p.state == (int)PetState.Active )
                 activePets[ petType ] = pData;
         }
     }
@@ -334,7 +333,7 @@ internal class PlayerPersistentData : MonoBehaviour
             sp.currentLevel = p.PetGrade;
             // Equality here is by reference, so only the exact PetData instance held in activePets
             // counts as selected.
-            sp.state        = activePets.ContainsKey( p.PetType ) && activePets[ p.PetType ] == p ? (int)PetState.SELECTED : (int)PetState.FREE;
+            sp.state        = activePets.ContainsKey( p.PetType ) && activePets[ p.PetType ] == p ? (int)PetState.Active : (int)PetState.Inactive;
         }
 
         saveChangedData();
@@ -387,7 +386,7 @@ internal class PlayerPersistentData : MonoBehaviour
             return 0;
 
         int result = 0;
-        long time = Blaze.CommonConvertUtils.GetEpochTimeSec();
+        long time = CommonConvertUtils.GetEpochTimeSec();
         for ( int i = 0; i < friends.Count; i++ )
         {
             var f   = friends[ i ];
