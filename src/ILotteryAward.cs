@@ -1,4 +1,3 @@
-using GameServiceContracts;
 
 /// <summary>
 /// Renaming any member breaks every class that implements this interface.

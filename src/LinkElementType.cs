@@ -1,8 +1,6 @@
 using System;
 
-using GameServiceContracts;
 
-using Plugins.Translations;
 
 
 using UnityEngine;

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Lobby;
-using Loader;
 
 /// <summary>
 /// Lobby pop-up that shows one win, combo or compliment variant at a time and, when given a

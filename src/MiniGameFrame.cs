@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using Lobby;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using UnityEngine;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DynamicPanels;
 using UnityEngine.Events;
-using Lobby;
-using Loader;
 using Object = UnityEngine.Object;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using GameServiceContracts;
 using UnityEngine;
 
 /// <summary>
