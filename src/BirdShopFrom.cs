@@ -67,7 +67,7 @@ internal class BirdShopFrom : GuiForm
 		base(formManager, entityManager, playerData)
 	{
 		this.match3Manager = match3Manager;
-		this.abt = localizationManager;
+		this.localizationManager = localizationManager;
 		this.tutorialManager = tutorialManager;
 	}
 
@@ -206,7 +206,7 @@ internal class BirdShopFrom : GuiForm
 
 				if (firstTime)
 				{
-					nestFrame = new NestFrame(formManager, match3Manager, abt);
+					nestFrame = new NestFrame(formManager, match3Manager, localizationManager);
 					// Relies on AddFruitButtonFrame having built the grid frame for this colour
 					// first.
 					nestFrame.SetItemFrame(nestGridFrameList[color].GetRootControl().transform);

@@ -114,7 +114,7 @@ class BirdUpgradeForm : GuiForm
         GameAnalyticsManager gameAnalytics) :
         base(formManager, null, playerData)
     {
-        abt = localizationManager;
+        this.localizationManager = localizationManager;
         this.match3Manager = match3Manager;
         this.tutorialManager = tutorialManager;
         this.resourceManager = resourceManager;
@@ -289,13 +289,13 @@ class BirdUpgradeForm : GuiForm
 	{
         this.asNew = asNew;
 		petData = data;
-		birdNameText.text = abt.PetNickname((int)data.PetType, data.PetSubType);
+		birdNameText.text = localizationManager.PetNickname((int)data.PetType, data.PetSubType);
         birdAttackPowerText.text = "0";
         // The attack value rolls up from 0 to the current damage every time data is set, including
         // after an upgrade.
         attackRollEffect.SetupTransition(0, petData.GetDamage());
         perviousBirdDamage = data.GetDamage();
-		abilityName.text = abt.Translate(PetAbility(data.PetAbility));
+		abilityName.text = localizationManager.Translate(PetAbility(data.PetAbility));
         birdLevelText.text = data.PetGrade.ToString();
 
 		// Фрукт
@@ -349,8 +349,8 @@ class BirdUpgradeForm : GuiForm
 		birdUpgradePanelGui.gameObject.SetActive(!asNew);
 		costPanelGui.gameObject.SetActive(!asNew);
 		
-		birdNewText.text 		= abt.Translate("new_pet_congratulations");
-		upgradeButtonText.text 	= asNew ? abt.Translate("yes_text") : abt.Translate("upgrade");
+		birdNewText.text 		= localizationManager.Translate("new_pet_congratulations");
+		upgradeButtonText.text 	= asNew ? localizationManager.Translate("yes_text") : localizationManager.Translate("upgrade");
     }
 
 	//
@@ -636,7 +636,7 @@ class BirdUpgradeForm : GuiForm
 	//
 	private void ShowUpgradeText(string text)
 	{
-        if (!TriangleNet.IO.StringExtensions.IsNullOrWhiteSpace(text))
+        if (!string.IsNullOrWhiteSpace(text))
         {
             message.SetScreenPosition(flyinPrizeContainer.transform.localPosition);
             message.Enable();
@@ -661,7 +661,7 @@ class BirdUpgradeForm : GuiForm
                 // Показываем сообщение
                 //
                 ShowUpgradeText(
-                    abt.Translate(NEW_LEVEL));
+                    localizationManager.Translate(NEW_LEVEL));
 
                 animationState = AnimationState.OnAbilityDamagePlay;
                 break;
@@ -669,7 +669,7 @@ class BirdUpgradeForm : GuiForm
             case AnimationState.OnAbilityDamagePlay:
                 SetFireworkEffectFromStack(attackFireworkHolder.transform.localPosition);
 
-                string text = abt.Translate(ATTACK_INCREASE);
+                string text = localizationManager.Translate(ATTACK_INCREASE);
                 string upgradeMessage = string.Format(text, damageDifference);
 
                 ShowUpgradeText(upgradeMessage);
@@ -689,7 +689,7 @@ class BirdUpgradeForm : GuiForm
                     SetFireworkEffectFromStack(abilityFireworkHolder.transform.localPosition);
 
                     ShowUpgradeText(
-                        abt.Translate(ABILITY_LEVEL_UP));
+                        localizationManager.Translate(ABILITY_LEVEL_UP));
                     animationState = AnimationState.None;
                 }
                 break;

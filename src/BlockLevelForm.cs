@@ -33,7 +33,7 @@ internal class BlockLevelForm : GuiForm
 	public BlockLevelForm(FormManager formManager, PlayerPersistentData playerData, LocalizationManager localizationManager, ExRateInfos exRateInfo, TutorialManager tutorialManager)
 		: base(formManager, null, playerData)
 	{
-		this.abt = localizationManager;
+		this.localizationManager = localizationManager;
 		this.exRateInfo = exRateInfo;
 		this.tutorialManager = tutorialManager;
 	}
@@ -144,7 +144,7 @@ internal class BlockLevelForm : GuiForm
 
 	public void SetData(BoardData boardData)
 	{
-		string translateReasonText = abt.Translate("need_some_friends");
+		string translateReasonText = localizationManager.Translate("need_some_friends");
 		string reasonBlockText = string.Format(translateReasonText, boardData.FriendsCount, firendDaysCount);
 		int onlineFriendsCount = playerData.GetOnlineFriendsCount(60 * 60 * 24 * firendDaysCount);
 		isRequirementDone = (onlineFriendsCount >= boardData.FriendsCount);
@@ -152,14 +152,14 @@ internal class BlockLevelForm : GuiForm
 
 		if (isRequirementDone)
 		{
-			unlockText.text = abt.Translate("unblock");
+			unlockText.text = localizationManager.Translate("unblock");
 			unlockDiamond.gameObject.SetActive(false);
 		}
 		else
 		{
 			diamondsNeed = boardData.FriendsPrice;
 
-			unlockText.text = string.Format(abt.Translate("unblock_for"), diamondsNeed);
+			unlockText.text = string.Format(localizationManager.Translate("unblock_for"), diamondsNeed);
 			unlockDiamond.gameObject.SetActive(true);
 		}
 

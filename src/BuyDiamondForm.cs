@@ -33,7 +33,7 @@ internal class BuyDiamondForm : GuiForm
 		InAppPurchaseManager inApp, GameAnalyticsManager gameAnalytics, ClientTransportManager transport)
 		: base(formManager, null, playerData)
 	{
-		this.abt = localizationManager;
+		this.localizationManager = localizationManager;
 		this.inApp = inApp;
 
 		this.gameAnalytics = gameAnalytics;
@@ -138,7 +138,7 @@ internal class BuyDiamondForm : GuiForm
 	{
 		if (inApp.DiscountTimer > 0L)
 		{
-            discountTime.StartTimer(inApp.DiscountTimer, abt.Translate("discount_end"));
+            discountTime.StartTimer(inApp.DiscountTimer, localizationManager.Translate("discount_end"));
 		}
 
 		for (int i = MAX_PACK_COUNT - 1; i >= 0; i--)
@@ -149,7 +149,7 @@ internal class BuyDiamondForm : GuiForm
 			}
 			else
 			{
-				var diamondPackFrame = new DiamondPackFrame(formManager, abt, inApp,playerData, gameAnalytics);
+				var diamondPackFrame = new DiamondPackFrame(formManager, localizationManager, inApp,playerData, gameAnalytics);
 				diamondPackFrame.SetItemFrame(diamondShopPanel.transform);
 
 				OfferType offerType = OfferType.None;

@@ -208,7 +208,7 @@ internal class BuyEnergyForm : GuiForm
 		}
 		else
 		{
-			formManager.ShowMessageBox(MessageBoxType.OneButtonMessage, "no_server_connection", "yes_text", "no_text");
+			formManager.ShowMessageBox(MessageBoxType.OneButtonMessage, "no_server_connection", "yes_text", "no_text", null, null);
 		}
 	}
 

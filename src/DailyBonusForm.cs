@@ -27,7 +27,7 @@ class DailyBonusForm : GuiForm
     this.dailyBonuses = dailyBonuses;
     this.tutorialManager = tutorialManager;
     this.logger = logger;
-    this.abt = localizationManager;
+    this.localizationManager = localizationManager;
   }
     
   public override GuiSceneType Scene
@@ -93,7 +93,7 @@ class DailyBonusForm : GuiForm
     for (int i = 1; i < daysInRange + 1; ++i)
     {
       GuiControl dayFrameParent = RootControl.Find("Day" + i);
-      DailyBonusFrame dailyBonusFrame = new DailyBonusFrame(i, formManager, abt);
+      DailyBonusFrame dailyBonusFrame = new DailyBonusFrame(i, formManager, localizationManager);
       dailyBonusFrame.SetItemFrame(dayFrameParent.transform);
       dailyBonusFrame.Enable();
       dbFrames.Add(dailyBonusFrame);

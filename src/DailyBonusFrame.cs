@@ -14,8 +14,8 @@ class DailyBonusFrame : GuiFrame
     int dayNum = -1;
     public DailyBonusFrame(int dayNum, FormManager formManager, LocalizationManager localizationManager) : base(formManager)
     {
-        // abu is the localization service used by Translate below.
-        abu = localizationManager;
+        // localizationManager is the localization service used by Translate below.
+        this.localizationManager = localizationManager;
         this.dayNum = dayNum;
     }
 
@@ -45,7 +45,7 @@ class DailyBonusFrame : GuiFrame
     
     public void SetData(Sprite prize, int count, bool recived)
     {
-        var text = abu.Translate("day") + " " + dayNum.ToString();
+        var text = localizationManager.Translate("day") + " " + dayNum.ToString();
         dayNumText.text = text;
         dayNumTextRecieved.text = text;
         // The same label is written to two text objects, and only the one that matches the

@@ -68,7 +68,7 @@ class DiamondPackFrame : GuiFrame
                             GameAnalyticsManager gameAnalytics)
         : base(formManager)
     {
-        this.abu = localizationManager;
+        this.localizationManager = localizationManager;
         this.inApp = inApp;
         this.pData = pData;
         this.gameAnalytics = gameAnalytics;
@@ -164,7 +164,7 @@ class DiamondPackFrame : GuiFrame
             {
                 if (!string.IsNullOrEmpty(packData.Bonus))
                 {
-                    string txt = abu.Translate("bonus");
+                    string txt = localizationManager.Translate("bonus");
                     // The translated "bonus" text is a format string with a {0} placeholder for
                     // the bonus value.
                     bonusCountText.text = string.Format(txt, packData.Bonus);
@@ -197,12 +197,12 @@ class DiamondPackFrame : GuiFrame
                 break;
             case OfferType.BestPrice:
                 priceOffer.gameObject.SetActive(true);
-                priceOfferText.text = abu.Translate("best_price");
+                priceOfferText.text = localizationManager.Translate("best_price");
 
                 break;
             case OfferType.MostPopular:
                 priceOffer.gameObject.SetActive(true);
-                priceOfferText.text = abu.Translate("most_popular");
+                priceOfferText.text = localizationManager.Translate("most_popular");
                 break;
         }
     }
@@ -219,7 +219,7 @@ class DiamondPackFrame : GuiFrame
         }
         else
         {
-            formManager.ShowMessageBox(MessageBoxType.OneButtonMessage, "no_server_connection", "yes_text", "no_text");
+            formManager.ShowMessageBox(MessageBoxType.OneButtonMessage, "no_server_connection", "yes_text", "no_text", null, null);
             return;
         }
     }

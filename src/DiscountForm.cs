@@ -20,7 +20,7 @@ internal class DiscountForm : GuiForm
     #region Interface Function
 
     public DiscountForm(FormManager formManager)
-        : base(formManager)
+        : base(formManager, null, null)
     {
     }
 

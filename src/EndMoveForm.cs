@@ -143,8 +143,8 @@ class EndMoveForm : GuiForm
 
   private void SetData()
   {
-    messageText.text = abt.Translate("buy_move");
-    buyButtonText.text = string.Format("{0} {1}", countOfMove, abt.Translate("location_moves").Trim(new char[] { ':' }));
+    messageText.text = localizationManager.Translate("buy_move");
+    buyButtonText.text = string.Format("{0} {1}", countOfMove, localizationManager.Translate("location_moves").Trim(new char[] { ':' }));
     movesCountText.text = string.Format("{0}", countOfMove);
   }
 

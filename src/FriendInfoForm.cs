@@ -33,13 +33,13 @@ internal class FriendInfoForm : GuiForm
     private GuiControl ContentPanel;
 
     /// <summary>
-    /// The base receives null for its second argument, so the localization manager is stored in abt
-    /// here for Translate calls.
+    /// The base receives null for its second argument; the localization manager is stored in the
+    /// base's localizationManager here for Translate calls.
     /// </summary>
     public FriendInfoForm(FormManager formManager, LocalizationManager localizationManager, PlayerPersistentData playerData, AppConfig config)
         : base(formManager, null, playerData)
     {
-        abt = localizationManager;
+        this.localizationManager = localizationManager;
         this.config = config;
     }
     public override GuiSceneType Scene
@@ -131,10 +131,10 @@ internal class FriendInfoForm : GuiForm
     {
         friendNameText.text = data.Name;
 
-        String text = abt.Translate("level_count");
+        String text = localizationManager.Translate("level_count");
         levelText.text = String.Format(text, data.user.levelCurrent.ToString());
 
-        text = abt.Translate("missing_day");
+        text = localizationManager.Translate("missing_day");
         // A lastLogin of zero hides the days-away line instead of showing "0".
         if (data.lastLogin != 0)
         {
@@ -173,7 +173,7 @@ internal class FriendInfoForm : GuiForm
                 }
                 else
                 {
-                    FavoriteBirdFrame frame = new FavoriteBirdFrame(formManager, this.abt);
+                    FavoriteBirdFrame frame = new FavoriteBirdFrame(formManager, this.localizationManager);
                     frame.SetItemFrame(favoriteBirdPanel.transform);
                     frame.SetData(petData.type, petData.currentLevel);
 

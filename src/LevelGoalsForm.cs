@@ -163,7 +163,7 @@ internal class LevelGoalsForm : GuiForm
                 }
                 else
                 {
-                    LevelGoalBigFrame goalFrame = new LevelGoalBigFrame(formManager, match3Manager, this.abt);
+                    LevelGoalBigFrame goalFrame = new LevelGoalBigFrame(formManager, match3Manager, this.localizationManager);
                     goalFrame.SetItemFrame(goalsContainerGui.Transform);
 
                     goalFrame.SetData(goalType, levelGoals[goalType], goal);

@@ -817,7 +817,7 @@ class LobbySelectLevelForm : GuiForm
             {
                 frameHolders.Add(frHolder);
                 
-                SelectLevelFrame sl = new SelectLevelFrame(formManager, resourceManager, config);
+                SelectLevelFrame sl = new SelectLevelFrame(formManager, localizationManager, config);
                 sl.SetItemFrame(frHolder.Transform);
                 sl.Enable();
                 // Level ids are zero-based across all pages. Holder i on page idx gets id i + 20 *

@@ -187,7 +187,7 @@ internal class MinigameForm : GuiForm
             boxList.Add(boxFrame);
 
             GuiControl prizeHolder = prizeContainer.Find("boxHolder_" + i);
-            MiniGamePrizeFrame prizeFrame = new MiniGamePrizeFrame(formManager, textManager);
+            MiniGamePrizeFrame prizeFrame = new MiniGamePrizeFrame(formManager, localizationManager);
             prizeFrame.SetItemFrame(prizeHolder.transform);
             prizeFrame.Enable();
             prizeList.Add(prizeFrame);
@@ -227,7 +227,7 @@ internal class MinigameForm : GuiForm
 
         for (int i = 0; i < MAX_PRIZE_COUNT; i++)
         {
-            MiniGamePrizeFrame flyFrame = new MiniGamePrizeFrame(formManager, textManager);
+            MiniGamePrizeFrame flyFrame = new MiniGamePrizeFrame(formManager, localizationManager);
             // All fly frames share one container. Each one is placed at its source box's screen
             // position in PrizeFly.
             flyFrame.SetItemFrame(flyingPrizeContainerGui.transform);
@@ -481,7 +481,7 @@ internal class MinigameForm : GuiForm
         // matches the amount charged.
         int price = exRateInfo.GetExrate(CurrencyType.EMERALD, CurrencyType.KEY).rate * keysCount;
         currentKeyCountGui.gameObject.SetActive(false);
-        buyKeyCountText.text = string.Format("+{0} {1}", keysCount.ToString(), textManager.Translate("key"));
+        buyKeyCountText.text = string.Format("+{0} {1}", keysCount.ToString(), localizationManager.Translate("key"));
         diamondCountText.text = price.ToString();
         buyKeyButton.gameObject.SetActive(true);
     }

@@ -39,8 +39,8 @@ class NestFrame : GuiFrame
                      LocalizationManager localizationManager) : base(formManager)
     {
         this.match3Manager = match3Manager;
-        // abu is set here and later used by PetNickname to translate bird names.
-        this.abu = localizationManager;
+        // localizationManager is set here and later used by PetNickname to translate bird names.
+        this.localizationManager = localizationManager;
     }
 
     public PetData Data { get { return upgradePetData; } }
@@ -265,7 +265,7 @@ class NestFrame : GuiFrame
     {
         // Name keys take the form bird_{type}_{subtype}, for example bird_2_1.
         string petKey = string.Format("bird_{0}_{1}", type.ToString(), subtype.ToString());
-        return abu.Translate(petKey);
+        return localizationManager.Translate(petKey);
     }
 
     private void UpgradeButtonClick()

@@ -480,7 +480,7 @@ class ResultLevelForm : GuiForm
 
 	private void	SetWinParams()
 	{
-		titleText.text = abt.Translate("win_round");
+		titleText.text = localizationManager.Translate("win_round");
 		backgroundImage.color = Utils.HexToColor(COLOR_WIN_STATE);
 		backlightGradientPanel.color = Utils.HexToColor(COLOR_BACKLIGHT_WIN);
 		podiumLeftImage.color = Utils.HexToColor(COLOR_WIN_LINE);
@@ -498,7 +498,7 @@ class ResultLevelForm : GuiForm
 
 	private void	SetLoseParams()
 	{
-		titleText.text = abt.Translate("lose_round");
+		titleText.text = localizationManager.Translate("lose_round");
 		backgroundImage.color = Utils.HexToColor(COLOR_LOSE_STATE);
 		backlightGradientPanel.color =Utils.HexToColor(COLOR_BACKLIGHT_LOSE);
 		podiumLeftImage.color = Utils.HexToColor(COLOR_LOSE_LINE);
@@ -506,7 +506,7 @@ class ResultLevelForm : GuiForm
 		prizeCollectLeftImage.color = Utils.HexToColor(COLOR_LOSE_LINE);
 		prizeCollectRightImage.color = Utils.HexToColor(COLOR_LOSE_LINE);
 		replayButton.gameObject.SetActive(true);
-		reasonText.text = abt.Translate("reason_end_move");
+		reasonText.text = localizationManager.Translate("reason_end_move");
  		formManager.MusicController.PlayLooseTheme();
 		if (match3Manager != null)
 			energyCountText.text = match3Manager.boardData.EnergyPrice.ToString();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameAnalyticsSDK;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -331,7 +330,7 @@ internal class RouletteForm : GuiForm
                 if (item != null)
                 {
                     flyFrame.Reset();
-                    flyFrame.SetData(formManager.GetItemIcon(item.GetRewardUniq()), item.GetRewardTxt());
+                    flyFrame.SetData(formManager.GetItemIcon(item.GetRewardUniq()), item.GetRewardTxt(), -1);
                     flyFrame.Enable();
                     flyFrame.SetScreenPosition(new Vector3(0, FX_DX_NRM_Y, 0));
                     flyFrame.FlyAndHideSlow();
@@ -350,7 +349,7 @@ internal class RouletteForm : GuiForm
                 // The jackpot icon comes from uniqList, indexed by the reward type, and the label
                 // is the count the server sent.
                 flyFrame.SetData(formManager.GetItemIcon(uniqList[(int)rewardType]),
-                                                    countReward.ToString());
+                                                    countReward.ToString(), -1);
                 flyFrame.SetScale(new Vector3(0.4f, 0.4f, 1));
                 flyFrame.Enable();
                 flyFrame.SetScreenPosition(new Vector3(0, FX_DX_NRM_Y, 0));

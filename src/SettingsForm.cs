@@ -27,7 +27,7 @@ class SettingsForm : GuiForm
     // Кнопка для свича языков
     private int lngIdx;
     /// <summary>
-    /// Set while a language switch is pending. RootControlUpdate clears it only once abt.Ready is
+    /// Set while a language switch is pending. RootControlUpdate clears it only once localizationManager.Ready is
     /// true, and only then re-enables the buttons.
     /// </summary>
     private bool lngChanged;
@@ -52,9 +52,9 @@ class SettingsForm : GuiForm
     // Конструктор - передаем скриптам-родителям менеджер и ссылку на трансформ
     public SettingsForm(FormManager formManager, LocalizationManager localizationManager, PlayerPersistentData playerData, FacebookSocialNetwork facebook, AppConfig cfg) : base(formManager, null, playerData)
     {
-        // abt is only assigned here, not declared in this class. Show and the update handler call
+        // localizationManager is GuiForm's and is assigned here. Show and the update handler call
         // it with no null check.
-        this.abt = localizationManager;
+        this.localizationManager = localizationManager;
         this.facebook = facebook;
         this.cfg = cfg;
     }
@@ -195,7 +195,7 @@ class SettingsForm : GuiForm
     {
         // The language buttons and Cancel stay disabled from the click until this point. That
         // stops a second switch or closing the form while a language is still loading.
-        if (lngChanged && abt.Ready)
+        if (lngChanged && localizationManager.Ready)
         {
             lngChanged = false;
             btnLngRight.enabled = true;
@@ -204,9 +204,9 @@ class SettingsForm : GuiForm
             // line throws after the first language switch.
             cancelButton.enabled = true;
 
-            titlle.text = abt.Translate("settings");
-            support.text = abt.Translate("support");
-            notificationText.text = abt.Translate("notification");
+            titlle.text = localizationManager.Translate("settings");
+            support.text = localizationManager.Translate("support");
+            notificationText.text = localizationManager.Translate("notification");
         }
     }
 
@@ -253,7 +253,7 @@ class SettingsForm : GuiForm
     void onChangeLngBtnClick(bool right)
     {
         formManager.PlaySound("click");
-        List<int> allLng = abt.GetAllLanguages();
+        List<int> allLng = localizationManager.GetAllLanguages();
 
         lngIdx = lngIdx + (right ? 1 : -1); 
         // Wraps the index in both directions. With 4 languages, -1 becomes (−1+4)%4 = 3 and 4
@@ -303,12 +303,12 @@ class SettingsForm : GuiForm
 
     void updateLngIdx()
     {
-        List<int> allLng = abt.GetAllLanguages();
+        List<int> allLng = localizationManager.GetAllLanguages();
         // If the current code is not in the list, lngIdx keeps its previous value. The next arrow
         // press then steps from that stale position.
         for (int i = 0; i < allLng.Count; i++)
         {
-            if (allLng[i] == abt.currentLanguageCode)
+            if (allLng[i] == localizationManager.currentLanguageCode)
             {
                 lngIdx = i;
                 break;
@@ -411,7 +411,7 @@ class SettingsForm : GuiForm
         // The toggle view is rebuilt from notificationIsActive on every show, which keeps it in
         // line with player data.
         SetNotificationButtonView();
-        lngTitle.text = abt.Translate("lng_"+abt.currentLanguageCode);
+        lngTitle.text = localizationManager.Translate("lng_"+localizationManager.currentLanguageCode);
 
         // Re-syncs the arrow index to the active language, because the language may have changed
         // elsewhere since the last show.

@@ -247,7 +247,7 @@ class StartLevelForm : GuiForm
                 }
                 else
                 {
-                    LevelGoalBigFrame item = new LevelGoalBigFrame(formManager,match3Manager, abt);
+                    LevelGoalBigFrame item = new LevelGoalBigFrame(formManager,match3Manager, localizationManager);
                     item.SetItemFrame(goalFramesPanel.Transform);
                     item.SetData(i, goals[i]);
                     item.Enable();
@@ -515,7 +515,7 @@ class StartLevelForm : GuiForm
 
             if (levelTitleText!=null)
             {
-                levelTitleText.text = abt.Translate("location_level")+" "+ match3Manager.boardData.Level;
+                levelTitleText.text = localizationManager.Translate("location_level")+" "+ match3Manager.boardData.Level;
             }
             
             // energyCountText comes from an optional lookup but is used here unguarded, so the

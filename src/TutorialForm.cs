@@ -36,7 +36,7 @@ internal class TutorialForm : GuiForm
         Match3Manager match3Manager, TutorialManager tutorialManager, AppConfig config, GameAnalyticsManager gameAnalytics)
         : base(formManager, null, playerData)
     {
-        this.abt = localizationManager;
+        this.localizationManager = localizationManager;
         this.tutorialManager = tutorialManager;
         this.match3Manager = match3Manager;
         this.config = config;
@@ -749,11 +749,11 @@ internal class TutorialForm : GuiForm
         switch (state)
         {
             case TutorialState.BoukanHello:
-                string message1 = abt.Translate("tutorial_01");
+                string message1 = localizationManager.Translate("tutorial_01");
                 // Format argument {0} is the green highlighted name and {1} is the red highlighted
                 // name. The translated string must contain those placeholders in that order.
-                string name1 = "<color=" + GREEN_COLOR_STR + ">" + abt.Translate("bird_5_1") + "</color>";
-                string boar1 = "<color=" + RED_COLOR_STR + ">" + abt.Translate("tutorial_boars") + "</color>";
+                string name1 = "<color=" + GREEN_COLOR_STR + ">" + localizationManager.Translate("bird_5_1") + "</color>";
+                string boar1 = "<color=" + RED_COLOR_STR + ">" + localizationManager.Translate("tutorial_boars") + "</color>";
                 // String.Format throws FormatException if the translation uses a placeholder index
                 // higher than the number of arguments given. For this string, that means anything
                 // beyond {1}.
@@ -761,58 +761,58 @@ internal class TutorialForm : GuiForm
                 SetData(s1, null, si);
                 break;
             case TutorialState.ClickOnFirstLevel:
-                string title2 = abt.Translate("tutorial_02_1");
-                string msg2 = abt.Translate("tutorial_02_2");
+                string title2 = localizationManager.Translate("tutorial_02_1");
+                string msg2 = localizationManager.Translate("tutorial_02_2");
                 SetData(title2, msg2, si);
                 break;
             case TutorialState.ClueHello:
-                string message3 = abt.Translate("tutorial_03");
-                string clueName3 = "<color=" + YELLOW_COLOR_STR + ">" + abt.Translate("bird_1_1") + "</color>";
+                string message3 = localizationManager.Translate("tutorial_03");
+                string clueName3 = "<color=" + YELLOW_COLOR_STR + ">" + localizationManager.Translate("bird_1_1") + "</color>";
                 string s3 = String.Format(message3, clueName3);
                 SetData(s3, null, si);
                 break;
             case TutorialState.ClueFight:
-                string message4 = abt.Translate("tutorial_04");
+                string message4 = localizationManager.Translate("tutorial_04");
                 SetData(message4, null, si);
                 break;
             case TutorialState.ClueWin:
-                string message5 = abt.Translate("tutorial_05");
+                string message5 = localizationManager.Translate("tutorial_05");
                 SetData(message5, null, si);
                 break;
             case TutorialState.ClueInCage:
-                string title6 = abt.Translate("tutorial_06_1");
-                string text6 = abt.Translate("tutorial_06_2");
+                string title6 = localizationManager.Translate("tutorial_06_1");
+                string text6 = localizationManager.Translate("tutorial_06_2");
                 SetData(title6, text6, si);
                 break;
             case TutorialState.WantsToHelp:
-                string message7 = abt.Translate("tutorial_07");
+                string message7 = localizationManager.Translate("tutorial_07");
                 SetData(message7, null, si);
                 break;
             case TutorialState.HowToSelect:
-                string message8 = abt.Translate("tutorial_08");
+                string message8 = localizationManager.Translate("tutorial_08");
                 SetData(message8, null, si);
                 break;
             case TutorialState.GoToMap:
-                string message11 = abt.Translate("tutorial_11");
+                string message11 = localizationManager.Translate("tutorial_11");
                 SetData(message11, null, si);
                 break;
             case TutorialState.SeeClue:
-                string message12 = abt.Translate("tutorial_12");
+                string message12 = localizationManager.Translate("tutorial_12");
                 SetData(message12, null, si);
                 formManager.ActivateTutorialOnForm(FormType.LobbySelectLevelForm);
                 break;
             case TutorialState.ClearWay:
-                string title13 = abt.Translate("tutorial_13_1");
-                string text13 = abt.Translate("tutorial_13_2");
+                string title13 = localizationManager.Translate("tutorial_13_1");
+                string text13 = localizationManager.Translate("tutorial_13_2");
                 SetData(title13, text13, si);
                 break;
             case TutorialState.HighlightGoals:
-                string message14 = abt.Translate("tutorial_14");
+                string message14 = localizationManager.Translate("tutorial_14");
                 SetData(message14, null, si);
                 formManager.ActivateTutorialOnForm(FormType.Location);
                 break;
             case TutorialState.HighlightMoves:
-                string message15 = abt.Translate("tutorial_15");
+                string message15 = localizationManager.Translate("tutorial_15");
                 SetData(message15, null, si);
                 break;
             // This step has no panel content. It only hides the overlay and hands control to the
@@ -822,70 +822,70 @@ internal class TutorialForm : GuiForm
                 formManager.ActivateTutorialOnForm(FormType.LobbySelectLevelForm);
                 break;
             case TutorialState.RedAttackMessage:
-                string message16 = abt.Translate("tutorial_16");
-                string redColorText = "<color=" + RED_COLOR_STR + ">" + abt.Translate("tutorial_color_red") + "</color>";
+                string message16 = localizationManager.Translate("tutorial_16");
+                string redColorText = "<color=" + RED_COLOR_STR + ">" + localizationManager.Translate("tutorial_color_red") + "</color>";
                 string s16 = String.Format(message16, redColorText);
                 SetData(s16, null, si);
                 break;
             case TutorialState.GreenAttackMessage:
-                string message17 = abt.Translate("tutorial_17");
-                string greenColorText = "<color=" + GREEN_COLOR_STR + ">" + abt.Translate("tutorial_color_green") + "</color>";
+                string message17 = localizationManager.Translate("tutorial_17");
+                string greenColorText = "<color=" + GREEN_COLOR_STR + ">" + localizationManager.Translate("tutorial_color_green") + "</color>";
                 string s17 = String.Format(message17, greenColorText);
                 SetData(s17, null, si);
                 break;
             case TutorialState.ShowGreenBomb:
-                string title20 = abt.Translate("tutorial_20_1");
-                string text20 = abt.Translate("tutorial_20_2");
+                string title20 = localizationManager.Translate("tutorial_20_1");
+                string text20 = localizationManager.Translate("tutorial_20_2");
                 // The number 5 is inserted as {0} into the translated bottom text.
                 string t20 = String.Format(text20, 5);
                 SetData(title20, t20, si);
                 break;
             case TutorialState.HowToMakeBomb:
-                string title21 = abt.Translate("tutorial_21_1");
-                string greenColorText21 = "<color=" + GREEN_COLOR_STR + ">" + abt.Translate("tutorial_color_green_fruit") + "</color>";
+                string title21 = localizationManager.Translate("tutorial_21_1");
+                string greenColorText21 = "<color=" + GREEN_COLOR_STR + ">" + localizationManager.Translate("tutorial_color_green_fruit") + "</color>";
                 string t21 = String.Format(title21, greenColorText21);
-                string text21 = abt.Translate("tutorial_21_2");
+                string text21 = localizationManager.Translate("tutorial_21_2");
                 SetData(t21, text21, si);
                 break;
             case TutorialState.MinigameGetClue:
-                string message23 = abt.Translate("tutorial_23");
+                string message23 = localizationManager.Translate("tutorial_23");
                 SetData(message23, null, si);
                 break;
             case TutorialState.SelectorMessage:
-                string title24 = abt.Translate("tutorial_24_1");
-                string text24 = abt.Translate("tutorial_24_2");
+                string title24 = localizationManager.Translate("tutorial_24_1");
+                string text24 = localizationManager.Translate("tutorial_24_2");
                 SetData(title24, text24, si);
                 break;
             case TutorialState.SelectorUpgradeMessage:
-                string title26 = abt.Translate("tutorial_26_1");
-                string textColored26 = abt.Translate("tutorial_26_2");
+                string title26 = localizationManager.Translate("tutorial_26_1");
+                string textColored26 = localizationManager.Translate("tutorial_26_2");
                 SetData(title26, textColored26, si);
                 break;
             case TutorialState.GoToBirdShop:
-                string message27 = abt.Translate("tutorial_27");
+                string message27 = localizationManager.Translate("tutorial_27");
                 SetData(message27, null, si);
                 formManager.ActivateTutorialOnForm(FormType.LobbySelectLevelForm);
                 break;
             case TutorialState.ShopFindClue:
-                string message28 = abt.Translate("tutorial_28");
+                string message28 = localizationManager.Translate("tutorial_28");
                 SetData(message28, null, si);
                 formManager.ActivateTutorialOnForm(FormType.BirdShopForm);
                 break;
             case TutorialState.ShopClickOnClue:
-                string message29 = abt.Translate("tutorial_29");
+                string message29 = localizationManager.Translate("tutorial_29");
                 SetData(message29, null, si);
                 break;
             case TutorialState.ShopUpgradeClue:
-                string message30 = abt.Translate("tutorial_30");
+                string message30 = localizationManager.Translate("tutorial_30");
                 SetData(message30, null, si);
                 formManager.ActivateTutorialOnForm(FormType.BirdUpgradeForm);
                 break;
             case TutorialState.ShopUpgradeClueReady:
-                string message32 = abt.Translate("tutorial_32");
+                string message32 = localizationManager.Translate("tutorial_32");
                 SetData(message32, null, si);
                 break;
             case TutorialState.BoukanGoAhead:
-                string message34 = abt.Translate("tutorial_34");
+                string message34 = localizationManager.Translate("tutorial_34");
                 SetData(message34, null, si);
                 break;
             // Like ShowMap, this step draws nothing. It hides the overlay and passes control to
@@ -895,18 +895,18 @@ internal class TutorialForm : GuiForm
                 formManager.ActivateTutorialOnForm(FormType.LobbySelectLevelForm);
                 break;
             case TutorialState.BlockedWayMessage:
-                string message35 = abt.Translate("tutorial_35_1");
-                string message35colored = abt.Translate("tutorial_35_2");
+                string message35 = localizationManager.Translate("tutorial_35_1");
+                string message35colored = localizationManager.Translate("tutorial_35_2");
                 SetData(message35, message35colored, si);
                 break;
             case TutorialState.UnlockWayWithFriends:
-                string message36 = abt.Translate("tutorial_36");
+                string message36 = localizationManager.Translate("tutorial_36");
                 SetData(message36, null, si);
                 formManager.ActivateTutorialOnForm(FormType.BlockLevelForm);
                 break;
             case TutorialState.UnlockWayWithDiamonds:
-                string title37 = abt.Translate("tutorial_37_1");
-                string text37 = abt.Translate("tutorial_37_2");
+                string title37 = localizationManager.Translate("tutorial_37_1");
+                string text37 = localizationManager.Translate("tutorial_37_2");
                 SetData(title37, text37, si);
                 formManager.ActivateTutorialOnForm(FormType.BlockLevelForm);
                 break;
@@ -914,15 +914,15 @@ internal class TutorialForm : GuiForm
             // where the handoff comes before SetData.
             case TutorialState.DailyGiftInfo:
                 formManager.ActivateTutorialOnForm(FormType.LobbySelectLevelForm);
-                string title40 = abt.Translate("tutorial_40");
+                string title40 = localizationManager.Translate("tutorial_40");
                 SetData(title40, null, si);
                 break;
             case TutorialState.DailyGiftTomorrow:
-                string message41 = abt.Translate("tutorial_41");
+                string message41 = localizationManager.Translate("tutorial_41");
                 SetData(message41, null, si);
                 break;
             case TutorialState.DailyGiftInfo2:
-                string message43 = abt.Translate("tutorial_43");
+                string message43 = localizationManager.Translate("tutorial_43");
                 SetData(message43, null, si);
                 break;
             default: break;
