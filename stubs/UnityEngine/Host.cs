@@ -104,6 +104,7 @@ namespace UnityEngine
 			pendingDestroy.Clear();
 			Exceptions.Clear();
 			OpenedUrls.Clear();
+			SceneLoaded = null;
 			QuitRequested = false;
 			lastTick = -1;
 			Time.Reset();
@@ -220,6 +221,12 @@ namespace UnityEngine
 
 		private static readonly List<AsyncOperation> sceneLoads = new List<AsyncOperation>();
 
+		/// <summary>
+		/// Raised with the blank root of a scene just loaded from a bundle; scene content is engine
+		/// data, so a host that needs nodes in it builds them here.
+		/// </summary>
+		public static event Action<GameObject> SceneLoaded;
+
 		internal static void QueueSceneLoad(AsyncOperation op) { sceneLoads.Add(op); }
 
 		// A scene asked for in one frame is loaded at the start of the next one.
@@ -228,7 +235,8 @@ namespace UnityEngine
 			foreach (var op in sceneLoads.ToArray())
 			{
 				sceneLoads.Remove(op);
-				new GameObject(op.sceneName);
+				var root = new GameObject(op.sceneName);
+				SceneLoaded?.Invoke(root);
 				op.Complete();
 			}
 		}
