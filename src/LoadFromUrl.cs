@@ -54,7 +54,7 @@ class LoadFromUrl : MonoBehaviour
 		{
 			for(int i = 0; i < requestPool.Count; i++)
 			{
-				if(requestPool[i].packet.Exception.Value == data.packet.Exception.Value)
+				if(requestPool[i].packet.Exception != null && requestPool[i].packet.Exception.Value == data.packet.Exception.Value)
 					return;
 			}
 		}

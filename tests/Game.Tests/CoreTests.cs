@@ -80,6 +80,39 @@ public class CoreTests
 	}
 
 	[Fact]
+	public void SentryLogger_PostsWarningsAndLoggedErrorsToTheDsnSink()
+	{
+		using (var server = GameServer.StandInServer.Start(0))
+		{
+			string assets = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(assets, "StreamingAssets", "cfg"));
+			File.WriteAllText(Path.Combine(assets, "StreamingAssets", "cfg", "main.xml"),
+				File.ReadAllText(Path.Combine(RepoAssets(), "StreamingAssets", "cfg", "main.xml")).Replace(":47100", ":" + server.Port));
+			ResetEngine(assets);
+			var cfg = new AppConfig();
+			IResource mainXml = NewResourceManager(cfg, new UnityLogger()).GetStreamXml(new PathBuilder(false, true, cfg).GetMainXml(), false);
+			mainXml.Load();
+			Assert.True(TickUntil(() => mainXml.Xml != null));
+			cfg.Read(mainXml);
+
+			var sentry = new SentryLogger(cfg, new GameObject("Main"));
+			sentry.Init();
+			sentry.Send("debug is not sent");
+			sentry.Send("low on energy", ErrorLevel.warning);
+			Debug.LogError("boom");
+			Assert.True(TickUntil(() => server.SentryReports.Count >= 2));
+
+			Assert.All(server.SentryReports, r => Assert.Contains("sentry_key=public", r));
+			var warning = Newtonsoft.Json.Linq.JObject.Parse(server.SentryReports[0].Split('\n', 2)[1]);
+			Assert.Equal("low on energy", (string)warning["message"]);
+			Assert.Equal("warning", (string)warning["level"]);
+			var error = Newtonsoft.Json.Linq.JObject.Parse(server.SentryReports[1].Split('\n', 2)[1]);
+			Assert.Equal("EXCEPTION: boom", (string)error["message"]);
+			Assert.Equal("exception", (string)error["level"]);
+		}
+	}
+
+	[Fact]
 	public void LocalizationManager_TranslatesFromTheLngFile_AndTextControlShowsMissingKeysUnwrapped()
 	{
 		string assets = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
