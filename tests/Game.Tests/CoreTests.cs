@@ -166,4 +166,25 @@ public class CoreTests
 		Assert.Equal(text, ZipUtils.GetUnZipBase64DecodeXorString(ZipUtils.GetBase64ZipXorString(text, "key"), "key"));
 		Assert.Throws<ZStreamException>(() => ZipUtils.GetUnZipBytes(plain));
 	}
+
+	[Fact]
+	public void TimerController_CountsDownInGameTime_AndEndsOnce()
+	{
+		ResetEngine(RepoAssets());
+		var go = new GameObject("TimeText");
+		var label = go.AddComponent<TextMeshProUGUI>();
+		var timer = go.AddComponent<TimerController>();
+		int ends = 0;
+		timer.OnTimerEnd += () => ends++;
+
+		timer.StartTimer(3661, "Ends in");
+		Assert.Same(label, timer.TimerText);
+		Assert.Equal("Ends in 01:01:01", label.text);
+		Host.Tick(1.5f);
+		Assert.Equal("Ends in 01:01:00", label.text);
+		Host.Tick(3660f);
+		Host.Tick(1f);
+		Assert.Equal(1, ends);
+		Assert.Equal("Ends in 00:00:00", label.text);
+	}
 }
