@@ -187,4 +187,42 @@ public class CoreTests
 		Assert.Equal(1, ends);
 		Assert.Equal("Ends in 00:00:00", label.text);
 	}
+
+	[Fact]
+	public void LobbyMusic_PlaysTheThemeAskedFor_OnlyWhileMusicIsEnabled()
+	{
+		ResetEngine(RepoAssets());
+		var cfg = new AppConfig();
+		ILogger logger = new UnityLogger();
+		var main = new GameObject("Main");
+		var transport = main.AddComponent<ClientTransportManager>();
+		var storage = new LocalDataStorage(new PathBuilder(false, true, cfg), cfg, NewResourceManager(cfg, logger), logger, main, transport, new FacebookSocialNetwork(cfg, logger));
+		var player = main.AddComponent<PlayerPersistentData>();
+		var login = new Login { music = false, user = new UserData { pets = new System.Collections.Generic.Dictionary<string, PetServerData>() } };
+		player.Init(login, storage, new System.Collections.Generic.List<int>(), null, transport, false);
+
+		var music = new GameObject("MusicRoot").AddComponent<LobbyMusicSourceController>();
+		music.MainTheme = new AudioClip { name = "main" };
+		music.WinTheme = new AudioClip { name = "win" };
+		music.Init(player, true);
+		AudioSource source = music.GetComponent<AudioSource>();
+		music.PlayMainTheme();
+		Assert.Same(music.MainTheme, source.clip);
+		Assert.False(source.isPlaying);
+
+		player.MusicEnable = true;
+		Host.Tick(0.05f);
+		Assert.True(source.isPlaying);
+		music.PlayWinTheme();
+		Assert.Same(music.WinTheme, source.clip);
+		Assert.True(source.isPlaying && source.loop);
+
+		player.MusicEnable = false;
+		Host.Tick(0.05f);
+		Assert.False(source.isPlaying);
+		music.StopAll();
+		player.MusicEnable = true;
+		Host.Tick(0.05f);
+		Assert.False(source.isPlaying);
+	}
 }
