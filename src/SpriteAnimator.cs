@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class SpriteAnimation
 {
 	public string name;
-	public Sprite[] frames;
+	public Sprite[] frames = new Sprite[0];
 }
 
 /// <summary>
@@ -18,7 +18,8 @@ public class SpriteAnimation
 /// </summary>
 class SpriteAnimator : MonoBehaviour
 {
-	public SpriteAnimation[] animations;
+	// Serialized arrays are never null in the engine: an animator without data has none.
+	public SpriteAnimation[] animations = new SpriteAnimation[0];
 	public bool loop;
 	public int fps = 18;
 
