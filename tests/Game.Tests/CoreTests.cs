@@ -80,6 +80,39 @@ public class CoreTests
 	}
 
 	[Fact]
+	public void SentryLogger_PostsWarningsAndLoggedErrorsToTheDsnSink()
+	{
+		using (var server = GameServer.StandInServer.Start(0))
+		{
+			string assets = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(assets, "StreamingAssets", "cfg"));
+			File.WriteAllText(Path.Combine(assets, "StreamingAssets", "cfg", "main.xml"),
+				File.ReadAllText(Path.Combine(RepoAssets(), "StreamingAssets", "cfg", "main.xml")).Replace(":47100", ":" + server.Port));
+			ResetEngine(assets);
+			var cfg = new AppConfig();
+			IResource mainXml = NewResourceManager(cfg, new UnityLogger()).GetStreamXml(new PathBuilder(false, true, cfg).GetMainXml(), false);
+			mainXml.Load();
+			Assert.True(TickUntil(() => mainXml.Xml != null));
+			cfg.Read(mainXml);
+
+			var sentry = new SentryLogger(cfg, new GameObject("Main"));
+			sentry.Init();
+			sentry.Send("debug is not sent");
+			sentry.Send("low on energy", ErrorLevel.warning);
+			Debug.LogError("boom");
+			Assert.True(TickUntil(() => server.SentryReports.Count >= 2));
+
+			Assert.All(server.SentryReports, r => Assert.Contains("sentry_key=public", r));
+			var warning = Newtonsoft.Json.Linq.JObject.Parse(server.SentryReports[0].Split('\n', 2)[1]);
+			Assert.Equal("low on energy", (string)warning["message"]);
+			Assert.Equal("warning", (string)warning["level"]);
+			var error = Newtonsoft.Json.Linq.JObject.Parse(server.SentryReports[1].Split('\n', 2)[1]);
+			Assert.Equal("EXCEPTION: boom", (string)error["message"]);
+			Assert.Equal("exception", (string)error["level"]);
+		}
+	}
+
+	[Fact]
 	public void LocalizationManager_TranslatesFromTheLngFile_AndTextControlShowsMissingKeysUnwrapped()
 	{
 		string assets = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
@@ -132,5 +165,64 @@ public class CoreTests
 
 		Assert.Equal(text, ZipUtils.GetUnZipBase64DecodeXorString(ZipUtils.GetBase64ZipXorString(text, "key"), "key"));
 		Assert.Throws<ZStreamException>(() => ZipUtils.GetUnZipBytes(plain));
+	}
+
+	[Fact]
+	public void TimerController_CountsDownInGameTime_AndEndsOnce()
+	{
+		ResetEngine(RepoAssets());
+		var go = new GameObject("TimeText");
+		var label = go.AddComponent<TextMeshProUGUI>();
+		var timer = go.AddComponent<TimerController>();
+		int ends = 0;
+		timer.OnTimerEnd += () => ends++;
+
+		timer.StartTimer(3661, "Ends in");
+		Assert.Same(label, timer.TimerText);
+		Assert.Equal("Ends in 01:01:01", label.text);
+		Host.Tick(1.5f);
+		Assert.Equal("Ends in 01:01:00", label.text);
+		Host.Tick(3660f);
+		Host.Tick(1f);
+		Assert.Equal(1, ends);
+		Assert.Equal("Ends in 00:00:00", label.text);
+	}
+
+	[Fact]
+	public void LobbyMusic_PlaysTheThemeAskedFor_OnlyWhileMusicIsEnabled()
+	{
+		ResetEngine(RepoAssets());
+		var cfg = new AppConfig();
+		ILogger logger = new UnityLogger();
+		var main = new GameObject("Main");
+		var transport = main.AddComponent<ClientTransportManager>();
+		var storage = new LocalDataStorage(new PathBuilder(false, true, cfg), cfg, NewResourceManager(cfg, logger), logger, main, transport, new FacebookSocialNetwork(cfg, logger));
+		var player = main.AddComponent<PlayerPersistentData>();
+		var login = new Login { music = false, user = new UserData { pets = new System.Collections.Generic.Dictionary<string, PetServerData>() } };
+		player.Init(login, storage, new System.Collections.Generic.List<int>(), null, transport, false);
+
+		var music = new GameObject("MusicRoot").AddComponent<LobbyMusicSourceController>();
+		music.MainTheme = new AudioClip { name = "main" };
+		music.WinTheme = new AudioClip { name = "win" };
+		music.Init(player, true);
+		AudioSource source = music.GetComponent<AudioSource>();
+		music.PlayMainTheme();
+		Assert.Same(music.MainTheme, source.clip);
+		Assert.False(source.isPlaying);
+
+		player.MusicEnable = true;
+		Host.Tick(0.05f);
+		Assert.True(source.isPlaying);
+		music.PlayWinTheme();
+		Assert.Same(music.WinTheme, source.clip);
+		Assert.True(source.isPlaying && source.loop);
+
+		player.MusicEnable = false;
+		Host.Tick(0.05f);
+		Assert.False(source.isPlaying);
+		music.StopAll();
+		player.MusicEnable = true;
+		Host.Tick(0.05f);
+		Assert.False(source.isPlaying);
 	}
 }
