@@ -67,6 +67,9 @@ public class StartTests
 				Assert.Contains(player.Language, loc.GetAllLanguages());
 				Assert.True(loc.Ready);
 				Assert.DoesNotContain("!_", loc.Translate("click_to_continue"));
+				Transform screen = GameObject.Find("UICamera").transform.Find("Canvas/LoadingScreen");
+				Assert.Equal(loc.Translate("tutor_hint_1"), screen.Find("HintText").GetComponent<TMPro.TextMeshProUGUI>().text);
+				Assert.Equal(loc.Translate("environment_loading"), screen.Find("EnvironmentLoadingText").GetComponent<TMPro.TextMeshProUGUI>().text);
 
 				string uid = player.LoginUID;
 				Application.Quit();
