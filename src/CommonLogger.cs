@@ -21,6 +21,7 @@ internal class CommonLogger : ILogger
     {
         if (config != null)
         {
+            loggers.Add(new UnityLogger());
 
             if (config.SosEnabled)
             {

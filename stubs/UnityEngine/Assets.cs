@@ -365,7 +365,7 @@ namespace UnityEngine
 			this.url = url;
 			responseHeaders = new Dictionary<string, string>();
 			if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
-				task = Task.Run(() => Request(url, postData, headers));
+				task = Request(url, postData, headers);
 			else
 				task = Task.Run(() => ReadFile(url));
 		}
@@ -393,7 +393,7 @@ namespace UnityEngine
 			}
 		}
 
-		private void Request(string address, byte[] postData, Dictionary<string, string> headers)
+		private async Task Request(string address, byte[] postData, Dictionary<string, string> headers)
 		{
 			try
 			{
@@ -415,10 +415,10 @@ namespace UnityEngine
 						else request.Headers.TryAddWithoutValidation(h.Key, h.Value);
 					}
 				}
-				using (var response = http.Send(request))
+				using (var response = await http.SendAsync(request).ConfigureAwait(false))
 				{
 					foreach (var h in response.Headers) responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-					data = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+					data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 					if (!response.IsSuccessStatusCode) err = (int)response.StatusCode + " " + response.ReasonPhrase;
 				}
 			}

@@ -36,12 +36,6 @@ public class ServicesTests
 
 	readonly ListLogger logger = new ListLogger();
 
-	public ServicesTests()
-	{
-		// The engine's WWW blocks a pool thread per request and the stand-in server serves on the
-		// pool too: enough threads up front keep a burst of commands from starving it.
-		ThreadPool.SetMinThreads(32, 32);
-	}
 	AppConfig cfg;
 	GameObject main;
 	ClientTransportManager transport;
