@@ -1,0 +1,210 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using GameServer;
+using Newtonsoft.Json;
+using UnityEngine;
+using Xunit;
+
+// The game against the stand-in server: the start (example/FirstScene) boots StartGameManager
+// with its own copy of StreamingAssets whose main.xml points at a server started on a free port.
+// Sign-in and sync, a refused sign-in, the remap to the external uid, the friends list and the
+// content update all run through the game's own classes as the start joins them.
+[Collection("Engine")]
+public class ServerTests
+{
+	const string FacebookUid = "100000000000001"; // the stand-in FB user (stubs/Facebook/facebook_user.json)
+	const string FriendUid = "100000000000002";
+
+	sealed class Game : IDisposable
+	{
+		public readonly StandInServer Server;
+		readonly string dir = Path.Combine(Path.GetTempPath(), "server-test-" + Guid.NewGuid().ToString("N"));
+		public StartGameManager Start;
+
+		public Game(string minVersion = null)
+		{
+			Server = StandInServer.Start(0, minVersion);
+			Application.streamingAssetsPath = null;
+			FirstScene.SetPaths(FirstScene.FindRoot(), Path.Combine(dir, "persistent"));
+			string assets = Path.Combine(dir, "StreamingAssets");
+			foreach (string file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(assets, Path.GetRelativePath(Application.streamingAssetsPath, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(file, to);
+			}
+			string mainXml = Path.Combine(assets, "cfg", "main.xml");
+			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace("127.0.0.1:47100", "127.0.0.1:" + Server.Port));
+			Application.streamingAssetsPath = assets;
+			Host.Reset();
+			FB.LogOut();
+		}
+
+		/// <summary>The shipped new-user profile, as LocalDataStorage reads it.</summary>
+		public Login Prototype()
+		{
+			byte[] data = Utils.Decrypt(File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "cfg", "user_prototype.json")));
+			return JsonConvert.DeserializeObject<Login>(Encoding.UTF8.GetString(data));
+		}
+
+		/// <summary>A profile saved by an earlier session, where LocalDataStorage keeps it.</summary>
+		public void SaveProfile(Login login)
+		{
+			PlayerPrefs.SetString("player_prefs_sec", Utils.DecryptBase64(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(login))));
+			PlayerPrefs.Save();
+		}
+
+		public static Login SavedProfile()
+		{
+			return JsonConvert.DeserializeObject<Login>(Encoding.UTF8.GetString(Utils.EncryptBase64(PlayerPrefs.GetString("player_prefs_sec"))));
+		}
+
+		public PlayerPersistentData Player { get { return Start.GetComponent<PlayerPersistentData>(); } }
+
+		public ClientTransportManager Transport { get { return Start.GetComponent<ClientTransportManager>(); } }
+
+		public void Boot(Func<bool> until)
+		{
+			Start = FirstScene.Build();
+			Assert.True(Host.Run(0, 30, until), "the boot did not get there");
+		}
+
+		public void Dispose()
+		{
+			Host.Reset();
+			FB.LogOut();
+			Server.Dispose();
+			Application.streamingAssetsPath = null;
+			Directory.Delete(dir, true);
+		}
+	}
+
+	[Fact]
+	public void SignInAndSync_StoresTheProfileOnTheServer_AndTheClientSavesUidAndId()
+	{
+		using (var game = new Game())
+		{
+			game.Boot(() => game.Player != null && game.Player.HasServerRecord);
+
+			var stored = JsonConvert.DeserializeObject<Login>(game.Server.GetStoredLogin(game.Player.LoginUID));
+			Assert.Equal(game.Player.LocalUID, stored.localuid);
+			Assert.Equal(game.Player.LoginId, stored.id);
+			Assert.Equal(5, stored.user.pets.Count);
+			var saved = Game.SavedProfile();
+			Assert.Equal(game.Player.LoginUID, saved.uid);
+			Assert.Equal(stored.id, saved.id);
+			Assert.True(game.Transport.isOnline);
+			Assert.True(Host.Run(0, 10, () => game.Server.Commands.Count >= 3));
+			Assert.Contains(game.Server.Commands, c => c.Key == "ppoints" && c.Value == "[google,USD]");
+			Assert.Contains(game.Server.Commands, c => c.Key == "roulletecooldown");
+		}
+	}
+
+	[Fact]
+	public void RefusedSignIn_OldVersion_ReachesTheConnectionError_AndItsReportsReachSentry()
+	{
+		using (var game = new Game("99.0"))
+		{
+			string message = null;
+			game.Boot(() => game.Transport != null);
+			game.Transport.OnConnectionError += m => message = m;
+			Assert.True(Host.Run(0, 30, () => message != null));
+
+			Assert.Equal(ClientTransportManager.State.OldVersion, game.Transport.CurrentState);
+			Assert.Contains("old version", message.Replace('_', ' '));
+			Assert.False(game.Transport.isOnline);
+			Assert.False(game.Player.HasServerRecord);
+			Assert.Empty(game.Server.Commands);
+
+			// The refusal's error and the update dialog go to Sentry; an exception logged while they
+			// wait is reported once.
+			var boom = new InvalidOperationException("boom");
+			Debug.LogException(boom);
+			Debug.LogException(boom);
+			Assert.True(Host.Run(0, 15, () => game.Server.SentryReports.Any(r => r.Contains("boom"))));
+			Host.Run(0, 2.5);
+			var reports = game.Server.SentryReports;
+			Assert.Contains(reports, r => r.Contains("token wasn't received"));
+			Assert.Contains(reports, r => r.Contains("update dialog"));
+			Assert.Single(reports, r => r.Contains("boom"));
+		}
+	}
+
+	[Fact]
+	public void Remap_AfterSyncUnderTheLocalUid_ReplacesTheProfileWithTheServersOneForTheExternalUid()
+	{
+		using (var game = new Game())
+		{
+			var local = game.Prototype();
+			local.localuid = "device-1";
+			local.extUid = FacebookUid;
+			local.music = false;
+			game.SaveProfile(local);
+			var server = game.Prototype();
+			server.user.levelCurrent = 7;
+			server.user.pets.Remove(server.user.pets.Keys.First());
+			game.Server.SetStoredLogin(FacebookUid, JsonConvert.SerializeObject(server));
+
+			game.Boot(() => game.Player != null && game.Player.LoginUID == FacebookUid);
+
+			Assert.Equal(new[] { "syncronize", "login" }, game.Server.Commands.Select(c => c.Key).Where(k => k == "syncronize" || k == "login"));
+			Assert.Equal("[device-1]", game.Server.Commands.First(c => c.Key == "login").Value);
+			Assert.NotNull(game.Server.GetStoredLogin("device-1"));
+			Assert.Equal(7, game.Player.CurrentLevel);
+			Assert.Equal(4, game.Player.GetAllAvailablePets().Count);
+			var saved = Game.SavedProfile();
+			Assert.Equal(FacebookUid, saved.uid);
+			Assert.Equal(7, saved.user.levelCurrent);
+			Assert.Equal("device-1", saved.localuid);
+			Assert.Equal(FacebookUid, saved.extUid);
+			Assert.False(saved.music);
+			Assert.Null(saved.prototypes);
+		}
+	}
+
+	[Fact]
+	public void SetFriends_AfterSyncUnderTheExternalUid_FillsTheFriendsListWithTheKnownOnes()
+	{
+		using (var game = new Game())
+		{
+			var local = game.Prototype();
+			local.localuid = "device-1";
+			local.uid = local.extUid = FacebookUid;
+			game.SaveProfile(local);
+			var friend = game.Prototype();
+			friend.user.levelCurrent = 4;
+			game.Server.SetStoredLogin(FriendUid, JsonConvert.SerializeObject(friend));
+
+			bool received = false;
+			game.Boot(() => game.Player != null);
+			game.Player.OnFriendsReceived += (s, e) => received = true;
+			Assert.True(Host.Run(0, 30, () => received));
+
+			Assert.Equal("[" + FacebookUid + "," + FriendUid + ",100000000000003]", game.Server.Commands.Single(c => c.Key == "setfriends").Value);
+			var friends = game.Player.GetFriends();
+			Assert.Equal(new[] { FriendUid, FacebookUid }, friends.Select(f => f.uid));
+			Assert.Equal(new[] { "Friend Two", "Player One" }, friends.Select(f => f.Name));
+			Assert.Equal(new[] { 4, 1 }, friends.Select(f => f.user.levelCurrent));
+			Assert.Equal(new[] { 1, 2 }, friends.Select(f => f.Rating));
+			Assert.Equal(5, friends[1].user.pets.Count);
+		}
+	}
+
+	[Fact]
+	public void ContentUpdate_DownloadsAndUnzipsUnderPersistentDataPath_WritesItsMarker_ThenSignsIn()
+	{
+		using (var game = new Game())
+		{
+			string marker = Path.Combine(Application.persistentDataPath, "update-sd.xml");
+			game.Boot(() => game.Transport != null && game.Transport.isOnline);
+
+			Assert.Contains("bundles-sd.zip", File.ReadAllText(marker));
+			string sd = Path.Combine(Application.persistentDataPath, "sd");
+			foreach (string bundle in new[] { "Scenes/match3background_1", "pets/Blue_1_1", "bosses/boss_1", "fx/hit", "fx/smoke" })
+				Assert.True(File.Exists(Path.Combine(sd, bundle + ".unity3d")), bundle);
+			Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "zip")));
+		}
+	}
+}
