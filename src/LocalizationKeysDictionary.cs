@@ -224,5 +224,14 @@ internal static class LocalizationKeysDictionary
 	{ "bird_2_4", 210 },
 	{ "bird_3_4", 211 },
 	{ "bird_4_4", 212 },
-	{ "bird_5_4", 213 }};
+	{ "bird_5_4", 213 },
+	{ "max_lobby_online", 214 },
+	{ "old_version", 215 },
+	{ "auth_server_logic_error", 216 },
+	{ "error_servers", 217 },
+	{ "lobby_enter_error", 218 },
+	{ "instance_enter_error", 219 },
+	{ "no_connection", 220 },
+	{ "lmb_caption", 221 },
+	{ "rmb_caption", 222 }};
 }
