@@ -36,8 +36,6 @@ static class Program
 			Host.Run(frames, seconds, () => interrupted);
 			Application.Quit();
 		}
-		foreach (Exception e in Host.Exceptions)
-			Console.WriteLine("[Example] exception in the player loop: " + e);
 		Console.WriteLine("[Example] stopped after " + Time.frameCount + " frames");
 		return 0;
 	}

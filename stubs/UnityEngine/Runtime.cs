@@ -230,8 +230,18 @@ namespace UnityEngine
 		internal static void Log(string condition, string stackTrace, LogType type)
 		{
 			Console.WriteLine(type == LogType.Log ? condition : "[" + type + "] " + condition);
+			if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.WriteLine(stackTrace);
 			var cb = logCallback;
-			if (cb != null) cb(condition, stackTrace, type);
+			if (cb == null) return;
+			// As in Unity, an exception thrown by a log callback does not reach the code that logged.
+			try
+			{
+				cb(condition, stackTrace, type);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("[Exception] in a log callback: " + e);
+			}
 		}
 
 		internal static void AddScene(string name) { scenes.Add(name); }
