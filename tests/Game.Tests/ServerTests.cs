@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
-using GameServer;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
 // The game against the stand-in server: the start (example/FirstScene) boots StartGameManager
-// with its own copy of StreamingAssets whose main.xml points at a server started on a free port.
+// with its own copy of StreamingAssets whose main.xml points at a server started on a free port
+// (TestGame).
 // Sign-in and sync, a refused sign-in, the remap to the external uid, the friends list and the
 // content update all run through the game's own classes as the start joins them.
 [Collection("Engine")]
@@ -17,74 +16,10 @@ public class ServerTests
 	const string FacebookUid = "100000000000001"; // the stand-in FB user (stubs/Facebook/facebook_user.json)
 	const string FriendUid = "100000000000002";
 
-	sealed class Game : IDisposable
-	{
-		public readonly StandInServer Server;
-		readonly string dir = Path.Combine(Path.GetTempPath(), "server-test-" + Guid.NewGuid().ToString("N"));
-		public StartGameManager Start;
-
-		public Game(string minVersion = null)
-		{
-			Server = StandInServer.Start(0, minVersion);
-			Application.streamingAssetsPath = null;
-			FirstScene.SetPaths(FirstScene.FindRoot(), Path.Combine(dir, "persistent"));
-			string assets = Path.Combine(dir, "StreamingAssets");
-			foreach (string file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(assets, Path.GetRelativePath(Application.streamingAssetsPath, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(file, to);
-			}
-			string mainXml = Path.Combine(assets, "cfg", "main.xml");
-			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace("127.0.0.1:47100", "127.0.0.1:" + Server.Port));
-			Application.streamingAssetsPath = assets;
-			Host.Reset();
-			FB.LogOut();
-		}
-
-		/// <summary>The shipped new-user profile, as LocalDataStorage reads it.</summary>
-		public Login Prototype()
-		{
-			byte[] data = Utils.Decrypt(File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "cfg", "user_prototype.json")));
-			return JsonConvert.DeserializeObject<Login>(Encoding.UTF8.GetString(data));
-		}
-
-		/// <summary>A profile saved by an earlier session, where LocalDataStorage keeps it.</summary>
-		public void SaveProfile(Login login)
-		{
-			PlayerPrefs.SetString("player_prefs_sec", Utils.DecryptBase64(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(login))));
-			PlayerPrefs.Save();
-		}
-
-		public static Login SavedProfile()
-		{
-			return JsonConvert.DeserializeObject<Login>(Encoding.UTF8.GetString(Utils.EncryptBase64(PlayerPrefs.GetString("player_prefs_sec"))));
-		}
-
-		public PlayerPersistentData Player { get { return Start.GetComponent<PlayerPersistentData>(); } }
-
-		public ClientTransportManager Transport { get { return Start.GetComponent<ClientTransportManager>(); } }
-
-		public void Boot(Func<bool> until)
-		{
-			Start = FirstScene.Build();
-			Assert.True(Host.Run(0, 30, until), "the boot did not get there");
-		}
-
-		public void Dispose()
-		{
-			Host.Reset();
-			FB.LogOut();
-			Server.Dispose();
-			Application.streamingAssetsPath = null;
-			Directory.Delete(dir, true);
-		}
-	}
-
 	[Fact]
 	public void SignInAndSync_StoresTheProfileOnTheServer_AndTheClientSavesUidAndId()
 	{
-		using (var game = new Game())
+		using (var game = new TestGame())
 		{
 			game.Boot(() => game.Player != null && game.Player.HasServerRecord);
 
@@ -92,7 +27,7 @@ public class ServerTests
 			Assert.Equal(game.Player.LocalUID, stored.localuid);
 			Assert.Equal(game.Player.LoginId, stored.id);
 			Assert.Equal(5, stored.user.pets.Count);
-			var saved = Game.SavedProfile();
+			var saved = TestGame.SavedProfile();
 			Assert.Equal(game.Player.LoginUID, saved.uid);
 			Assert.Equal(stored.id, saved.id);
 			Assert.True(game.Transport.isOnline);
@@ -105,7 +40,7 @@ public class ServerTests
 	[Fact]
 	public void RefusedSignIn_OldVersion_ReachesTheConnectionError_AndItsReportsReachSentry()
 	{
-		using (var game = new Game("99.0"))
+		using (var game = new TestGame("99.0"))
 		{
 			string message = null;
 			game.Boot(() => game.Transport != null);
@@ -135,7 +70,7 @@ public class ServerTests
 	[Fact]
 	public void Remap_AfterSyncUnderTheLocalUid_ReplacesTheProfileWithTheServersOneForTheExternalUid()
 	{
-		using (var game = new Game())
+		using (var game = new TestGame())
 		{
 			var local = game.Prototype();
 			local.localuid = "device-1";
@@ -154,7 +89,7 @@ public class ServerTests
 			Assert.NotNull(game.Server.GetStoredLogin("device-1"));
 			Assert.Equal(7, game.Player.CurrentLevel);
 			Assert.Equal(4, game.Player.GetAllAvailablePets().Count);
-			var saved = Game.SavedProfile();
+			var saved = TestGame.SavedProfile();
 			Assert.Equal(FacebookUid, saved.uid);
 			Assert.Equal(7, saved.user.levelCurrent);
 			Assert.Equal("device-1", saved.localuid);
@@ -167,7 +102,7 @@ public class ServerTests
 	[Fact]
 	public void SetFriends_AfterSyncUnderTheExternalUid_FillsTheFriendsListWithTheKnownOnes()
 	{
-		using (var game = new Game())
+		using (var game = new TestGame())
 		{
 			var local = game.Prototype();
 			local.localuid = "device-1";
@@ -195,7 +130,7 @@ public class ServerTests
 	[Fact]
 	public void ContentUpdate_DownloadsAndUnzipsUnderPersistentDataPath_WritesItsMarker_ThenSignsIn()
 	{
-		using (var game = new Game())
+		using (var game = new TestGame())
 		{
 			string marker = Path.Combine(Application.persistentDataPath, "update-sd.xml");
 			game.Boot(() => game.Transport != null && game.Transport.isOnline);

@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -12,80 +8,52 @@ using Xunit;
 [Collection("Engine")]
 public class StartTests
 {
-	static object Field(object o, string name)
-	{
-		return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-	}
-
-	static StartGameManager Boot()
-	{
-		Host.Reset();
-		var start = FirstScene.Build();
-		bool ready = Host.Run(0, 60, () =>
-		{
-			var forms = Field(start, "formManager");
-			return forms != null && Field(forms, "state").ToString() == "Ready";
-		});
-		Assert.True(ready, "FormManager did not reach Ready");
-		return start;
-	}
-
 	[Fact]
 	public void Start_BootsToTheLobby_SavesTheNewProfile_AndTheNextStartFindsIt()
 	{
-		string data = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
-		FirstScene.SetPaths(FirstScene.FindRoot(), data);
-		try
+		using (var game = new TestGame())
 		{
-			using (FirstScene.StartServer())
-			{
-				var start = Boot();
-				var player = start.GetComponent<PlayerPersistentData>();
-				var storage = (LocalDataStorage)Field(start, "localStorage");
-				var loc = (LocalizationManager)Field(start, "localizationManager");
-				var tutorial = ((List<IGameManager>)Field(start, "managers")).OfType<TutorialManager>().Single();
+			game.Boot();
+			var start = game.Start;
+			var player = game.Player;
+			var storage = (LocalDataStorage)TestGame.Field(start, "localStorage");
+			var loc = (LocalizationManager)TestGame.Field(start, "localizationManager");
+			var tutorial = game.Manager<TutorialManager>();
 
-				// Profile from the prototype, synchronised with the server, saved in PlayerPrefs.
-				Assert.True(player.LoginNew);
-				Assert.Equal(SystemInfo.deviceUniqueIdentifier, player.LocalUID);
-				Assert.True(Host.Run(0, 20, () => player.HasServerRecord), "no uid from the server's syncronize");
-				var saved = JsonConvert.DeserializeObject<Login>(System.Text.Encoding.UTF8.GetString(
-					Utils.EncryptBase64(PlayerPrefs.GetString("player_prefs_sec"))));
-				Assert.Equal(player.LoginUID, saved.uid);
-				Assert.Equal(player.LocalUID, saved.localuid);
-				Assert.Equal(1, saved.user.levelCurrent);
+			// Profile from the prototype, synchronised with the server, saved in PlayerPrefs.
+			Assert.True(player.LoginNew);
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier, player.LocalUID);
+			Assert.True(Host.Run(0, 20, () => player.HasServerRecord), "no uid from the server's syncronize");
+			var saved = JsonConvert.DeserializeObject<Login>(System.Text.Encoding.UTF8.GetString(
+				Utils.EncryptBase64(PlayerPrefs.GetString("player_prefs_sec"))));
+			Assert.Equal(player.LoginUID, saved.uid);
+			Assert.Equal(player.LocalUID, saved.localuid);
+			Assert.Equal(1, saved.user.levelCurrent);
 
-				// Pets, levels, lotto, game and tutorial data, and the language.
-				Assert.Equal(5, player.GetAllAvailablePets().Count);
-				Assert.All(player.GetActivePets().Values, p => Assert.NotNull(p.Prototype));
-				Assert.Equal(AbilityType.Selector, player.GetPetData(PetType.Yellow, 1).PetAbility);
-				Assert.NotEmpty(storage.GetLevelDataById(1));
-				Assert.NotNull(storage.GetLottoLogic());
-				Assert.Equal(5, storage.ExRateInfos.GetExrate(CurrencyType.EMERALD, CurrencyType.KEY).rate);
-				Assert.Equal(14, storage.DailyBonuses.GetTotalDays());
-				Assert.NotNull(tutorial.GetStateInfo(TutorialState.BoukanHello));
-				Assert.Contains(player.Language, loc.GetAllLanguages());
-				Assert.True(loc.Ready);
-				Assert.DoesNotContain("!_", loc.Translate("click_to_continue"));
-				Transform screen = GameObject.Find("UICamera").transform.Find("Canvas/LoadingScreen");
-				Assert.Equal(loc.Translate("tutor_hint_1"), screen.Find("HintText").GetComponent<TMPro.TextMeshProUGUI>().text);
-				Assert.Equal(loc.Translate("environment_loading"), screen.Find("EnvironmentLoadingText").GetComponent<TMPro.TextMeshProUGUI>().text);
+			// Pets, levels, lotto, game and tutorial data, and the language.
+			Assert.Equal(5, player.GetAllAvailablePets().Count);
+			Assert.All(player.GetActivePets().Values, p => Assert.NotNull(p.Prototype));
+			Assert.Equal(AbilityType.Selector, player.GetPetData(PetType.Yellow, 1).PetAbility);
+			Assert.NotEmpty(storage.GetLevelDataById(1));
+			Assert.NotNull(storage.GetLottoLogic());
+			Assert.Equal(5, storage.ExRateInfos.GetExrate(CurrencyType.EMERALD, CurrencyType.KEY).rate);
+			Assert.Equal(14, storage.DailyBonuses.GetTotalDays());
+			Assert.NotNull(tutorial.GetStateInfo(TutorialState.BoukanHello));
+			Assert.Contains(player.Language, loc.GetAllLanguages());
+			Assert.True(loc.Ready);
+			Assert.DoesNotContain("!_", loc.Translate("click_to_continue"));
+			Transform screen = GameObject.Find("UICamera").transform.Find("Canvas/LoadingScreen");
+			Assert.Equal(loc.Translate("tutor_hint_1"), screen.Find("HintText").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.Equal(loc.Translate("environment_loading"), screen.Find("EnvironmentLoadingText").GetComponent<TMPro.TextMeshProUGUI>().text);
 
-				string uid = player.LoginUID;
-				Application.Quit();
+			string uid = player.LoginUID;
+			Application.Quit();
 
-				// Second start: the saved profile, no new user.
-				start = Boot();
-				player = start.GetComponent<PlayerPersistentData>();
-				Assert.False(player.LoginNew);
-				Assert.Equal(uid, player.LoginUID);
-				Application.Quit();
-			}
-		}
-		finally
-		{
-			Host.Reset();
-			Directory.Delete(data, true);
+			// Second start: the saved profile, no new user.
+			game.Boot();
+			Assert.False(game.Player.LoginNew);
+			Assert.Equal(uid, game.Player.LoginUID);
+			Application.Quit();
 		}
 	}
 }
