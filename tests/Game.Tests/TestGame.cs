@@ -244,7 +244,7 @@ FrameRoot
     AddFriend: Button
     FriendRating: TextMeshProUGUI
     FriendLevel: TextMeshProUGUI
-  BoardElementFrame
+  BoardElementFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect
     Icon: Image
     OverlayIcon: SpriteRenderer
     IconWallTop: Image
