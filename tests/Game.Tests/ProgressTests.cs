@@ -1,0 +1,330 @@
+using System;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+// The player's progress through the real forms as FormManager builds them from the GuiLobby nodes
+// below: a level's end (ResultLevelForm), a friends-gated level (BlockLevelForm), energy
+// (BuyEnergyForm) and the gem shop with its discount offer (BuyDiamondForm, DiscountForm).
+[Collection("Engine")]
+public class ProgressTests
+{
+	public const string ResultLevelForm = @"
+ResultLevelForm
+  TitleText: TextMeshProUGUI
+  reasonText: TextMeshProUGUI
+  ShareButton: Button
+  ReplayButton: Button
+    energyCountText: TextMeshProUGUI
+  BackToMapButton: Button
+    highlightImage: Image, FadeSpriteEffect
+  Background: Image
+  BacklightGradientPanel: Image
+  podiumLeftImage: Image
+  podiumRightImage: Image
+  prizeCollectLeftImage: Image
+  prizeCollectRightImage: Image
+  Podium
+    halo0: Image
+      petHolder
+    halo1: Image
+      petHolder
+    halo2: Image
+      petHolder
+    halo3: Image
+      petHolder
+    halo4: Image
+      petHolder
+  TreesBackground: Image
+  PrizePanel
+  EffectContainer
+  KeyStartPosition
+  gold
+  platina
+  diamond
+  FlyingPrizeContainer
+FrameRoot
+  ResultLevelFrame
+    Icon: Image
+    CountText: TextMeshProUGUI, RollTextEffect
+    backgroundWin
+    backgroundLose
+";
+
+	public const string BlockLevelForm = @"
+BlockLevelForm: FadeSpriteEffect
+  Content: ScaleControlEffect
+    diamondCount: TextMeshProUGUI
+    CancelButton: Button
+    UnlockButton: Button
+      unlockText: TextMeshProUGUI
+      highlightImage: Image, FadeSpriteEffect
+    unlockDiamond: Image
+    ReasonBlockHolder
+FrameRoot
+  BlockLevelFrame
+    RequirementStateImage: Image
+    RequirementText: TextMeshProUGUI
+    AddFriendsButton: Button
+      highlightImage: Image, FadeSpriteEffect
+";
+
+	public const string BuyEnergyForm = @"
+BuyEnergyForm: FadeSpriteEffect
+  Content: MoveControlEffect
+    energyCountText: TextMeshProUGUI
+    diamondCountText: TextMeshProUGUI
+    birdEffect: Image, RotateControlEffect
+    CancelButton: Button
+    BuyEnergyForVoiceButton: Button, Image
+      voicesCount: TextMeshProUGUI
+    BuyMaxEnergyCountButton: Button, Image
+";
+
+	public const string BuyDiamondForm = @"
+BuyDiamondForm: FadeSpriteEffect
+  Content: MoveControlEffect
+    diamondCount: TextMeshProUGUI
+    TimeText: TextMeshProUGUI, TimerController
+    CancelButton: Button
+    DiamondShopPanel: GridLayoutGroup
+FrameRoot
+  DiamondPackFrame
+    PackImage: Image
+    diamondCount: TextMeshProUGUI
+    bonusCount: TextMeshProUGUI
+    PriceOffer: Image
+      offerText: TextMeshProUGUI
+    BuyButton: Button
+      buyButtonText: TextMeshProUGUI
+";
+
+	public const string DiscountForm = @"
+DiscountForm: FadeSpriteEffect
+  Content: MoveControlEffect
+    TitleText: TextMeshProUGUI
+    Titleimage: Image, UrlImageLoader
+    BuyNowButton: Button
+    CancelButton: Button
+";
+
+	static string Text(Transform node) { return node.GetComponent<TextMeshProUGUI>().text; }
+
+	static long Now() { return CommonConvertUtils.GetEpochTimeSec(); }
+
+	/// <summary>The store stand-in the game buys through (StartGameManager adds it to itself).</summary>
+	static AndroidPayWebRequest Store(TestGame game) { return game.Start.GetComponent<AndroidPayWebRequest>(); }
+
+	/// <summary>The lobby is shown and the point list (ppoints) has come.</summary>
+	static bool LobbyWithPoints(TestGame game)
+	{
+		return game.Forms != null && game.Forms.IsReady("GuiLobby") && game.Form(FormType.LobbySelectLevelForm).IsOpen
+			&& ((InAppPurchaseManager)TestGame.Field(game.Forms, "inApp")).InitData;
+	}
+
+	/// <summary>A returning player past the tutorial's first steps who took today's daily bonus.</summary>
+	static Login Returning(TestGame game, int level)
+	{
+		Login p = game.Prototype();
+		p.user.levelCurrent = level;
+		p.user.lastBonusId = 0;
+		p.lastBonusTime = DateTime.Now;
+		return p;
+	}
+
+	[Fact]
+	public void LevelEnd_ResultForm_AddsTheCollectedCurrencies_RaisesTheLevel_GivesKeys_MovesGameDifficult()
+	{
+		using (var game = new TestGame())
+		{
+			Login p = Returning(game, 5);
+			p.user.gameDifficult = 9;
+			game.SaveProfile(p);
+			game.Boot(ResultLevelForm);
+			PlayerPersistentData player = game.Player;
+
+			// What LocationForm does at a level's end: the board's collected prizes, then FinishLevel.
+			Action<bool, int, int, int, int> end = (win, level, gold, platina, diamonds) =>
+			{
+				player.GameResultData = new PlayerPersistentData.GameResult { collectedGold = gold, collectedPlatina = platina, collectedDiamonds = diamonds };
+				game.Forms.FinishLevel(win, level, 0, 3, 0, DateTime.Now);
+				Assert.Equal(FormType.ResultLevelForm, game.Top);
+			};
+			Func<int[]> money = () => new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount, player.KeysCount };
+
+			// Level 5 won: the prizes are added, the level's key with them; the prize frames count up.
+			end(true, 5, 100, 5, 2);
+			Assert.Equal(new[] { 600, 25, 12, 4 }, money());
+			Assert.Equal(6, player.CurrentLevel);
+			Assert.Equal(10, player.GameDifficult);
+			for (int i = 0; i < 20; i++) Host.Tick(0.25f);
+			Transform prizes = game.Node("ResultLevelForm", "PrizePanel");
+			Assert.Equal(new[] { "100", "5", "2", "1" }, Enumerable.Range(0, prizes.childCount).Select(i => Text(Utils3D.FindTransformByName(prizes.GetChild(i), "CountText"))));
+
+			// Level 6: no key; GameDifficult stays at its top, 10. Back to the map.
+			end(true, 6, 0, 0, 0);
+			Assert.Equal(new[] { 600, 25, 12, 4 }, money());
+			Assert.Equal(7, player.CurrentLevel);
+			Assert.Equal(10, player.GameDifficult);
+			game.Click("ResultLevelForm", "BackToMapButton");
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Forms.GetUpperForm(new[] { FormType.LobbyTopForm, FormType.TutorialForm }));
+
+			// Levels over 6 give three keys; a replayed older level only its prizes.
+			end(true, 7, 0, 0, 0);
+			Assert.Equal(new[] { 600, 25, 12, 7 }, money());
+			end(true, 3, 50, 0, 0);
+			Assert.Equal(new[] { 650, 25, 12, 7 }, money());
+			Assert.Equal(8, player.CurrentLevel);
+
+			// A loss adds nothing and lowers GameDifficult.
+			end(false, 8, 70, 0, 0);
+			Assert.Equal(new[] { 650, 25, 12, 7 }, money());
+			Assert.Equal(8, player.CurrentLevel);
+			Assert.Equal(9, player.GameDifficult);
+
+			// Winning levels 8 and 9 reaches level 10, which has a friends gate: it starts locked.
+			end(true, 8, 0, 0, 0);
+			end(true, 9, 0, 0, 0);
+			Assert.Equal(new[] { 10, 10, 10 }, new[] { player.CurrentLevel, player.MinLevel, player.GameDifficult });
+			game.Frames(2);
+			Login saved = TestGame.SavedProfile();
+			Assert.Equal(new[] { 10, 10, 10 }, new[] { saved.user.levelCurrent, saved.user.levelMin, saved.user.gameDifficult });
+			Assert.Equal(new[] { 650, 25, 12, 13 }, new[] { CurrencyType.GOLD, CurrencyType.PLATINA, CurrencyType.EMERALD, CurrencyType.KEY }.Select(c => saved.user.money.GetMoneyData(c)));
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void BlockedLevel_UnlocksFreeWithEnoughFriendsOnline_ElseForItsGemPrice_TooFewGemsOpenTheShop()
+	{
+		using (var game = new TestGame())
+		{
+			const string FacebookUid = "100000000000001", FriendTwo = "100000000000002", FriendThree = "100000000000003";
+			Login p = Returning(game, 10);
+			p.user.levelMin = 10;
+			p.user.money.SetMoneyData(CurrencyType.EMERALD, 3);
+			game.SaveProfile(p);
+			string[] tile = { "LobbySelectLevelForm", "LevelHolder9", "LevelButton" };
+			string[] unlock = { "BlockLevelForm", "UnlockButton" };
+
+			// No friends, 3 gems: the gate asks 5 gems; unlocking opens the gem shop, nothing is spent.
+			game.Boot(BlockLevelForm, BuyDiamondForm);
+			game.Click(tile);
+			Assert.Equal(FormType.BlockLevelForm, game.Top);
+			Assert.Equal(string.Format(game.Manager<LocalizationManager>().Translate("unblock_for"), 5), Text(game.Node("BlockLevelForm", "unlockText")));
+			game.Click(unlock);
+			Assert.Equal(FormType.BuyDiamondForm, game.Top);
+			Assert.Equal(new[] { 10, 3 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
+
+			// 10 gems: 5 are paid and the level opens.
+			p.user.money.SetMoneyData(CurrencyType.EMERALD, 10);
+			game.SaveProfile(p);
+			game.Boot(BlockLevelForm, BuyDiamondForm);
+			game.Click(tile);
+			game.Click(unlock);
+			Assert.False(game.Form(FormType.BlockLevelForm).IsOpen);
+			Assert.Equal(new[] { 9, 5 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
+
+			// Signed in with Facebook, the player and both friends online: 3 friends open it free.
+			p.uid = p.extUid = FacebookUid;
+			game.SaveProfile(p);
+			game.Server.SetStoredLogin(FriendTwo, Newtonsoft.Json.JsonConvert.SerializeObject(game.Prototype()));
+			game.Server.SetStoredLogin(FriendThree, Newtonsoft.Json.JsonConvert.SerializeObject(game.Prototype()));
+			game.Boot(() => game.Forms != null && game.Forms.IsReady("GuiLobby") && game.Form(FormType.LobbySelectLevelForm).IsOpen
+				&& game.Player.GetFriends() != null && game.Player.GetFriends().Count(f => f.lastLogin > 0) == 3, BlockLevelForm, BuyDiamondForm);
+			game.Click(tile);
+			Assert.Equal(game.Manager<LocalizationManager>().Translate("unblock"), Text(game.Node("BlockLevelForm", "unlockText")));
+			game.Click(unlock);
+			Assert.False(game.Form(FormType.BlockLevelForm).IsOpen);
+			Assert.Equal(new[] { 9, 10 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
+			game.Frames(2);
+			Assert.Equal(9, TestGame.SavedProfile().user.levelMin);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Energy_RegeneratesUpToTheMaximum_GemsBuyFiveMore_RestoreUnpaidChangesNothing()
+	{
+		using (var game = new TestGame())
+		{
+			// Saved 20 minutes after the last unit became due: three more are due, two fit.
+			Login p = Returning(game, 12);
+			p.user.energyCurrent = 48;
+			p.user.energyTime = Now() - 1200;
+			game.SaveProfile(p);
+			game.Boot(() => LobbyWithPoints(game), BuyEnergyForm);
+			PlayerPersistentData player = game.Player;
+			Assert.Equal(new[] { 50, 50 }, new[] { player.Energy, player.EnergyMax });
+			Assert.Equal("50/50", Text(game.Node("LobbyTopForm", "energyText")));
+
+			game.Click("LobbyTopForm", "buyEnergyButton");
+			Assert.Equal(FormType.BuyEnergyForm, game.Top);
+			Assert.Equal("10", Text(game.Node("BuyEnergyForm", "diamondCountText")));
+
+			// 5 more for 10 gems; the refill timer starts now, energy being full until then.
+			game.Click("BuyEnergyForm", "BuyMaxEnergyCountButton");
+			Assert.Equal(new[] { 50, 55, 0 }, new[] { player.Energy, player.EnergyMax, player.DiamondCount });
+			Assert.InRange(player.EnergyRestoreTime(), 599, 600);
+			Assert.Equal("50/55", Text(game.Node("BuyEnergyForm", "energyCountText")));
+			// No gems left: nothing more.
+			game.Click("BuyEnergyForm", "BuyMaxEnergyCountButton");
+			Assert.Equal(55, player.EnergyMax);
+
+			// The restore purchase: unpaid changes nothing; paid fills the energy.
+			game.Click("BuyEnergyForm", "BuyEnergyForVoiceButton");
+			game.Frames(3);
+			Assert.Equal(50, player.Energy);
+			Store(game).AnswerPaidForTests();
+			game.Click("BuyEnergyForm", "BuyEnergyForVoiceButton");
+			game.Frames(3);
+			Assert.Equal(55, player.Energy);
+			game.Frames(2);
+			Assert.Equal(new[] { 55, 55 }, new[] { TestGame.SavedProfile().user.energyCurrent, TestGame.SavedProfile().user.energyMax });
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void GemShop_ShowsThePacksOfThePointList_UnpaidBuyAddsNothing_NoDiscountOfferWithoutOne()
+	{
+		using (var game = new TestGame())
+		{
+			game.SaveProfile(Returning(game, 12));
+			game.Boot(() => LobbyWithPoints(game), BuyDiamondForm, DiscountForm);
+			LocalizationManager loc = game.Manager<LocalizationManager>();
+
+			// The point list carries no discount: no offer form, no discount button, no timer.
+			Assert.False(game.Form(FormType.DiscountForm).IsOpen);
+			Assert.False(game.Node("LobbySelectLevelForm", "DiscountButton").gameObject.activeSelf);
+
+			game.Click("LobbyTopForm", "buyDiamondsButton");
+			Assert.Equal(FormType.BuyDiamondForm, game.Top);
+			Assert.Equal("", Text(game.Node("BuyDiamondForm", "TimeText")));
+			Assert.Equal("10", Text(game.Node("BuyDiamondForm", "Content", "diamondCount")));
+			// Six packs, built from the last to the first, with their gems, price, bonus and badge.
+			Transform panel = game.Node("BuyDiamondForm", "DiamondShopPanel");
+			var packs = Enumerable.Range(0, panel.childCount).Select(i => panel.GetChild(i)).Reverse().ToList();
+			Func<Transform, string, Transform> at = (pack, name) => Utils3D.FindTransformByName(pack, name);
+			Assert.Equal(new[] { "50", "110", "240", "520", "1120", "2560" }, packs.Select(k => Text(at(k, "diamondCount"))));
+			Assert.Equal(new[] { "0.99 USD", "1.99 USD", "3.99 USD", "7.99 USD", "14.99 USD", "29.99 USD" }, packs.Select(k => Text(at(k, "buyButtonText"))));
+			Assert.Equal(string.Format(loc.Translate("bonus"), "10%"), Text(at(packs[1], "bonusCount")));
+			Assert.Equal(new[] { false, true, false, false, false, true }, packs.Select(k => at(k, "PriceOffer").gameObject.activeSelf));
+			Assert.Equal(loc.Translate("most_popular"), Text(at(packs[1], "offerText")));
+			Assert.Equal(loc.Translate("best_price"), Text(at(packs[5], "offerText")));
+
+			// Buying the first pack: unpaid adds nothing; paid adds its gems.
+			Action buy = () => at(packs[0], "BuyButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			buy();
+			game.Frames(3);
+			Assert.Equal(10, game.Player.DiamondCount);
+			Store(game).AnswerPaidForTests();
+			buy();
+			game.Frames(3);
+			Assert.Equal(60, game.Player.DiamondCount);
+			Assert.Equal("60", Text(game.Node("LobbyTopForm", "diamondCountText")));
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+}
