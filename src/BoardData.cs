@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 ///  "spawn":[[code,kind,param,weight],...], "lockTimerBomb":[turns,max],
 ///  "bosses":[{"type","health","shieldColor","prizes":[count by piece code],
 ///             "abilityParameters","abilityChances","abilityPerOnce":[3 each]}],
-///  "board":[H lines of W cells [code,kind,param(,freeze,locked)]; [0] is an empty cell],
+///  "board":[H lines of W cells [code,kind,param(,freeze,locked)]; [] an empty cell, [0] nothing],
 ///  "walls":[[col,row,top,left],...], "backs":[[col,row,level],...]}
 /// </summary>
 class BoardData
@@ -87,7 +87,7 @@ class BoardData
 			for (int row = 0; row < line.board[col].Count; row++)
 			{
 				int[] cell = line.board[col][row];
-				if (cell.Length == 0 || cell[0] == GemTypes.COLOR_NONE)
+				if (cell.Length == 0)
 				{
 					continue;
 				}
