@@ -1,0 +1,389 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The match-3 rules a turn of LocationForm rests on: the shipped levels.txt read into BoardData,
+// BoardSelectLogic's link, blast, fall, move-search and shuffle rules over a grid of
+// BoardElementFrames (frames[col][row], as LocationForm builds it), and BoardData's refill draw.
+[Collection("Engine")]
+public class Match3Tests
+{
+	static string Root()
+	{
+		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+			if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets")))
+				return dir.FullName;
+		throw new DirectoryNotFoundException("src/Assets");
+	}
+
+	/// <summary>
+	/// BoardData over the shipped levels.txt, decoded as the game reads it; the lines go into
+	/// LocalDataStorage's level table keyed as its reader keys them.
+	/// </summary>
+	static BoardData Levels(out PlayerPersistentData player)
+	{
+		Host.Reset();
+		var storage = new LocalDataStorage(null, new AppConfig(), null, null, null, null, new FacebookSocialNetwork(null, null));
+		var table = (Dictionary<int, string>)typeof(LocalDataStorage)
+			.GetField("levelData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+		byte[] file = Utils.Decrypt(File.ReadAllBytes(Path.Combine(Root(), "src/Assets/StreamingAssets/cfg/levels.txt")));
+		foreach (string line in System.Text.Encoding.UTF8.GetString(file).Split('\n', StringSplitOptions.RemoveEmptyEntries))
+		{
+			int start = line.IndexOf("\"level\":") + 8;
+			table[int.Parse(line.Substring(start, line.IndexOf(",", start) - start))] = line;
+		}
+		player = new GameObject("player").AddComponent<PlayerPersistentData>();
+		return new BoardData(storage);
+	}
+
+	/// <summary>
+	/// A board from text lines, top line first: a digit 1-5 is a plain gem of that colour, 0
+	/// nothing (a hole), L a link gem, # a wall block, . an empty cell.
+	/// </summary>
+	static List<List<BoardElementFrame>> Board(params string[] lines)
+	{
+		var frames = new List<List<BoardElementFrame>>();
+		for (int col = 0; col < lines.Length; col++)
+		{
+			var line = new List<BoardElementFrame>();
+			for (int row = 0; row < lines[col].Length; row++)
+			{
+				char c = lines[col][row];
+				var frame = new BoardElementFrame(null, null, null);
+				if (c != '.')
+				{
+					int code = c == 'L' ? GemTypes.COLOR_LINK : c == '#' ? GemTypes.COLOR_WALL : c - '0';
+					frame.Data = new BoardElementData(new[] { code, 1, 0 }, col, row);
+				}
+				line.Add(frame);
+			}
+			frames.Add(line);
+		}
+		return frames;
+	}
+
+	static BoardSelectLogic Logic(List<List<BoardElementFrame>> frames, Dictionary<int, Dictionary<int, BoardElementFrame>> walls = null, Dictionary<PetType, PetData> pets = null)
+	{
+		var logic = new BoardSelectLogic();
+		logic.SetBoardData(frames, frames[0].Count, frames.Count);
+		logic.SetWallsData(walls ?? new Dictionary<int, Dictionary<int, BoardElementFrame>>());
+		logic.SetBacksData(new Dictionary<int, Dictionary<int, BoardElementFrame>>());
+		logic.SetPetData(pets ?? new Dictionary<PetType, PetData>());
+		return logic;
+	}
+
+	static Dictionary<int, Dictionary<int, BoardElementFrame>> Walls(params int[][] walls)
+	{
+		var d = new Dictionary<int, Dictionary<int, BoardElementFrame>>();
+		foreach (int[] w in walls)
+		{
+			var data = new BoardElementData(new int[3], w[0], w[1]) { TopWall = w[2], LeftWall = w[3] };
+			if (!d.ContainsKey(w[0])) d[w[0]] = new Dictionary<int, BoardElementFrame>();
+			d[w[0]][w[1]] = new BoardElementFrame(null, null, null) { Data = data };
+		}
+		return d;
+	}
+
+	static BoardElementData Gem(int[] type, int col = 3, int row = 3, int freezed = 0, bool locked = false)
+	{
+		return new BoardElementData(type, col, row, freezed, locked);
+	}
+
+	[Fact]
+	public void LevelLine_ParsesIntoBoardGoalsMovesAndBosses()
+	{
+		var board = Levels(out PlayerPersistentData player);
+		try
+		{
+			board.SetBoardData(14, player);
+			Assert.Equal(14, board.Level);
+			Assert.Equal(3, board.Setting);
+			Assert.Equal(3, player.Setting);
+			Assert.Equal(9, board.WIDTH);
+			Assert.Equal(9, board.HEIGHT);
+			Assert.Equal(25, board.MaxMoves);
+			Assert.Equal(11, board.Goals.Count);
+			Assert.Equal(1, board.Goals[0]);
+			BossData boss = Assert.Single(board.Bosses);
+			Assert.Equal("boss_4", boss.GetUniqId());
+			Assert.Equal(2500, boss.Health);
+			Assert.Equal(2500, boss.StartHealth);
+			Assert.Equal(2, boss.ShieldColor);
+			Assert.Equal(new[] { 30, 20, 25 }, boss.Abilities.AbilityChances);
+			Assert.Equal(new[] { 0, 2, 3 }, boss.Abilities.AbilityParameters);
+			Assert.Equal(new[] { 2, 3, 1 }, boss.Abilities.AbilityPerOnecess);
+			Assert.Equal(50, boss.Prizes[GemTypes.COLOR_MONEY_1]);
+			Assert.Equal(81, board.Gems.Count);
+			Assert.All(board.Gems, g => Assert.Equal(board.Gems.IndexOf(g), board.GetPosIndex(g.Col, g.Row)));
+
+			// Level 1: the tutorial's cells, (row, col) as LocationForm's tutorial lists give them.
+			board.SetBoardData(1, player);
+			Assert.Equal(1, player.Setting);
+			Func<int, int, int> code = (row, col) => board.Gems.Find(g => g.Row == row && g.Col == col).ElementType[0];
+			Assert.All(new[] { (3, 1), (4, 0), (5, 0), (6, 0), (6, 1), (7, 1), (7, 2) }, p => Assert.Equal(1, code(p.Item1, p.Item2)));
+			Assert.All(new[] { (4, 2), (5, 2), (6, 2) }, p => Assert.Equal(5, code(p.Item1, p.Item2)));
+			Assert.All(new[] { (3, 2), (4, 1), (5, 1), (6, 3), (7, 3) }, p => Assert.Equal(2, code(p.Item1, p.Item2)));
+
+			// Frozen and caged gems, walls and backs.
+			board.SetBoardData(7, player);
+			Assert.Equal(board.Backs.Count, board.Goals[10]);
+			Assert.All(board.Backs, b => Assert.Equal((int)GameItemType.BACK_ELEMENT, b.ElementType[0]));
+			Assert.Contains(board.Gems, g => g.Row == 2 && g.Col == 7 && g.Freezed == 2 && g.IsFreezed);
+			board.SetBoardData(9, player);
+			Assert.Equal(6, board.Gems.FindAll(g => g.Locked).Count);
+			board.SetBoardData(8, player);
+			Assert.Contains(board.Walls, w => w.Col == 6 && w.Row == 3 && w.TopWall == GemTypes.UNBREAKABLE_WALL_VALUE);
+			Assert.Empty(board.Bosses);
+
+			// The friends gate.
+			board.SetBoardData(10, player);
+			Assert.True(board.FriendsCount > 0 && board.FriendsPrice > 0);
+			board.SetBoardData(9, player);
+			Assert.Equal(0, board.FriendsCount);
+		}
+		finally
+		{
+			Host.Reset();
+		}
+	}
+
+	[Fact]
+	public void GetRandomGem_DrawsFromTheSpawnListButNeverAnExcludedCode()
+	{
+		var board = Levels(out PlayerPersistentData player);
+		try
+		{
+			board.SetBoardData(5, player);
+			var seen = new HashSet<int>();
+			for (int i = 0; i < 300; i++)
+			{
+				BoardElementData gem = board.GetRandomGem(new[] { 7, 1, 2 });
+				seen.Add(gem.ElementType[0]);
+				Assert.Equal(-1, gem.Col);
+				Assert.Equal(-1, gem.Row);
+			}
+			Assert.Equal(new HashSet<int> { 3, 4, 5 }, seen);
+			Assert.Contains(7, DrawCodes(board, new int[0]));
+			Assert.Equal(GemTypes.COLOR_NONE, board.GetRandomGem(new[] { 1, 2, 3, 4, 5, 7 }).ElementType[0]);
+		}
+		finally
+		{
+			Host.Reset();
+		}
+	}
+
+	static HashSet<int> DrawCodes(BoardData board, int[] excluded)
+	{
+		var seen = new HashSet<int>();
+		for (int i = 0; i < 300; i++)
+			seen.Add(board.GetRandomGem(excluded).ElementType[0]);
+		return seen;
+	}
+
+	[Fact]
+	public void Link_SameColourOrLinkGem_EightNeighbours_WallsAndTheDiagonalCornerRule()
+	{
+		var frames = Board(
+			"112",
+			"1L2",
+			"331");
+		var logic = Logic(frames);
+		Func<int, int, BoardElementData> at = (row, col) => frames[col][row].Data;
+
+		Assert.True(logic.canSelect(at(0, 0), at(1, 0), true));   // next in the line
+		Assert.True(logic.canSelect(at(0, 0), at(0, 1), true));   // line below
+		Assert.True(logic.canSelect(at(0, 0), at(1, 1), true));   // diagonal onto a link gem
+		Assert.True(logic.canSelect(at(1, 1), at(2, 0), true));   // a link gem takes any colour
+		Assert.False(logic.canSelect(at(0, 0), at(2, 2), true));  // two cells away
+		Assert.False(logic.canSelect(at(1, 0), at(2, 0), true));  // another colour
+		Assert.True(logic.canSelect(at(1, 0), at(2, 0), false));
+		Assert.False(logic.canSelect(at(0, 0), null, true));
+
+		// A left wall of (row 1, col 0) parts it from row 0; a top wall of (row 0, col 1) parts it
+		// from the line above.
+		logic = Logic(frames, Walls(new[] { 0, 1, 0, 1 }, new[] { 1, 0, 1, 0 }));
+		Assert.False(logic.canSelect(at(0, 0), at(1, 0), true));
+		Assert.False(logic.canSelect(at(1, 0), at(0, 0), true));
+		Assert.False(logic.canSelect(at(0, 0), at(0, 1), true));
+		Assert.True(logic.hasWallBetweenElements(at(0, 0), at(1, 0)));
+		Assert.False(logic.hasWallBetweenElements(at(0, 0), at(1, 1)));
+
+		// Diagonal (0,0)-(1,1): one wall segment at the corner lets it through; two segments
+		// crossing the corner, or both around one of the two cells, close it.
+		Assert.True(Logic(frames, Walls(new[] { 1, 0, 1, 0 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 1, 0, 1, 0 }, new[] { 1, 1, 1, 0 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 0, 1, 0, 1 }, new[] { 1, 1, 0, 1 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 1, 0, 1, 0 }, new[] { 0, 1, 0, 1 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 1, 1, 1, 1 })).canSelect(at(0, 0), at(1, 1), true));
+	}
+
+	[Fact]
+	public void BlastArea_OfBombsSelectorsXAndDynamite_GrowsWithThePet()
+	{
+		var logic = Logic(Board("1"));
+		Func<List<LogicPoint>, string> shape = points =>
+		{
+			var s = new List<string>();
+			foreach (var p in points) s.Add(p.x + ":" + p.y);
+			s.Sort(StringComparer.Ordinal);
+			return string.Join(" ", s);
+		};
+
+		// No pet of the colour: line bombs reach 3 cells each way, a round bomb the 3x3 block.
+		Assert.Equal("-1:0 -2:0 -3:0 0:0 1:0 2:0 3:0", shape(logic.getBombSelection(Gem(new[] { 1, 2, 1 }))));
+		Assert.Equal("0:-1 0:-2 0:-3 0:0 0:1 0:2 0:3", shape(logic.getBombSelection(Gem(new[] { 1, 2, 2 }))));
+		Assert.Equal(9, logic.getBombSelection(Gem(new[] { 1, 2, 3 })).Count);
+		Assert.Equal(49, logic.getBombSelection(Gem(new[] { 8, 2, 4 })).Count);
+		Assert.Equal("-1:0 -2:0 -3:0 0:-1 0:-2 0:-3 0:0 0:1 0:2 0:3 1:0 2:0 3:0", shape(logic.getBombSelection(Gem(new[] { 25, 1, 0 }))));
+		Assert.Equal(9, logic.getSelectorSelection(Gem(new[] { 1, 3, 0 })).Count);
+
+		// Locked or frozen pieces and plain gems blast nothing.
+		Assert.Null(logic.getBombSelection(Gem(new[] { 1, 2, 1 }, locked: true)));
+		Assert.Null(logic.getBombSelection(Gem(new[] { 1, 2, 1 }, freezed: 1)));
+		Assert.Null(logic.getBombSelection(Gem(new[] { 1, 1, 0 })));
+		Assert.Null(logic.getSelectorSelection(Gem(new[] { 1, 1, 0 })));
+
+		// A yellow pet of grade 10: line bombs reach 4 cells each way (grade / 5), a selector the
+		// 5x5 block of its view.
+		var pet = new PetData(PetType.Yellow, 1, 10, new PetPrototype());
+		logic = Logic(Board("1"), pets: new Dictionary<PetType, PetData> { { PetType.Yellow, pet } });
+		Assert.Equal(9, logic.getBombSelection(Gem(new[] { 1, 2, 1 })).Count);
+		Assert.Equal(7, logic.getBombSelection(Gem(new[] { 2, 2, 1 })).Count);
+		Assert.Equal(25, logic.getSelectorSelection(Gem(new[] { 1, 3, 0 })).Count);
+
+		// The blast marks which walls it breaks: a row breaks left walls, a column top walls.
+		Func<int[], int> blaze = type => { var g = Gem(new[] { 3, 1, 0 }); g.SetBlazeByGem(Gem(type)); return g.Blazed; };
+		Assert.Equal(GemTypes.BLAZE_HORIZONTAL, blaze(new[] { 1, 2, 1 }));
+		Assert.Equal(GemTypes.BLAZE_VERTICAL, blaze(new[] { 1, 2, 2 }));
+		Assert.Equal(3, blaze(new[] { 1, 2, 3 }));
+		Assert.Equal(3, blaze(new[] { 25, 1, 0 }));
+	}
+
+	[Fact]
+	public void Falling_DropsStraightDown_SlidesPastABlockedLine_RefillsFromAbove_AndStaysOnTheBoard()
+	{
+		var frames = Board(
+			"123",
+			"4.5",
+			"123",
+			"000");
+		var logic = Logic(frames);
+		LogicPoint to = logic.getBottomPlace(frames[0][1].Data);
+		Assert.Equal(1, to.x);
+		Assert.Equal(1, to.y);
+		Assert.True(logic.getBottomPlace(frames[2][1].Data).IsZero());
+
+		// A top wall over the empty cell stops the straight drop; the line above it is open, so
+		// nothing slides in sideways either.
+		logic = Logic(frames, Walls(new[] { 1, 1, 1, 0 }));
+		Assert.True(logic.getBottomPlace(frames[0][1].Data).IsZero());
+
+		// Under a wall block nothing falls straight in, so a neighbour slides in diagonally.
+		frames = Board(
+			"123",
+			"4#5",
+			"1.3",
+			"000");
+		to = Logic(frames).getBottomPlace(frames[1][0].Data);
+		Assert.Equal(1, to.x);
+		Assert.Equal(2, to.y);
+
+		// A new gem enters above line 0 (Col -1) and drops into an empty top cell of its row.
+		frames = Board(
+			"1.3",
+			"456",
+			"000");
+		logic = Logic(frames);
+		var spawned = new BoardElementData(new[] { 2, 1, 0 }, -1, 1);
+		to = logic.getBottomPlace(spawned);
+		Assert.Equal(1, to.x);
+		Assert.Equal(0, to.y);
+		spawned.Row = 0;
+		Assert.True(logic.getBottomPlace(spawned).IsZero());
+
+		// On every shipped level a falling piece lands on the board (LocationForm indexes
+		// frames[col][row] with the answer): nothing lies under the last line.
+		var board = Levels(out PlayerPersistentData player);
+		try
+		{
+			for (int level = 1; level <= 20; level++)
+			{
+				board.SetBoardData(level, player);
+				frames = new List<List<BoardElementFrame>>();
+				for (int col = 0; col < board.HEIGHT; col++)
+				{
+					frames.Add(new List<BoardElementFrame>());
+					for (int row = 0; row < board.WIDTH; row++)
+						frames[col].Add(new BoardElementFrame(null, null, null));
+				}
+				var walls = new Dictionary<int, Dictionary<int, BoardElementFrame>>();
+				foreach (BoardElementData w in board.Walls)
+				{
+					if (!walls.ContainsKey(w.Col)) walls[w.Col] = new Dictionary<int, BoardElementFrame>();
+					walls[w.Col][w.Row] = new BoardElementFrame(null, null, null) { Data = w };
+				}
+				// The worst case: every piece that can fall has gone, the fixed ones stay.
+				foreach (BoardElementData gem in board.Gems)
+					if (!gem.CanFall)
+						frames[gem.Col][gem.Row].Data = gem;
+				logic = Logic(frames, walls);
+				foreach (BoardElementData gem in board.Gems)
+				{
+					if (!gem.CanFall)
+						continue;
+					to = logic.getBottomPlace(gem);
+					Assert.True(to.IsZero() || (to.y < board.HEIGHT && to.x >= 0 && to.x < board.WIDTH), "level " + level);
+				}
+			}
+		}
+		finally
+		{
+			Host.Reset();
+		}
+	}
+
+	[Fact]
+	public void NoMove_IsFound_AndTheShuffleMakesOne()
+	{
+		for (int seed = 1; seed <= 20; seed++)
+		{
+			UnityEngine.Random.InitState(seed);
+			// No two gems of one colour touch, even diagonally.
+			var frames = Board(
+				"1234",
+				"3412",
+				"1234",
+				"3412");
+			var logic = Logic(frames);
+			Assert.Empty(logic.getPossibleMoves());
+
+			// The pairs are swapped as LocationForm.shuffle swaps them.
+			List<BoardElementFrame> pairs = logic.getShuffles();
+			Assert.NotNull(pairs);
+			Assert.Equal(0, pairs.Count % 2);
+			for (int i = 0; i < pairs.Count; i += 2)
+			{
+				int[] a = (int[])pairs[i].Data.ElementType.Clone();
+				pairs[i].ChangeIcon(pairs[i + 1].Data.ElementType);
+				pairs[i].SaveChangedIcon();
+				pairs[i + 1].ChangeIcon(a);
+				pairs[i + 1].SaveChangedIcon();
+			}
+
+			List<List<BoardElementFrame>> moves = logic.getPossibleMoves();
+			Assert.NotEmpty(moves);
+			foreach (var move in moves)
+			{
+				Assert.Equal(3, move.Count);
+				Assert.True(logic.canSelect(move[0].Data, move[1].Data, true));
+				Assert.True(logic.canSelect(move[1].Data, move[2].Data, true));
+			}
+		}
+
+		// A board of blocks and single gems has nothing to chain, even ignoring colour.
+		Assert.Null(Logic(Board("1#2", "###", "3#4")).getShuffles());
+	}
+}
