@@ -317,6 +317,32 @@ namespace UnityEngine.UI
 		public Vector2 spacing { get; set; }
 		public Constraint constraint { get; set; }
 		public int constraintCount { get; set; } = 2;
+
+		private readonly List<Transform> laidOut = new List<Transform>();
+
+		// The layout rebuild: when its active children change, they are placed cell by cell, line by
+		// line from the upper left, the grid centred on the group (padding and alignment aside).
+		private void LateUpdate()
+		{
+			var children = new List<Transform>();
+			foreach (Transform t in transform)
+				if (t.gameObject.activeSelf) children.Add(t);
+			bool same = children.Count == laidOut.Count;
+			for (int i = 0; same && i < children.Count; i++) same = children[i] == laidOut[i];
+			if (same) return;
+			laidOut.Clear();
+			laidOut.AddRange(children);
+			if (children.Count == 0) return;
+			int n = children.Count;
+			int columns = constraint == Constraint.FixedColumnCount ? constraintCount
+				: constraint == Constraint.FixedRowCount ? (n + constraintCount - 1) / constraintCount
+				: Math.Max(1, (int)((((RectTransform)transform).rect.width + spacing.x) / (cellSize.x + spacing.x)));
+			columns = Math.Max(1, columns);
+			int lines = (n + columns - 1) / columns;
+			for (int i = 0; i < n; i++)
+				children[i].localPosition = new Vector3(((i % columns) - (columns - 1) / 2f) * (cellSize.x + spacing.x),
+					((lines - 1) / 2f - i / columns) * (cellSize.y + spacing.y), 0);
+		}
 	}
 
 	public class LayoutElement : UIBehaviour
