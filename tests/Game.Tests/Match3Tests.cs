@@ -2,23 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using GameServer;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The match-3 rules a turn of LocationForm rests on: the shipped levels.txt read into BoardData,
 // BoardSelectLogic's link, blast, fall, move-search and shuffle rules over a grid of
-// BoardElementFrames (frames[col][row], as LocationForm builds it), and BoardData's refill draw.
+// BoardElementFrames (frames[col][row], as LocationForm builds it), and BoardData's refill draw;
+// then levels played through LocationForm itself in the game booted by the start (example/).
 [Collection("Engine")]
 public class Match3Tests
 {
-	static string Root()
-	{
-		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-			if (Directory.Exists(Path.Combine(dir.FullName, "src", "Assets")))
-				return dir.FullName;
-		throw new DirectoryNotFoundException("src/Assets");
-	}
-
 	/// <summary>
 	/// BoardData over the shipped levels.txt, decoded as the game reads it; the lines go into
 	/// LocalDataStorage's level table keyed as its reader keys them.
@@ -29,7 +25,7 @@ public class Match3Tests
 		var storage = new LocalDataStorage(null, new AppConfig(), null, null, null, null, new FacebookSocialNetwork(null, null));
 		var table = (Dictionary<int, string>)typeof(LocalDataStorage)
 			.GetField("levelData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
-		byte[] file = Utils.Decrypt(File.ReadAllBytes(Path.Combine(Root(), "src/Assets/StreamingAssets/cfg/levels.txt")));
+		byte[] file = Utils.Decrypt(File.ReadAllBytes(Path.Combine(FirstScene.FindRoot(), "src/Assets/StreamingAssets/cfg/levels.txt")));
 		foreach (string line in System.Text.Encoding.UTF8.GetString(file).Split('\n', StringSplitOptions.RemoveEmptyEntries))
 		{
 			int start = line.IndexOf("\"level\":") + 8;
@@ -385,5 +381,315 @@ public class Match3Tests
 
 		// A board of blocks and single gems has nothing to chain, even ignoring colour.
 		Assert.Null(Logic(Board("1#2", "###", "3#4")).getShuffles());
+	}
+
+	// ---- Levels played through LocationForm in the booted game ----------------------------------
+
+	static object Field(object o, string name)
+	{
+		for (Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+			if (f != null) return f.GetValue(o);
+		}
+		throw new MissingFieldException(o.GetType().Name, name);
+	}
+
+	/// <summary>A node under parent with the given components.</summary>
+	static GameObject Node(GameObject parent, string name, params Type[] components)
+	{
+		var go = new GameObject(name, components);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static void Nodes(GameObject parent, Type component, params string[] names)
+	{
+		foreach (string name in names)
+			Node(parent, name, component == null ? new Type[0] : new[] { component });
+	}
+
+	/// <summary>
+	/// The GuiLobby scene's nodes a level needs (scene content is engine data, not shipped): the
+	/// LocationForm nodes its InitControls looks up, the EndMoveForm and ResultLevelForm a level
+	/// ends through, the frame templates (FrameRoot) the forms clone, and the sound root.
+	/// </summary>
+	static void BuildGuiLobby(GameObject root, int width)
+	{
+		Node(root, "SoundRoot", typeof(AudioSource));
+
+		var form = Node(root, "LocationForm");
+		Nodes(form, typeof(Image), "CheckersBg", "PodiumBg", "Match3PanelBlocker");
+		Node(form, "ShieldImage", typeof(ScaleControlEffect));
+		var grid = Node(form, "Panel", typeof(GridLayoutGroup)).GetComponent<GridLayoutGroup>();
+		grid.cellSize = new Vector2(152, 152);
+		grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+		grid.constraintCount = width;
+		Node(form, "BackToMapButton", typeof(Button));
+		Nodes(form, typeof(TextMeshProUGUI), "movesCountText", "levelTitleText");
+		Nodes(form, null, "MovesGreenEggImage", "MovesOrangeEggImage");
+		Node(form, "MovesRedEggImage", typeof(ScaleControlEffect));
+		Nodes(form, null, "LinkEffectContainer", "SelectionEffectContainer", "HitEffectContainer",
+			"ExplodeElementsContainer", "WallsContainer", "BacksContainer", "violetPetHolder", "redPetHolder",
+			"greenPetHolder", "bluePetHolder", "yellowPetHolder", "bossHolder", "goalContainer",
+			"BossHealthBarHolder", "abilityShadowPanel", "violetAbilityHolder", "redAbilityHolder",
+			"greenAbilityHolder", "blueAbilityHolder", "yellowAbilityHolder", "MsgCompleteHolder",
+			"MsgComplementHolder", "MsgComboHolder", "FormBlocker", "Match3Board");
+		Nodes(form, typeof(Toggle), "musicToggle", "soundFxToggle");
+		var top = Node(form, "TopPanel");
+		Nodes(top, typeof(FadeSpriteEffect), "leftHighlight", "rightHighlight");
+		Node(top, "leftPanelDiamonCountText", typeof(TextMeshProUGUI));
+		foreach (string name in new[] { "yellowSelected", "redSelected", "violetSelected", "blueSelected", "greenSelected" })
+			Node(form, name, typeof(ScaleControlEffect), typeof(RotateControlEffect));
+
+		var endMove = Node(root, "EndMoveForm");
+		Nodes(endMove, typeof(Button), "BuyButton", "CancelButton");
+		Nodes(endMove, typeof(TextMeshProUGUI), "messageText", "buyButtonText", "priceText", "movesCountText");
+
+		var result = Node(root, "ResultLevelForm");
+		Nodes(result, typeof(TextMeshProUGUI), "TitleText", "reasonText");
+		Node(result, "ShareButton", typeof(Button));
+		Node(Node(result, "ReplayButton", typeof(Button)), "energyCountText", typeof(TextMeshProUGUI));
+		Node(Node(result, "BackToMapButton", typeof(Button)), "highlightImage", typeof(FadeSpriteEffect));
+		Nodes(result, typeof(Image), "Background", "BacklightGradientPanel", "podiumLeftImage", "podiumRightImage",
+			"prizeCollectLeftImage", "prizeCollectRightImage", "TreesBackground");
+		var podium = Node(result, "Podium");
+		for (int i = 0; i < 5; i++)
+			Node(Node(podium, "halo" + i, typeof(Image)), "petHolder");
+		Nodes(result, null, "PrizePanel", "EffectContainer", "KeyStartPosition", "diamond", "gold", "platina", "FlyingPrizeContainer");
+
+		var frames = Node(root, "FrameRoot");
+		var gem = Node(frames, "BoardElementFrame", typeof(FadeSpriteEffect), typeof(MoveControlEffect), typeof(ScaleControlEffect), typeof(AudioSource));
+		Nodes(gem, typeof(Image), "Icon", "IconWallTop", "IconWallLeft", "FreezeIcon");
+		Node(gem, "OverlayIcon", typeof(SpriteRenderer));
+		Node(gem, "CountText", typeof(Text));
+		Node(Node(frames, "LinkElementFrame"), "LinkEffect", typeof(SpriteAnimator));
+		Node(frames, "BoardSelectionFrame", typeof(RotateControlEffect));
+		var goal = Node(frames, "GoalFrame");
+		Node(goal, "Icon", typeof(Image));
+		Node(goal, "Count", typeof(TextMeshProUGUI));
+		Node(goal, "CompleteImage");
+		var ability = Node(frames, "AbilityFrame");
+		Nodes(ability, typeof(Button), "ShowInfoButton", "ShowAbilityBuyButton");
+		Nodes(ability, typeof(Image), "abilityImage", "abilityOverlayImage", "abilityHighlightImage", "abilityFillerImage",
+			"abilityFillerDarkImage", "abilityDamageImage", "levelImage", "abilityBuyImage");
+		Nodes(ability, typeof(TextMeshProUGUI), "abilityDamageText", "abilityBuyText", "petNameText", "petLevelText");
+		Node(ability, "IconPanel", typeof(ScaleControlEffect));
+		Node(ability, "InfoPanel");
+		var health = Node(frames, "BossHealthBarFrame");
+		Node(health, "HealthBarBg");
+		Nodes(health, typeof(Image), "HealthBar", "HealthBarDark");
+		Node(health, "HealthText", typeof(TextMeshProUGUI), typeof(ScaleControlEffect));
+		var message = Node(frames, "MessageFrame");
+		Node(message, "Panel", typeof(Animator));
+		foreach (string name in new[] { "Win", "Combo1", "Combo2", "Combo3", "Сompliment1", "Сompliment2", "Сompliment3", "Сompliment4" })
+			Node(Node(message, name), "Text", typeof(TextMeshProUGUI));
+		var prize = Node(frames, "ResultLevelFrame");
+		Node(prize, "Icon", typeof(Image));
+		Node(prize, "CountText", typeof(TextMeshProUGUI), typeof(RollTextEffect));
+		Nodes(prize, null, "backgroundWin", "backgroundLose");
+	}
+
+	/// <summary>The level scene's nodes LevelAnimManager reads: clouds, mountains, four ground tiles.</summary>
+	static void BuildLevelScene(GameObject root)
+	{
+		Node(root, "objectsPool");
+		Nodes(Node(root, "clouds"), null, "cloud0", "cloud1");
+		Nodes(Node(root, "mountains"), null, "mountain0", "mountain1");
+		var pool = Node(root, "groundTilePool");
+		for (int i = 0; i < 4; i++)
+			Node(Node(pool, "groundTile" + i), "boss_holder");
+	}
+
+	/// <summary>
+	/// The game booted to the lobby from the first scene, the shipped data and the stand-in server,
+	/// with the scene nodes above built as the scenes load.
+	/// </summary>
+	sealed class Game : IDisposable
+	{
+		public readonly FormManager Forms;
+		public readonly LocationForm Location;
+		public readonly Match3Manager Match3;
+		public readonly PlayerPersistentData Player;
+		readonly string dir = Path.Combine(Path.GetTempPath(), "match3-test-" + Guid.NewGuid().ToString("N"));
+		readonly StandInServer server = StandInServer.Start(0);
+
+		/// <summary>
+		/// Boots with its own copy of StreamingAssets whose main.xml points at a server on a free
+		/// port.
+		/// </summary>
+		public Game()
+		{
+			Application.streamingAssetsPath = null;
+			FirstScene.SetPaths(FirstScene.FindRoot(), Path.Combine(dir, "persistent"));
+			string assets = Path.Combine(dir, "StreamingAssets");
+			foreach (string file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(assets, Path.GetRelativePath(Application.streamingAssetsPath, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(file, to);
+			}
+			string mainXml = Path.Combine(assets, "cfg", "main.xml");
+			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace("127.0.0.1:47100", "127.0.0.1:" + server.Port));
+			Application.streamingAssetsPath = assets;
+			Host.Reset();
+			Host.SceneLoaded += root =>
+			{
+				if (root.name == "GuiLobby") BuildGuiLobby(root, 9);
+				else if (root.name.StartsWith("match3background_")) BuildLevelScene(root);
+			};
+			StartGameManager start = FirstScene.Build();
+			// Up when the lobby is ready and the store has the server's point list.
+			Assert.True(Host.Run(0, 60, () => Field(start, "formManager") != null && Field(Field(start, "formManager"), "state").ToString() == "Ready"
+				&& ((InAppPurchaseManager)Field(Field(start, "formManager"), "inApp")).InitData), "the lobby did not open");
+			Forms = (FormManager)Field(start, "formManager");
+			Match3 = (Match3Manager)Field(Forms, "match3Manager");
+			Player = start.GetComponent<PlayerPersistentData>();
+			Location = (LocationForm)Forms.Get(FormType.Location);
+			// The lobby's own forms have no nodes here; what they report is theirs.
+			Host.Exceptions.Clear();
+		}
+
+		public string State { get { return Field(Location, "State").ToString(); } }
+
+		public int Moves { get { return (int)Field(Location, "Moves"); } }
+
+		public Dictionary<int, int> Goals { get { return (Dictionary<int, int>)Field(Location, "goalList"); } }
+
+		public List<List<BoardElementFrame>> Frames { get { return (List<List<BoardElementFrame>>)Field(Location, "frames"); } }
+
+		/// <summary>
+		/// Runs 50 ms frames until the condition holds or 30 s have passed (bundles and the server
+		/// answer in real time).
+		/// </summary>
+		public bool Tick(Func<bool> until, double seconds = 30)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!until() && clock.Elapsed.TotalSeconds < seconds)
+			{
+				Host.Tick(0.05f);
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.Empty(Host.Exceptions);
+			return until();
+		}
+
+		/// <summary>
+		/// Opens a level as the map and the start form do (board, level id, energy, start), clicks
+		/// through the loading screen, closes the goals and waits for the board to settle. adjust
+		/// may change the level's data first.
+		/// </summary>
+		public void Open(int level, Action<BoardData> adjust = null)
+		{
+			Match3.boardData.SetBoardData(level, Player);
+			if (adjust != null) adjust(Match3.boardData);
+			Forms.LevelId = level - 1;
+			Player.RemoveEnergy(Match3.boardData.EnergyPrice);
+			Forms.HideAllForms();
+			Forms.StartLevel(false);
+			Assert.True(Tick(() =>
+			{
+				Input.SetMouseButton(0, ((LevelManager)Field(Forms, "levelManager")).Ready);
+				return Location.IsOpen;
+			}), "the level did not open");
+			Input.SetMouseButton(0, false);
+			Host.Tick(0.05f);
+			Forms.HideForm(FormType.LevelGoalsForm);
+			Assert.True(Tick(() => State == "NONE"), "the board did not settle: " + State);
+		}
+
+		/// <summary>Three linked gems of one colour, found with the game's own link rule.</summary>
+		public List<BoardElementFrame> Chain(int colour)
+		{
+			var all = new List<BoardElementFrame>();
+			Frames.ForEach(all.AddRange);
+			foreach (var a in all)
+				foreach (var b in all)
+					foreach (var c in all)
+						if (a.Data != null && a.Data.ElementType[0] == colour && a.Data.IsDefault && b != a && c != a && c != b
+							&& Match3.selectLogic.canSelect(a.Data, b.Data, true) && Match3.selectLogic.canSelect(b.Data, c.Data, true))
+							return new List<BoardElementFrame> { a, b, c };
+			return null;
+		}
+
+		/// <summary>Presses the left button on the first gem, drags over the others, lets go.</summary>
+		public void Drag(List<BoardElementFrame> chain)
+		{
+			foreach (var frame in chain)
+			{
+				Input.mousePosition = frame.GetScreenPosition() + new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+				Input.SetMouseButton(0, true);
+				Host.Tick(0.05f);
+			}
+			Input.SetMouseButton(0, false);
+			Host.Tick(0.05f);
+		}
+
+		public void Dispose()
+		{
+			Host.Reset();
+			server.Dispose();
+			Application.streamingAssetsPath = null;
+			Directory.Delete(dir, true);
+		}
+	}
+
+	[Fact]
+	public void Play_DraggingAChainOfThree_SpendsAMove_CountsTheGoal_AndRefillsTheBoard()
+	{
+		using (var game = new Game())
+		{
+			game.Open(2);
+			Assert.Equal(20, game.Moves);
+			Assert.Equal(12, game.Goals[4]);
+
+			List<BoardElementFrame> chain = game.Chain(4);
+			game.Drag(chain);
+			Assert.Equal(19, game.Moves);
+			Assert.True(game.Tick(() => game.State == "NONE"), "the turn did not end: " + game.State);
+
+			Assert.Equal(9, game.Goals[4]);
+			Assert.All(game.Frames, line => Assert.All(line, f => Assert.NotNull(f.Data)));
+			Assert.All(chain, f => Assert.True(f.Data.ElementType[0] >= 1 && f.Data.ElementType[0] <= 5));
+		}
+	}
+
+	[Fact]
+	public void Play_TheLastGoalWinsTheLevel_AndTheLastMoveWithTheStoreUnpaidLosesIt()
+	{
+		// Won: a level whose goal is three blue gems.
+		using (var game = new Game())
+		{
+			int difficulty = game.Player.GameDifficult;
+			game.Open(2, board => board.Goals[4] = 3);
+			game.Drag(game.Chain(4));
+			Assert.True(game.Tick(() => game.State == "STATE_END_GAME"), "no victory: " + game.State);
+			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
+			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
+			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
+			Assert.True((bool)Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
+			Assert.Equal(difficulty + 1, game.Player.GameDifficult);
+		}
+
+		// Lost: one move; the store offers more moves, the purchase is not paid, the player gives
+		// up and the level ends lost, back to the lobby.
+		using (var game = new Game())
+		{
+			game.Open(2, board => board.MaxMoves = 1);
+			game.Drag(game.Chain(4));
+			Assert.True(game.Tick(() => game.Forms.IsFormOnTop(FormType.EndMoveForm)), "no offer of moves: " + game.State);
+			Assert.Equal(0, game.Moves);
+			var endMove = game.Forms.Get(FormType.EndMoveForm);
+			((Button)Field(endMove, "buyButton")).onClick.Invoke();
+			game.Tick(() => false, 1);
+			Assert.Equal(0, game.Moves);
+			Assert.True(game.Location.IsOpen);
+			((Button)Field(endMove, "cancelButton")).onClick.Invoke();
+			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
+			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
+			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
+			Assert.False((bool)Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
+			Assert.Equal(1, game.Player.CurrentLevel);
+		}
 	}
 }
