@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 /// lines by level number, 1-based). A line is a JSON object:
 /// {"level":N, "setting":S, "width":W, "height":H, "moves":M, "energy":E, "friendsCount":F,
 ///  "friendsPrice":P, "goals":[11 counts: 0 bosses, 1-9 piece codes, 10 backs],
-///  "spawn":[[code,kind,param,weight],...], "lockTimerBomb":[turns,max],
+///  "spawn":[[code,kind,param,weight],...], "lockTimerBomb":[0,max],
 ///  "bosses":[{"type","health","shieldColor","prizes":[count by piece code],
 ///             "abilityParameters","abilityChances","abilityPerOnce":[3 each]}],
 ///  "board":[H lines of W cells [code,kind,param(,freeze,locked)]; [] an empty cell, [0] nothing],
@@ -40,7 +40,8 @@ class BoardData
 	public List<BoardElementData> Walls = new List<BoardElementData>();
 	public List<BoardElementData> Backs = new List<BoardElementData>();
 	/// <summary>
-	/// Lock timer bombs: [0] turns, [1] the most that may be on the board.
+	/// LocationForm's refill reads [1]: with that many lock timer bombs on the board it draws no
+	/// bonus chest.
 	/// </summary>
 	public int[] lockTimerBombParameters = new int[2];
 
