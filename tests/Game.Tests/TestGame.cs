@@ -102,7 +102,13 @@ sealed class TestGame : IDisposable
 	/// </summary>
 	public Transform Node(params string[] names)
 	{
-		Transform t = GameObject.Find("GuiLobby").transform;
+		return Node(GameObject.Find("GuiLobby").transform, names);
+	}
+
+	/// <summary>As Node(names), starting below the given node.</summary>
+	public Transform Node(Transform from, params string[] names)
+	{
+		Transform t = from;
 		foreach (string name in names)
 		{
 			t = Utils3D.FindTransformByName(t, name);
@@ -112,11 +118,22 @@ sealed class TestGame : IDisposable
 	}
 
 	/// <summary>Clicks the Button at that node, as a player can: it must be shown and interactable.</summary>
-	public void Click(params string[] names)
+	public void Click(params string[] names) { Click(Node(names)); }
+
+	public void Click(Transform node)
 	{
-		Button button = Node(names).GetComponent<Button>();
-		Assert.True(button != null && button.gameObject.activeInHierarchy && button.interactable, string.Join("/", names) + " can't be clicked");
+		Button button = node.GetComponent<Button>();
+		Assert.True(button != null && button.gameObject.activeInHierarchy && button.interactable, node.name + " can't be clicked");
 		button.onClick.Invoke();
+	}
+
+	/// <summary>Presses and releases a key over two frames (GetKeyDown holds in the first).</summary>
+	public void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Host.Tick();
+		Input.SetKey(key, false);
+		Host.Tick();
 	}
 
 	/// <summary>Runs the given number of frames.</summary>
@@ -157,8 +174,8 @@ sealed class TestGame : IDisposable
 
 	/// <summary>
 	/// The lobby every test gets: what ShowLobbyForms shows (the level map, the top bar, the
-	/// tutorial overlay a player below level 11 gets, the discount offer) and the daily bonus that
-	/// the level map's Show asks for.
+	/// tutorial overlay a player below level 11 gets, the discount offer), the message box the
+	/// lobby's back key asks with, and the daily bonus that the level map's Show asks for.
 	/// </summary>
 	public const string BaseLobby = @"
 LobbySelectLevelForm
@@ -202,6 +219,13 @@ TutorialForm
       Panel: GridLayoutGroup
     nextButton: Button
       glowImage: Image, FadeSpriteEffect
+MessageBox: FadeSpriteEffect
+  Content: ScaleControlEffect
+    messageText: TextMeshProUGUI
+    OkButton: Button
+      okButtonText: TextMeshProUGUI
+    CancelButton: Button
+      cancelButtonText: TextMeshProUGUI
 DailyBonusForm: FadeSpriteEffect
   Content: MoveControlEffect
     ArrowsProgressBarHolder
