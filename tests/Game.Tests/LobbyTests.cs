@@ -140,4 +140,40 @@ BuyEnergyForm: FadeSpriteEffect
 			Assert.Empty(Host.Exceptions);
 		}
 	}
+
+	[Fact]
+	public void StartLevel_TooLittleEnergyOpensTheEnergyShop_ElseThePetChosenAndTheEnergySpentTheLevelLoads()
+	{
+		using (var game = Lobby(12, energy: 3, trees: new[] { StartLevelTree, BuyEnergyTree }))
+		{
+			game.Click(game.Node("LevelHolder11", "LevelButton"));
+			Assert.Equal("5", Text(game.Node("StartLevelForm", "energyCountText")));
+			game.Click("StartLevelForm", "PlayButton");
+			Assert.Equal(FormType.BuyEnergyForm, game.Top);
+			Assert.False(game.Form(FormType.StartLevelForm).IsOpen);
+			Assert.Equal(3, game.Player.Energy);
+		}
+
+		// A player who also has Clue's second kind picks it on the yellow card (the second).
+		using (var game = Lobby(12, more: p => p.user.pets.Add("2", new PetServerData { type = "1.2", currentLevel = 1 }), trees: StartLevelTree))
+		{
+			game.Click(game.Node("LevelHolder11", "LevelButton"));
+			Transform yellow = game.Node("StartLevelForm", "birdsContainer").GetChild(1);
+			game.Click(game.Node(yellow, "nextButton"));
+			Assert.Equal(2, game.Player.GetActivePets()[PetType.Yellow].PetSubType);
+			var pets = TestGame.SavedProfile().user.pets;
+			Assert.Equal((int)PetState.Active, pets["2"].state);
+			Assert.Equal((int)PetState.Inactive, pets["1"].state);
+
+			game.Click("StartLevelForm", "PlayButton");
+			Assert.Equal(45, game.Player.Energy);
+			Assert.Equal(45, TestGame.SavedProfile().user.energyCurrent);
+			Assert.Equal(FormType.None, game.Top);
+			var level = game.Manager<LevelManager>();
+			Assert.True(Host.Run(0, 20, () => level.Ready), "the level did not load");
+			Assert.NotNull(GameObject.Find("match3background_3"));
+			Assert.Contains("Yellow_2_1", level.GetPets().Select(e => e.Uniq));
+			Assert.Empty(Host.Exceptions);
+		}
+	}
 }

@@ -44,7 +44,8 @@ sealed class TestGame : IDisposable
 
 	/// <summary>
 	/// Builds the first scene and runs the player loop until the condition holds (30 s at most).
-	/// The GuiLobby scene gets the base lobby tree and the given trees. A second Boot is a new
+	/// The GuiLobby scene gets the base lobby tree and the given trees, a level scene the nodes of
+	/// LevelScene. A second Boot is a new
 	/// start of the app on the same data (the engine is reset first; PlayerPrefs stay saved).
 	/// </summary>
 	public void Boot(Func<bool> until, params string[] trees)
@@ -53,6 +54,8 @@ sealed class TestGame : IDisposable
 			Host.Reset();
 		Host.SceneLoaded += root =>
 		{
+			if (root.name.StartsWith("match3background_"))
+				Build(root, LevelScene);
 			if (root.name != "GuiLobby") return;
 			Build(root, BaseLobby);
 			foreach (string tree in trees) Build(root, tree);
@@ -302,6 +305,26 @@ FrameRoot
     Arrow7
       Filling: Image
       Done: Image
+";
+
+	/// <summary>A level scene's nodes (match3background_N) that LevelAnimManager.ReadObjects reads.</summary>
+	public const string LevelScene = @"
+objectsPool
+clouds
+  cloud0
+  cloud1
+mountains
+  mountain0
+  mountain1
+groundTilePool
+  groundTile0
+    boss_holder
+  groundTile1
+    boss_holder
+  groundTile2
+    boss_holder
+  groundTile3
+    boss_holder
 ";
 
 	static Dictionary<string, Type> componentTypes;
