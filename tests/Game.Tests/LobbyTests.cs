@@ -176,4 +176,33 @@ BuyEnergyForm: FadeSpriteEffect
 			Assert.Empty(Host.Exceptions);
 		}
 	}
+
+	[Fact]
+	public void Tutorial_ANewPlayerIsGreeted_NextPointsAtTheFirstLevel_WhichStartsAtOnce()
+	{
+		using (var game = new TestGame())
+		{
+			game.Boot();
+			var tutorial = game.Manager<TutorialManager>();
+			Assert.Equal(FormType.TutorialForm, game.Top);
+			Assert.Equal(TutorialState.BoukanHello, tutorial.GetCurrentState());
+			Assert.Contains(Translator.Translate("bird_5_1"), Text(game.Node("TutorialForm", "topText")));
+
+			game.Click("TutorialForm", "nextButton");
+			Assert.Equal(TutorialState.ClickOnFirstLevel, tutorial.GetCurrentState());
+			Assert.Equal(Translator.Translate("tutorial_02_1"), Text(game.Node("TutorialForm", "topText")));
+			Assert.Equal(Translator.Translate("tutorial_02_2"), Text(game.Node("TutorialForm", "bottomText")));
+			Assert.False(game.Node("TutorialForm", "nextButton").gameObject.activeSelf);
+			Transform first = game.Node("LevelHolder0");
+			Assert.True(game.Node(first, "highlightImage").gameObject.activeSelf);
+
+			// On levels 1-3 the tutorial's tile starts the level without the start window.
+			game.Click(game.Node(first, "LevelButton"));
+			Assert.Equal(FormType.None, game.Top);
+			Assert.Equal(45, game.Player.Energy);
+			Assert.Equal(1, ((Match3Manager)TestGame.Field(game.Forms, "match3Manager")).boardData.Level);
+			Assert.Equal("WaitLevelManager", TestGame.Field(game.Forms, "state").ToString());
+			Assert.Empty(Host.Exceptions);
+		}
+	}
 }
