@@ -205,4 +205,49 @@ BuyEnergyForm: FadeSpriteEffect
 			Assert.Empty(Host.Exceptions);
 		}
 	}
+
+	[Fact]
+	public void MessageBox_TheLobbysQuitQuestion_CancelKeepsTheGame_AcceptQuits()
+	{
+		using (var game = Lobby(12))
+		{
+			game.Press(KeyCode.Escape);
+			Assert.Equal(FormType.MessageBox, game.Top);
+			Assert.Equal(Translator.Translate("lobby_exit_game"), Text(game.Node("MessageBox", "messageText")));
+			Assert.Equal(Translator.Translate("yes_text"), Text(game.Node("MessageBox", "okButtonText")));
+			Assert.Equal(Translator.Translate("no_text"), Text(game.Node("MessageBox", "cancelButtonText")));
+
+			game.Click("MessageBox", "CancelButton");
+			Assert.False(game.Form(FormType.MessageBox).IsOpen);
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
+			Assert.False(Host.QuitRequested);
+
+			game.Press(KeyCode.Escape);
+			game.Click("MessageBox", "OkButton");
+			Assert.False(game.Form(FormType.MessageBox).IsOpen);
+			Assert.True(Host.QuitRequested);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void BackKey_ClosesTheTopForm_OnTheLobbyAsksToQuit()
+	{
+		using (var game = Lobby(12, trees: StartLevelTree))
+		{
+			game.Click(game.Node("LevelHolder11", "LevelButton"));
+			Assert.Equal(FormType.StartLevelForm, game.Top);
+			game.Press(KeyCode.Escape);
+			Assert.False(game.Form(FormType.StartLevelForm).IsOpen);
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
+
+			game.Press(KeyCode.Escape);
+			Assert.Equal(FormType.MessageBox, game.Top);
+			game.Press(KeyCode.Escape);
+			Assert.False(game.Form(FormType.MessageBox).IsOpen);
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
+			Assert.False(Host.QuitRequested);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
 }
