@@ -70,29 +70,9 @@ BuyEnergyForm: FadeSpriteEffect
     CancelButton: Button
 ";
 
-	/// <summary>
-	/// Boots a player at the given level (below it completed), the daily bonus already taken today
-	/// and no energy due for an hour, so the lobby opens on the level map alone.
-	/// </summary>
-	static TestGame Lobby(int level, int levelMin = 0, int energy = 50, Action<Login> more = null, params string[] trees)
-	{
-		var game = new TestGame();
-		Login p = game.Prototype();
-		p.user.levelCurrent = p.user.levelMax = level;
-		p.user.levelMin = levelMin;
-		p.user.energyCurrent = energy;
-		p.user.energyTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600;
-		p.user.lastBonusId = 0;
-		p.lastBonusTime = DateTime.Now;
-		more?.Invoke(p);
-		game.SaveProfile(p);
-		game.Boot(trees);
-		return game;
-	}
-
 	static string Text(Transform node) { return node.GetComponent<TMP_Text>().text; }
 
-	string TileText(TestGame game, int holder)
+	static string TileText(TestGame game, int holder)
 	{
 		return Text(game.Node("BackHolder", "LevelHolder" + holder, "LevelText"));
 	}
@@ -100,7 +80,7 @@ BuyEnergyForm: FadeSpriteEffect
 	[Fact]
 	public void LevelMap_PagesTwentyLevels_ATileOpensItsStart_ALockedOneNothing_AFriendLockedOneTheBlockWindow()
 	{
-		using (var game = Lobby(21, trees: StartLevelTree))
+		using (var game = TestGame.AtLevel(21, trees: StartLevelTree))
 		{
 			// Level 21 is on the second page; it may go back to the first, and no further right.
 			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
@@ -126,11 +106,12 @@ BuyEnergyForm: FadeSpriteEffect
 			game.Click(game.Node("LevelHolder3", "LevelButton"));
 			Assert.Equal(FormType.StartLevelForm, game.Top);
 			Assert.Equal(3, game.Forms.LevelId);
-			Assert.Equal(4, ((Match3Manager)TestGame.Field(game.Forms, "match3Manager")).boardData.Level);
+			Assert.Equal(4, game.Match3.boardData.Level);
+			Assert.Empty(Host.Exceptions);
 		}
 
 		// The current level at the player's lowest level waits for friends: the block window.
-		using (var game = Lobby(10, 10, trees: BlockLevelTree))
+		using (var game = TestGame.AtLevel(10, 10, trees: BlockLevelTree))
 		{
 			Transform tile = game.Node("LevelHolder9");
 			Assert.True(game.Node(tile, "friendLockImage").gameObject.activeSelf);
@@ -144,7 +125,7 @@ BuyEnergyForm: FadeSpriteEffect
 	[Fact]
 	public void StartLevel_TooLittleEnergyOpensTheEnergyShop_ElseThePetChosenAndTheEnergySpentTheLevelLoads()
 	{
-		using (var game = Lobby(12, energy: 3, trees: new[] { StartLevelTree, BuyEnergyTree }))
+		using (var game = TestGame.AtLevel(12, energy: 3, trees: new[] { StartLevelTree, BuyEnergyTree }))
 		{
 			game.Click(game.Node("LevelHolder11", "LevelButton"));
 			Assert.Equal("5", Text(game.Node("StartLevelForm", "energyCountText")));
@@ -155,7 +136,7 @@ BuyEnergyForm: FadeSpriteEffect
 		}
 
 		// A player who also has Clue's second kind picks it on the yellow card (the second).
-		using (var game = Lobby(12, more: p => p.user.pets.Add("2", new PetServerData { type = "1.2", currentLevel = 1 }), trees: StartLevelTree))
+		using (var game = TestGame.AtLevel(12, more: p => p.user.pets.Add("2", new PetServerData { type = "1.2", currentLevel = 1 }), trees: StartLevelTree))
 		{
 			game.Click(game.Node("LevelHolder11", "LevelButton"));
 			Transform yellow = game.Node("StartLevelForm", "birdsContainer").GetChild(1);
@@ -200,7 +181,7 @@ BuyEnergyForm: FadeSpriteEffect
 			game.Click(game.Node(first, "LevelButton"));
 			Assert.Equal(FormType.None, game.Top);
 			Assert.Equal(45, game.Player.Energy);
-			Assert.Equal(1, ((Match3Manager)TestGame.Field(game.Forms, "match3Manager")).boardData.Level);
+			Assert.Equal(1, game.Match3.boardData.Level);
 			Assert.Equal("WaitLevelManager", TestGame.Field(game.Forms, "state").ToString());
 			Assert.Empty(Host.Exceptions);
 		}
@@ -209,7 +190,7 @@ BuyEnergyForm: FadeSpriteEffect
 	[Fact]
 	public void MessageBox_TheLobbysQuitQuestion_CancelKeepsTheGame_AcceptQuits()
 	{
-		using (var game = Lobby(12))
+		using (var game = TestGame.AtLevel(12))
 		{
 			game.Press(KeyCode.Escape);
 			Assert.Equal(FormType.MessageBox, game.Top);
@@ -233,7 +214,7 @@ BuyEnergyForm: FadeSpriteEffect
 	[Fact]
 	public void BackKey_ClosesTheTopForm_OnTheLobbyAsksToQuit()
 	{
-		using (var game = Lobby(12, trees: StartLevelTree))
+		using (var game = TestGame.AtLevel(12, trees: StartLevelTree))
 		{
 			game.Click(game.Node("LevelHolder11", "LevelButton"));
 			Assert.Equal(FormType.StartLevelForm, game.Top);

@@ -45,8 +45,8 @@ sealed class TestGame : IDisposable
 	/// <summary>
 	/// Builds the first scene and runs the player loop until the condition holds (30 s at most).
 	/// The GuiLobby scene gets the base lobby tree and the given trees, a level scene the nodes of
-	/// LevelScene. A second Boot is a new
-	/// start of the app on the same data (the engine is reset first; PlayerPrefs stay saved).
+	/// LevelScene. A second Boot is a new start of the app on the same data (the engine is reset
+	/// first; PlayerPrefs stay saved).
 	/// </summary>
 	public void Boot(Func<bool> until, params string[] trees)
 	{
@@ -72,11 +72,42 @@ sealed class TestGame : IDisposable
 		Assert.Empty(Host.Exceptions);
 	}
 
+	/// <summary>
+	/// A new game booted to the lobby with a saved profile at the given level (the levels below it
+	/// completed), the daily bonus taken today and no energy due for an hour, so a player past the
+	/// tutorial (level 11 on) sees the level map alone; more may change the profile further.
+	/// </summary>
+	public static TestGame AtLevel(int level, int levelMin = 0, int energy = 50, Action<Login> more = null, params string[] trees)
+	{
+		var game = new TestGame();
+		Login p = game.Prototype();
+		p.user.levelCurrent = p.user.levelMax = level;
+		p.user.levelMin = levelMin;
+		p.user.energyCurrent = energy;
+		p.user.energyTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600;
+		p.user.lastBonusId = 0;
+		p.lastBonusTime = DateTime.Now;
+		more?.Invoke(p);
+		game.SaveProfile(p);
+		try
+		{
+			game.Boot(trees);
+		}
+		catch
+		{
+			game.Dispose();
+			throw;
+		}
+		return game;
+	}
+
 	public PlayerPersistentData Player { get { return Start.GetComponent<PlayerPersistentData>(); } }
 
 	public ClientTransportManager Transport { get { return Start.GetComponent<ClientTransportManager>(); } }
 
 	public FormManager Forms { get { return (FormManager)Field(Start, "formManager"); } }
+
+	public Match3Manager Match3 { get { return (Match3Manager)Field(Forms, "match3Manager"); } }
 
 	/// <summary>The game's manager of the given kind (TutorialManager, LevelManager ...).</summary>
 	public T Manager<T>() where T : IGameManager
