@@ -116,32 +116,17 @@ DiscountForm: FadeSpriteEffect
 	/// <summary>The store stand-in the game buys through (StartGameManager adds it to itself).</summary>
 	static AndroidPayWebRequest Store(TestGame game) { return game.Start.GetComponent<AndroidPayWebRequest>(); }
 
-	/// <summary>The lobby is shown and the point list (ppoints) has come.</summary>
-	static bool LobbyWithPoints(TestGame game)
+	/// <summary>Runs the game until the point list (ppoints) has come.</summary>
+	static void AwaitPoints(TestGame game)
 	{
-		return game.Forms != null && game.Forms.IsReady("GuiLobby") && game.Form(FormType.LobbySelectLevelForm).IsOpen
-			&& ((InAppPurchaseManager)TestGame.Field(game.Forms, "inApp")).InitData;
-	}
-
-	/// <summary>A returning player past the tutorial's first steps who took today's daily bonus.</summary>
-	static Login Returning(TestGame game, int level)
-	{
-		Login p = game.Prototype();
-		p.user.levelCurrent = level;
-		p.user.lastBonusId = 0;
-		p.lastBonusTime = DateTime.Now;
-		return p;
+		Assert.True(Host.Run(0, 10, () => ((InAppPurchaseManager)TestGame.Field(game.Forms, "inApp")).InitData), "no point list");
 	}
 
 	[Fact]
 	public void LevelEnd_ResultForm_AddsTheCollectedCurrencies_RaisesTheLevel_GivesKeys_MovesGameDifficult()
 	{
-		using (var game = new TestGame())
+		using (var game = TestGame.AtLevel(5, more: p => p.user.gameDifficult = 9, trees: ResultLevelForm))
 		{
-			Login p = Returning(game, 5);
-			p.user.gameDifficult = 9;
-			game.SaveProfile(p);
-			game.Boot(ResultLevelForm);
 			PlayerPersistentData player = game.Player;
 
 			// What LocationForm does at a level's end: the board's collected prizes, then FinishLevel.
@@ -198,46 +183,46 @@ DiscountForm: FadeSpriteEffect
 	[Fact]
 	public void BlockedLevel_UnlocksFreeWithEnoughFriendsOnline_ElseForItsGemPrice_TooFewGemsOpenTheShop()
 	{
-		using (var game = new TestGame())
+		// Level 10 is friends-gated (FriendsCount 3, FriendsPrice 5 in cfg/levels.txt).
+		using (var game = TestGame.AtLevel(10, 10, more: p => p.user.money.SetMoneyData(CurrencyType.EMERALD, 3), trees: new[] { BlockLevelForm, BuyDiamondForm }))
 		{
-			const string FacebookUid = "100000000000001", FriendTwo = "100000000000002", FriendThree = "100000000000003";
-			Login p = Returning(game, 10);
-			p.user.levelMin = 10;
-			p.user.money.SetMoneyData(CurrencyType.EMERALD, 3);
-			game.SaveProfile(p);
 			string[] tile = { "LobbySelectLevelForm", "LevelHolder9", "LevelButton" };
 			string[] unlock = { "BlockLevelForm", "UnlockButton" };
+			Func<string, string> tr = game.Manager<LocalizationManager>().Translate;
+			Action<Action<Login>, Func<bool>> restart = (change, until) =>
+			{
+				Login p = TestGame.SavedProfile();
+				change(p);
+				game.SaveProfile(p);
+				game.Boot(() => game.Forms != null && game.Forms.IsReady("GuiLobby") && game.Form(FormType.LobbySelectLevelForm).IsOpen && until(), BlockLevelForm, BuyDiamondForm);
+			};
 
 			// No friends, 3 gems: the gate asks 5 gems; unlocking opens the gem shop, nothing is spent.
-			game.Boot(BlockLevelForm, BuyDiamondForm);
 			game.Click(tile);
 			Assert.Equal(FormType.BlockLevelForm, game.Top);
-			Assert.Equal(string.Format(game.Manager<LocalizationManager>().Translate("unblock_for"), 5), Text(game.Node("BlockLevelForm", "unlockText")));
+			Assert.Equal(string.Format(tr("unblock_for"), 5), Text(game.Node("BlockLevelForm", "unlockText")));
 			game.Click(unlock);
 			Assert.Equal(FormType.BuyDiamondForm, game.Top);
 			Assert.Equal(new[] { 10, 3 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
 
 			// 10 gems: 5 are paid and the level opens.
-			p.user.money.SetMoneyData(CurrencyType.EMERALD, 10);
-			game.SaveProfile(p);
-			game.Boot(BlockLevelForm, BuyDiamondForm);
+			restart(p => p.user.money.SetMoneyData(CurrencyType.EMERALD, 10), () => true);
 			game.Click(tile);
 			game.Click(unlock);
 			Assert.False(game.Form(FormType.BlockLevelForm).IsOpen);
 			Assert.Equal(new[] { 9, 5 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
 
-			// Signed in with Facebook, the player and both friends online: 3 friends open it free.
-			p.uid = p.extUid = FacebookUid;
-			game.SaveProfile(p);
-			game.Server.SetStoredLogin(FriendTwo, Newtonsoft.Json.JsonConvert.SerializeObject(game.Prototype()));
-			game.Server.SetStoredLogin(FriendThree, Newtonsoft.Json.JsonConvert.SerializeObject(game.Prototype()));
-			game.Boot(() => game.Forms != null && game.Forms.IsReady("GuiLobby") && game.Form(FormType.LobbySelectLevelForm).IsOpen
-				&& game.Player.GetFriends() != null && game.Player.GetFriends().Count(f => f.lastLogin > 0) == 3, BlockLevelForm, BuyDiamondForm);
+			// Locked again, signed in with Facebook, the player and both friends online (the
+			// player counts among the friends): three open it free.
+			foreach (string friend in new[] { "100000000000002", "100000000000003" })
+				game.Server.SetStoredLogin(friend, Newtonsoft.Json.JsonConvert.SerializeObject(game.Prototype()));
+			restart(p => { p.user.levelMin = 10; p.uid = p.extUid = "100000000000001"; },
+				() => game.Player.GetFriends() != null && game.Player.GetFriends().Count(f => f.lastLogin > 0) == 3);
 			game.Click(tile);
-			Assert.Equal(game.Manager<LocalizationManager>().Translate("unblock"), Text(game.Node("BlockLevelForm", "unlockText")));
+			Assert.Equal(tr("unblock"), Text(game.Node("BlockLevelForm", "unlockText")));
 			game.Click(unlock);
 			Assert.False(game.Form(FormType.BlockLevelForm).IsOpen);
-			Assert.Equal(new[] { 9, 10 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
+			Assert.Equal(new[] { 9, 5 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
 			game.Frames(2);
 			Assert.Equal(9, TestGame.SavedProfile().user.levelMin);
 			Assert.Empty(Host.Exceptions);
@@ -247,14 +232,10 @@ DiscountForm: FadeSpriteEffect
 	[Fact]
 	public void Energy_RegeneratesUpToTheMaximum_GemsBuyFiveMore_RestoreUnpaidChangesNothing()
 	{
-		using (var game = new TestGame())
+		// Saved 20 minutes after the next unit became due: three are due, two fit.
+		using (var game = TestGame.AtLevel(12, energy: 48, more: p => p.user.energyTime = Now() - 1200, trees: BuyEnergyForm))
 		{
-			// Saved 20 minutes after the last unit became due: three more are due, two fit.
-			Login p = Returning(game, 12);
-			p.user.energyCurrent = 48;
-			p.user.energyTime = Now() - 1200;
-			game.SaveProfile(p);
-			game.Boot(() => LobbyWithPoints(game), BuyEnergyForm);
+			AwaitPoints(game);
 			PlayerPersistentData player = game.Player;
 			Assert.Equal(new[] { 50, 50 }, new[] { player.Energy, player.EnergyMax });
 			Assert.Equal("50/50", Text(game.Node("LobbyTopForm", "energyText")));
@@ -289,10 +270,9 @@ DiscountForm: FadeSpriteEffect
 	[Fact]
 	public void GemShop_ShowsThePacksOfThePointList_UnpaidBuyAddsNothing_NoDiscountOfferWithoutOne()
 	{
-		using (var game = new TestGame())
+		using (var game = TestGame.AtLevel(12, trees: new[] { BuyDiamondForm, DiscountForm }))
 		{
-			game.SaveProfile(Returning(game, 12));
-			game.Boot(() => LobbyWithPoints(game), BuyDiamondForm, DiscountForm);
+			AwaitPoints(game);
 			LocalizationManager loc = game.Manager<LocalizationManager>();
 
 			// The point list carries no discount: no offer form, no discount button, no timer.
