@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using GameServer;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -385,183 +383,189 @@ public class Match3Tests
 
 	// ---- Levels played through LocationForm in the booted game ----------------------------------
 
-	static object Field(object o, string name)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-			if (f != null) return f.GetValue(o);
-		}
-		throw new MissingFieldException(o.GetType().Name, name);
-	}
+	/// <summary>The level screen: the LocationForm nodes its InitControls looks up, the sound root, the frames it clones.</summary>
+	internal const string LocationTree = @"
+SoundRoot: AudioSource
+LocationForm
+  CheckersBg: Image
+  PodiumBg: Image
+  Match3PanelBlocker: Image
+  ShieldImage: ScaleControlEffect
+  Panel: GridLayoutGroup
+  BackToMapButton: Button
+  movesCountText: TextMeshProUGUI
+  levelTitleText: TextMeshProUGUI
+  MovesGreenEggImage
+  MovesOrangeEggImage
+  MovesRedEggImage: ScaleControlEffect
+  LinkEffectContainer
+  SelectionEffectContainer
+  HitEffectContainer
+  ExplodeElementsContainer
+  WallsContainer
+  BacksContainer
+  violetPetHolder
+  redPetHolder
+  greenPetHolder
+  bluePetHolder
+  yellowPetHolder
+  bossHolder
+  goalContainer
+  BossHealthBarHolder
+  abilityShadowPanel
+  violetAbilityHolder
+  redAbilityHolder
+  greenAbilityHolder
+  blueAbilityHolder
+  yellowAbilityHolder
+  MsgCompleteHolder
+  MsgComplementHolder
+  MsgComboHolder
+  FormBlocker
+  Match3Board
+  musicToggle: Toggle
+  soundFxToggle: Toggle
+  TopPanel
+    leftHighlight: FadeSpriteEffect
+    rightHighlight: FadeSpriteEffect
+    leftPanelDiamonCountText: TextMeshProUGUI
+  yellowSelected: ScaleControlEffect, RotateControlEffect
+  redSelected: ScaleControlEffect, RotateControlEffect
+  violetSelected: ScaleControlEffect, RotateControlEffect
+  blueSelected: ScaleControlEffect, RotateControlEffect
+  greenSelected: ScaleControlEffect, RotateControlEffect
+FrameRoot
+  LinkElementFrame
+    LinkEffect: SpriteAnimator
+  BoardSelectionFrame: RotateControlEffect
+  GoalFrame
+    Icon: Image
+    Count: TextMeshProUGUI
+    CompleteImage
+  AbilityFrame
+    ShowInfoButton: Button
+    ShowAbilityBuyButton: Button
+    abilityImage: Image
+    abilityOverlayImage: Image
+    abilityHighlightImage: Image
+    abilityFillerImage: Image
+    abilityFillerDarkImage: Image
+    abilityDamageImage: Image
+    levelImage: Image
+    abilityBuyImage: Image
+    abilityDamageText: TextMeshProUGUI
+    abilityBuyText: TextMeshProUGUI
+    petNameText: TextMeshProUGUI
+    petLevelText: TextMeshProUGUI
+    IconPanel: ScaleControlEffect
+    InfoPanel
+  BossHealthBarFrame
+    HealthBarBg
+    HealthBar: Image
+    HealthBarDark: Image
+    HealthText: TextMeshProUGUI, ScaleControlEffect
+  MessageFrame
+    Panel: Animator
+    Win
+      Text: TextMeshProUGUI
+    Combo1
+      Text: TextMeshProUGUI
+    Combo2
+      Text: TextMeshProUGUI
+    Combo3
+      Text: TextMeshProUGUI
+    Сompliment1
+      Text: TextMeshProUGUI
+    Сompliment2
+      Text: TextMeshProUGUI
+    Сompliment3
+      Text: TextMeshProUGUI
+    Сompliment4
+      Text: TextMeshProUGUI
+";
 
-	/// <summary>A node under parent with the given components.</summary>
-	static GameObject Node(GameObject parent, string name, params Type[] components)
-	{
-		var go = new GameObject(name, components);
-		go.transform.SetParent(parent.transform, false);
-		return go;
-	}
+	/// <summary>The offer of more moves when a level's moves run out.</summary>
+	internal const string EndMoveTree = @"
+EndMoveForm
+  BuyButton: Button
+  CancelButton: Button
+  messageText: TextMeshProUGUI
+  buyButtonText: TextMeshProUGUI
+  priceText: TextMeshProUGUI
+  movesCountText: TextMeshProUGUI
+";
 
-	static void Nodes(GameObject parent, Type component, params string[] names)
-	{
-		foreach (string name in names)
-			Node(parent, name, component == null ? new Type[0] : new[] { component });
-	}
+	/// <summary>The window a level ends on, won or lost, and the prize card it clones.</summary>
+	internal const string ResultTree = @"
+ResultLevelForm
+  TitleText: TextMeshProUGUI
+  reasonText: TextMeshProUGUI
+  ShareButton: Button
+  ReplayButton: Button
+    energyCountText: TextMeshProUGUI
+  BackToMapButton: Button
+    highlightImage: FadeSpriteEffect
+  Background: Image
+  BacklightGradientPanel: Image
+  podiumLeftImage: Image
+  podiumRightImage: Image
+  prizeCollectLeftImage: Image
+  prizeCollectRightImage: Image
+  TreesBackground: Image
+  Podium
+    halo0: Image
+      petHolder
+    halo1: Image
+      petHolder
+    halo2: Image
+      petHolder
+    halo3: Image
+      petHolder
+    halo4: Image
+      petHolder
+  PrizePanel
+  EffectContainer
+  KeyStartPosition
+  diamond
+  gold
+  platina
+  FlyingPrizeContainer
+FrameRoot
+  ResultLevelFrame
+    Icon: Image
+    CountText: TextMeshProUGUI, RollTextEffect
+    backgroundWin
+    backgroundLose
+";
 
 	/// <summary>
-	/// The GuiLobby scene's nodes a level needs (scene content is engine data, not shipped): the
-	/// LocationForm nodes its InitControls looks up, the EndMoveForm and ResultLevelForm a level
-	/// ends through, the frame templates (FrameRoot) the forms clone, and the sound root.
-	/// </summary>
-	static void BuildGuiLobby(GameObject root, int width)
-	{
-		Node(root, "SoundRoot", typeof(AudioSource));
-
-		var form = Node(root, "LocationForm");
-		Nodes(form, typeof(Image), "CheckersBg", "PodiumBg", "Match3PanelBlocker");
-		Node(form, "ShieldImage", typeof(ScaleControlEffect));
-		var grid = Node(form, "Panel", typeof(GridLayoutGroup)).GetComponent<GridLayoutGroup>();
-		grid.cellSize = new Vector2(152, 152);
-		grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-		grid.constraintCount = width;
-		Node(form, "BackToMapButton", typeof(Button));
-		Nodes(form, typeof(TextMeshProUGUI), "movesCountText", "levelTitleText");
-		Nodes(form, null, "MovesGreenEggImage", "MovesOrangeEggImage");
-		Node(form, "MovesRedEggImage", typeof(ScaleControlEffect));
-		Nodes(form, null, "LinkEffectContainer", "SelectionEffectContainer", "HitEffectContainer",
-			"ExplodeElementsContainer", "WallsContainer", "BacksContainer", "violetPetHolder", "redPetHolder",
-			"greenPetHolder", "bluePetHolder", "yellowPetHolder", "bossHolder", "goalContainer",
-			"BossHealthBarHolder", "abilityShadowPanel", "violetAbilityHolder", "redAbilityHolder",
-			"greenAbilityHolder", "blueAbilityHolder", "yellowAbilityHolder", "MsgCompleteHolder",
-			"MsgComplementHolder", "MsgComboHolder", "FormBlocker", "Match3Board");
-		Nodes(form, typeof(Toggle), "musicToggle", "soundFxToggle");
-		var top = Node(form, "TopPanel");
-		Nodes(top, typeof(FadeSpriteEffect), "leftHighlight", "rightHighlight");
-		Node(top, "leftPanelDiamonCountText", typeof(TextMeshProUGUI));
-		foreach (string name in new[] { "yellowSelected", "redSelected", "violetSelected", "blueSelected", "greenSelected" })
-			Node(form, name, typeof(ScaleControlEffect), typeof(RotateControlEffect));
-
-		var endMove = Node(root, "EndMoveForm");
-		Nodes(endMove, typeof(Button), "BuyButton", "CancelButton");
-		Nodes(endMove, typeof(TextMeshProUGUI), "messageText", "buyButtonText", "priceText", "movesCountText");
-
-		var result = Node(root, "ResultLevelForm");
-		Nodes(result, typeof(TextMeshProUGUI), "TitleText", "reasonText");
-		Node(result, "ShareButton", typeof(Button));
-		Node(Node(result, "ReplayButton", typeof(Button)), "energyCountText", typeof(TextMeshProUGUI));
-		Node(Node(result, "BackToMapButton", typeof(Button)), "highlightImage", typeof(FadeSpriteEffect));
-		Nodes(result, typeof(Image), "Background", "BacklightGradientPanel", "podiumLeftImage", "podiumRightImage",
-			"prizeCollectLeftImage", "prizeCollectRightImage", "TreesBackground");
-		var podium = Node(result, "Podium");
-		for (int i = 0; i < 5; i++)
-			Node(Node(podium, "halo" + i, typeof(Image)), "petHolder");
-		Nodes(result, null, "PrizePanel", "EffectContainer", "KeyStartPosition", "diamond", "gold", "platina", "FlyingPrizeContainer");
-
-		var frames = Node(root, "FrameRoot");
-		var gem = Node(frames, "BoardElementFrame", typeof(FadeSpriteEffect), typeof(MoveControlEffect), typeof(ScaleControlEffect), typeof(AudioSource));
-		Nodes(gem, typeof(Image), "Icon", "IconWallTop", "IconWallLeft", "FreezeIcon");
-		Node(gem, "OverlayIcon", typeof(SpriteRenderer));
-		Node(gem, "CountText", typeof(Text));
-		Node(Node(frames, "LinkElementFrame"), "LinkEffect", typeof(SpriteAnimator));
-		Node(frames, "BoardSelectionFrame", typeof(RotateControlEffect));
-		var goal = Node(frames, "GoalFrame");
-		Node(goal, "Icon", typeof(Image));
-		Node(goal, "Count", typeof(TextMeshProUGUI));
-		Node(goal, "CompleteImage");
-		var ability = Node(frames, "AbilityFrame");
-		Nodes(ability, typeof(Button), "ShowInfoButton", "ShowAbilityBuyButton");
-		Nodes(ability, typeof(Image), "abilityImage", "abilityOverlayImage", "abilityHighlightImage", "abilityFillerImage",
-			"abilityFillerDarkImage", "abilityDamageImage", "levelImage", "abilityBuyImage");
-		Nodes(ability, typeof(TextMeshProUGUI), "abilityDamageText", "abilityBuyText", "petNameText", "petLevelText");
-		Node(ability, "IconPanel", typeof(ScaleControlEffect));
-		Node(ability, "InfoPanel");
-		var health = Node(frames, "BossHealthBarFrame");
-		Node(health, "HealthBarBg");
-		Nodes(health, typeof(Image), "HealthBar", "HealthBarDark");
-		Node(health, "HealthText", typeof(TextMeshProUGUI), typeof(ScaleControlEffect));
-		var message = Node(frames, "MessageFrame");
-		Node(message, "Panel", typeof(Animator));
-		foreach (string name in new[] { "Win", "Combo1", "Combo2", "Combo3", "Сompliment1", "Сompliment2", "Сompliment3", "Сompliment4" })
-			Node(Node(message, name), "Text", typeof(TextMeshProUGUI));
-		var prize = Node(frames, "ResultLevelFrame");
-		Node(prize, "Icon", typeof(Image));
-		Node(prize, "CountText", typeof(TextMeshProUGUI), typeof(RollTextEffect));
-		Nodes(prize, null, "backgroundWin", "backgroundLose");
-	}
-
-	/// <summary>The level scene's nodes LevelAnimManager reads: clouds, mountains, four ground tiles.</summary>
-	static void BuildLevelScene(GameObject root)
-	{
-		Node(root, "objectsPool");
-		Nodes(Node(root, "clouds"), null, "cloud0", "cloud1");
-		Nodes(Node(root, "mountains"), null, "mountain0", "mountain1");
-		var pool = Node(root, "groundTilePool");
-		for (int i = 0; i < 4; i++)
-			Node(Node(pool, "groundTile" + i), "boss_holder");
-	}
-
-	/// <summary>
-	/// The game booted to the lobby from the first scene, the shipped data and the stand-in server,
-	/// with the scene nodes above built as the scenes load.
+	/// The game (TestGame) booted to the lobby with a new profile and the trees above, and the
+	/// store's point list in; and a level's play in it.
 	/// </summary>
 	sealed class Game : IDisposable
 	{
-		public readonly FormManager Forms;
-		public readonly LocationForm Location;
-		public readonly Match3Manager Match3;
-		public readonly PlayerPersistentData Player;
-		readonly string dir = Path.Combine(Path.GetTempPath(), "match3-test-" + Guid.NewGuid().ToString("N"));
-		readonly StandInServer server = StandInServer.Start(0);
+		readonly TestGame game = new TestGame();
 
-		/// <summary>
-		/// Boots with its own copy of StreamingAssets whose main.xml points at a server on a free
-		/// port.
-		/// </summary>
 		public Game()
 		{
-			Application.streamingAssetsPath = null;
-			FirstScene.SetPaths(FirstScene.FindRoot(), Path.Combine(dir, "persistent"));
-			string assets = Path.Combine(dir, "StreamingAssets");
-			foreach (string file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(assets, Path.GetRelativePath(Application.streamingAssetsPath, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(file, to);
-			}
-			string mainXml = Path.Combine(assets, "cfg", "main.xml");
-			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace("127.0.0.1:47100", "127.0.0.1:" + server.Port));
-			Application.streamingAssetsPath = assets;
-			Host.Reset();
-			Host.SceneLoaded += root =>
-			{
-				if (root.name == "GuiLobby") BuildGuiLobby(root, 9);
-				else if (root.name.StartsWith("match3background_")) BuildLevelScene(root);
-			};
-			StartGameManager start = FirstScene.Build();
-			// Up when the lobby is ready and the store has the server's point list.
-			Assert.True(Host.Run(0, 60, () => Field(start, "formManager") != null && Field(Field(start, "formManager"), "state").ToString() == "Ready"
-				&& ((InAppPurchaseManager)Field(Field(start, "formManager"), "inApp")).InitData), "the lobby did not open");
-			Forms = (FormManager)Field(start, "formManager");
-			Match3 = (Match3Manager)Field(Forms, "match3Manager");
-			Player = start.GetComponent<PlayerPersistentData>();
-			Location = (LocationForm)Forms.Get(FormType.Location);
-			// The lobby's own forms have no nodes here; what they report is theirs.
-			Host.Exceptions.Clear();
+			game.Boot(LocationTree, EndMoveTree, ResultTree);
+			Assert.True(Host.Run(0, 30, () => ((InAppPurchaseManager)TestGame.Field(Forms, "inApp")).InitData), "the store has no points");
+			// The board's grid as the scene sets it: 152-unit cells, nine to a line.
+			var grid = game.Node("LocationForm", "Panel").GetComponent<GridLayoutGroup>();
+			grid.cellSize = new Vector2(152, 152);
+			grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			grid.constraintCount = 9;
 		}
 
-		public string State { get { return Field(Location, "State").ToString(); } }
+		public FormManager Forms { get { return game.Forms; } }
+		public PlayerPersistentData Player { get { return game.Player; } }
+		public LocationForm Location { get { return (LocationForm)game.Form(FormType.Location); } }
+		public string State { get { return TestGame.Field(Location, "State").ToString(); } }
+		public int Moves { get { return (int)TestGame.Field(Location, "Moves"); } }
+		public Dictionary<int, int> Goals { get { return (Dictionary<int, int>)TestGame.Field(Location, "goalList"); } }
+		public List<List<BoardElementFrame>> Frames { get { return (List<List<BoardElementFrame>>)TestGame.Field(Location, "frames"); } }
 
-		public int Moves { get { return (int)Field(Location, "Moves"); } }
-
-		public Dictionary<int, int> Goals { get { return (Dictionary<int, int>)Field(Location, "goalList"); } }
-
-		public List<List<BoardElementFrame>> Frames { get { return (List<List<BoardElementFrame>>)Field(Location, "frames"); } }
-
-		/// <summary>
-		/// Runs 50 ms frames until the condition holds or 30 s have passed (bundles and the server
-		/// answer in real time).
-		/// </summary>
+		/// <summary>Runs 50 ms frames until the condition holds or the seconds (real time: bundles, server) have passed.</summary>
 		public bool Tick(Func<bool> until, double seconds = 30)
 		{
 			var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -581,15 +585,15 @@ public class Match3Tests
 		/// </summary>
 		public void Open(int level, Action<BoardData> adjust = null)
 		{
-			Match3.boardData.SetBoardData(level, Player);
-			if (adjust != null) adjust(Match3.boardData);
+			game.Match3.boardData.SetBoardData(level, Player);
+			if (adjust != null) adjust(game.Match3.boardData);
 			Forms.LevelId = level - 1;
-			Player.RemoveEnergy(Match3.boardData.EnergyPrice);
+			Player.RemoveEnergy(game.Match3.boardData.EnergyPrice);
 			Forms.HideAllForms();
 			Forms.StartLevel(false);
 			Assert.True(Tick(() =>
 			{
-				Input.SetMouseButton(0, ((LevelManager)Field(Forms, "levelManager")).Ready);
+				Input.SetMouseButton(0, ((LevelManager)TestGame.Field(Forms, "levelManager")).Ready);
 				return Location.IsOpen;
 			}), "the level did not open");
 			Input.SetMouseButton(0, false);
@@ -607,7 +611,7 @@ public class Match3Tests
 				foreach (var b in all)
 					foreach (var c in all)
 						if (a.Data != null && a.Data.ElementType[0] == colour && a.Data.IsDefault && b != a && c != a && c != b
-							&& Match3.selectLogic.canSelect(a.Data, b.Data, true) && Match3.selectLogic.canSelect(b.Data, c.Data, true))
+							&& game.Match3.selectLogic.canSelect(a.Data, b.Data, true) && game.Match3.selectLogic.canSelect(b.Data, c.Data, true))
 							return new List<BoardElementFrame> { a, b, c };
 			return null;
 		}
@@ -625,13 +629,7 @@ public class Match3Tests
 			Host.Tick(0.05f);
 		}
 
-		public void Dispose()
-		{
-			Host.Reset();
-			server.Dispose();
-			Application.streamingAssetsPath = null;
-			Directory.Delete(dir, true);
-		}
+		public void Dispose() { game.Dispose(); }
 	}
 
 	[Fact]
@@ -667,7 +665,7 @@ public class Match3Tests
 			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
 			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
 			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
-			Assert.True((bool)Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
+			Assert.True((bool)TestGame.Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
 			Assert.Equal(difficulty + 1, game.Player.GameDifficult);
 		}
 
@@ -680,15 +678,15 @@ public class Match3Tests
 			Assert.True(game.Tick(() => game.Forms.IsFormOnTop(FormType.EndMoveForm)), "no offer of moves: " + game.State);
 			Assert.Equal(0, game.Moves);
 			var endMove = game.Forms.Get(FormType.EndMoveForm);
-			((Button)Field(endMove, "buyButton")).onClick.Invoke();
+			((Button)TestGame.Field(endMove, "buyButton")).onClick.Invoke();
 			game.Tick(() => false, 1);
 			Assert.Equal(0, game.Moves);
 			Assert.True(game.Location.IsOpen);
-			((Button)Field(endMove, "cancelButton")).onClick.Invoke();
+			((Button)TestGame.Field(endMove, "cancelButton")).onClick.Invoke();
 			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
 			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
 			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
-			Assert.False((bool)Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
+			Assert.False((bool)TestGame.Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
 			Assert.Equal(1, game.Player.CurrentLevel);
 		}
 	}

@@ -302,7 +302,7 @@ FrameRoot
     AddFriend: Button
     FriendRating: TextMeshProUGUI
     FriendLevel: TextMeshProUGUI
-  BoardElementFrame
+  BoardElementFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect, AudioSource
     Icon: Image
     OverlayIcon: SpriteRenderer
     IconWallTop: Image
