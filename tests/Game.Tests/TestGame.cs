@@ -302,7 +302,7 @@ FrameRoot
     AddFriend: Button
     FriendRating: TextMeshProUGUI
     FriendLevel: TextMeshProUGUI
-  BoardElementFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect
+  BoardElementFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect, AudioSource
     Icon: Image
     OverlayIcon: SpriteRenderer
     IconWallTop: Image
