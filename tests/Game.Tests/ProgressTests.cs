@@ -5,53 +5,11 @@ using UnityEngine;
 using Xunit;
 
 // The player's progress through the real forms as FormManager builds them from the GuiLobby nodes
-// below: a level's end (ResultLevelForm), a friends-gated level (BlockLevelForm), energy
+// below (the result form's in Match3Tests): a level's end (ResultLevelForm), a friends-gated level (BlockLevelForm), energy
 // (BuyEnergyForm) and the gem shop with its discount offer (BuyDiamondForm, DiscountForm).
 [Collection("Engine")]
 public class ProgressTests
 {
-	public const string ResultLevelForm = @"
-ResultLevelForm
-  TitleText: TextMeshProUGUI
-  reasonText: TextMeshProUGUI
-  ShareButton: Button
-  ReplayButton: Button
-    energyCountText: TextMeshProUGUI
-  BackToMapButton: Button
-    highlightImage: Image, FadeSpriteEffect
-  Background: Image
-  BacklightGradientPanel: Image
-  podiumLeftImage: Image
-  podiumRightImage: Image
-  prizeCollectLeftImage: Image
-  prizeCollectRightImage: Image
-  Podium
-    halo0: Image
-      petHolder
-    halo1: Image
-      petHolder
-    halo2: Image
-      petHolder
-    halo3: Image
-      petHolder
-    halo4: Image
-      petHolder
-  TreesBackground: Image
-  PrizePanel
-  EffectContainer
-  KeyStartPosition
-  gold
-  platina
-  diamond
-  FlyingPrizeContainer
-FrameRoot
-  ResultLevelFrame
-    Icon: Image
-    CountText: TextMeshProUGUI, RollTextEffect
-    backgroundWin
-    backgroundLose
-";
-
 	public const string BlockLevelForm = @"
 BlockLevelForm: FadeSpriteEffect
   Content: ScaleControlEffect
@@ -125,7 +83,7 @@ DiscountForm: FadeSpriteEffect
 	[Fact]
 	public void LevelEnd_ResultForm_AddsTheCollectedCurrencies_RaisesTheLevel_GivesKeys_MovesGameDifficult()
 	{
-		using (var game = TestGame.AtLevel(5, more: p => p.user.gameDifficult = 9, trees: ResultLevelForm))
+		using (var game = TestGame.AtLevel(5, more: p => p.user.gameDifficult = 9, trees: Match3Tests.ResultTree))
 		{
 			PlayerPersistentData player = game.Player;
 
