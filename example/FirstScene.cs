@@ -76,7 +76,12 @@ static class FirstScene
 		foreach (string name in new[] { "HintText", "EnvironmentLoadingText", "ClickToContinueText" })
 			Child(loading, name).AddComponent<GuiControl>().gameObject.AddComponent<TextMeshProUGUI>();
 
-		new GameObject("MusicRoot").AddComponent<LobbyMusicSourceController>();
+		// The themes are clips set on the object in the scene: blank ones named after the field.
+		var music = new GameObject("MusicRoot").AddComponent<LobbyMusicSourceController>();
+		music.MainTheme = new AudioClip { name = "MainTheme" };
+		music.GameTheme = new AudioClip { name = "GameTheme" };
+		music.WinTheme = new AudioClip { name = "WinTheme" };
+		music.LooseTheme = new AudioClip { name = "LooseTheme" };
 
 		return new GameObject("StartGame").AddComponent<StartGameManager>();
 	}
