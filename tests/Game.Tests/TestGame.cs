@@ -309,6 +309,7 @@ FrameRoot
 	/// <summary>
 	/// Builds a node tree under root from a spec: one node a line, two spaces of indent per level,
 	/// "Name" or "Name: Component, Component" (types by name from the engine stand-in or the game).
+	/// An AudioSource holds a blank clip named after its node.
 	/// A node whose parent already has a child of that name is that child (trees merge).
 	/// </summary>
 	public static void Build(GameObject root, string spec)
@@ -334,7 +335,11 @@ FrameRoot
 			}
 			if (parts.Length > 1)
 				foreach (string type in parts[1].Split(',').Select(s => s.Trim()))
-					node.gameObject.AddComponent(componentTypes[type]);
+				{
+					Component c = node.gameObject.AddComponent(componentTypes[type]);
+					// A scene's sound is the clip set on its AudioSource: a blank one named after the node.
+					if (c is AudioSource audio) audio.clip = new AudioClip { name = node.name };
+				}
 			parents.RemoveRange(level + 1, parents.Count - level - 1);
 			parents.Add(node);
 		}
