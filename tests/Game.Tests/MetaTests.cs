@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The meta screens as FormManager builds and joins them, driven through their buttons: the
+// roulette, the settings, the Facebook login and friends, music and sound, rating the app.
+[Collection("Engine")]
+public class MetaTests
+{
+	public const string RouletteForm = @"
+RouletteForm
+  Roulette
+    sec_1
+    sec_2
+    sec_3
+    sec_4
+    sec_5
+    sec_6
+    sec_7
+    sec_8
+  SectorsQ
+  Blockrect
+  TimeText: TextMeshProUGUI
+  BtnStart: Button, Image
+  CancelButton: Button
+  EffectContainer
+  FlyingPrizeContainer
+FrameRoot
+  RouletteSectorFrame
+    SectorImage: Image
+    Icon: Image
+    TitleText: TextMeshProUGUI
+    SrcSound: AudioSource
+  MiniGamePrizeFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect
+    image: Image
+    text: TextMeshProUGUI, RollTextEffect
+";
+
+	public const string SettingsForm = @"
+SettingsForm
+  SupportButton: Button
+  CancelButton: Button
+  NotificationsButton: Button
+  NotificationsOn: Image
+  NotificationsOff: Image
+  BtnLeft: Button
+  BtnRight: Button
+  LangTitle: TextMeshProUGUI
+  Title: TextMeshProUGUI
+  SupportText: TextMeshProUGUI
+  NotificationsText: TextMeshProUGUI
+  MusicBtn: Button
+    IconOff: Image
+  SoundBtn: Button
+    IconOff: Image
+  FacebookButton: Button
+";
+
+	public const string FacebookLoginForm = @"
+FacebookLoginForm
+  FacebookButton: Button
+  CancelButton: Button
+";
+
+	public const string FriendInfoForm = @"
+FriendInfoForm
+  Content
+    friendNameText: TextMeshProUGUI
+    levelText: TextMeshProUGUI
+    MissingDayText: TextMeshProUGUI
+    friendAvatar: Image, UrlImageLoader
+    CloseButton: Button
+    FavoriteBirdPanel: GridLayoutGroup
+FrameRoot
+  FavoriteBirdFrame
+    birdImage: Image
+    birdLevelText: TextMeshProUGUI
+";
+
+	/// <summary>The lobby's sounds: one node a sound, its AudioSource holding the clip.</summary>
+	public const string SoundRoot = @"
+SoundRoot
+  click: AudioSource
+  open_windows: AudioSource
+";
+
+	/// <summary>
+	/// A saved profile past the tutorials (level 12: the lobby offers the roulette, the mini game,
+	/// the Facebook button) that took today's daily bonus, in English.
+	/// </summary>
+	static Login Profile(TestGame game)
+	{
+		Login login = game.Prototype();
+		login.localuid = "device-1";
+		login.language = 1033;
+		login.user.levelCurrent = 12;
+		login.user.lastBonusId = 0;
+		login.lastBonusTime = DateTime.Now;
+		return login;
+	}
+
+	/// <summary>Runs frames of a fixed length until the condition holds (30 s of real time at most).</summary>
+	static bool Until(Func<bool> done, float step = 1f / 30)
+	{
+		var clock = Stopwatch.StartNew();
+		while (!done())
+		{
+			if (clock.Elapsed.TotalSeconds > 30) return false;
+			Host.Tick(step);
+			Thread.Sleep(1);
+		}
+		return true;
+	}
+
+	static string Text(Transform t) { return t.GetComponent<TextMeshProUGUI>().text; }
+
+	static Dictionary<CurrencyType, int> Wallet(PlayerPersistentData p)
+	{
+		return new[] { CurrencyType.GOLD, CurrencyType.PLATINA, CurrencyType.EMERALD, CurrencyType.KEY }
+			.ToDictionary(c => c, c => p.GetMoneyValue(c));
+	}
+
+	[Fact]
+	public void Roulette_ShowsTheRewardList_SpinsAfterTheVideo_CreditsThePrize_ThenShowsTheCooldown()
+	{
+		using (var game = new TestGame())
+		{
+			game.SaveProfile(Profile(game));
+			game.Boot(RouletteForm);
+			Assert.True(Until(() => game.Node("RltBtnPanel").gameObject.activeSelf));
+
+			game.Click("RouletteBtn");
+			Assert.Equal(FormType.RouletteForm, game.Top);
+			// The list is asked for with the energy in percent (full: 100) and shown on the sectors.
+			Transform[] titles = Enumerable.Range(1, 8).Select(i => game.Node("RouletteForm", "sec_" + i, "TitleText")).ToArray();
+			Assert.True(Until(() => Text(titles[7]) != string.Empty));
+			Assert.Equal("[100]", game.Server.Commands.Last(c => c.Key == "rewardlist").Value);
+			Assert.Equal(new[] { "100", "10", "5", "150", "250", "1", "10", "500" }, titles.Select(Text));
+
+			// The spin waits for the video offer, which completes on the next frame.
+			var before = Wallet(game.Player);
+			Image start = game.Node("RouletteForm", "BtnStart").GetComponent<Image>();
+			game.Click("RouletteForm", "BtnStart");
+			Assert.Equal(1f, start.color.a);
+			Host.Tick(1f / 30);
+			Assert.True(start.color.a < 1f);
+			Assert.True(Until(() => !Wallet(game.Player).SequenceEqual(before)));
+			Assert.Single(game.Server.Commands, c => c.Key == "rotate");
+			Assert.Single(game.Server.Commands, c => c.Key == "getroulettereward");
+			var won = Wallet(game.Player).Where(kv => kv.Value != before[kv.Key]).Select(kv => (kv.Key, kv.Value - before[kv.Key])).Single();
+			var prizes = new[] { CurrencyType.GOLD, CurrencyType.PLATINA, CurrencyType.EMERALD, CurrencyType.GOLD, CurrencyType.GOLD, CurrencyType.KEY, CurrencyType.EMERALD, CurrencyType.GOLD }
+				.Zip(titles.Select(t => int.Parse(Text(t)))).Append((CurrencyType.EMERALD, 50));
+			Assert.Contains(won, prizes);
+
+			// The cooldown the claim starts stops the lobby's wheel, and the form shows it.
+			Assert.True(Until(() => !game.Node("RouletteActiveImage").gameObject.activeSelf));
+			game.Click("RouletteForm", "CancelButton");
+			game.Click("RouletteBtn");
+			Assert.Matches("^  (29:[0-5][0-9]|30:00)$", Text(game.Node("RouletteForm", "TimeText")));
+			Assert.False(titles[0].gameObject.activeSelf);
+			Assert.True(start.color.a < 1f);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Settings_LanguageReloadsTheTexts_TogglesAreSaved_SupportOpensTheLink()
+	{
+		using (var game = new TestGame())
+		{
+			game.SaveProfile(Profile(game));
+			game.Boot(SettingsForm);
+			Assert.True(Until(() => game.Player.HasServerRecord));
+			game.Click("settingsButton");
+			Assert.Equal(FormType.SettingsForm, game.Top);
+			Transform title = game.Node("SettingsForm", "Title"), lang = game.Node("SettingsForm", "LangTitle");
+			Assert.Equal("English", Text(lang));
+
+			// Languages 1049, 1033 (main.xml): right from English is Russian, left goes back.
+			game.Click("SettingsForm", "BtnRight");
+			Assert.False(game.Node("SettingsForm", "CancelButton").GetComponent<Button>().enabled);
+			Assert.True(Until(() => Text(title) == "Настройки"));
+			Host.Tick(1f / 30);
+			Assert.Equal("Русский", Text(lang));
+			Assert.Equal("Поддержка", Text(game.Node("SettingsForm", "SupportText")));
+			Assert.Equal(1049, TestGame.SavedProfile().language);
+			game.Click("SettingsForm", "BtnLeft");
+			Assert.True(Until(() => Text(title) == "Settings"));
+			Host.Tick(1f / 30);
+			Assert.Equal("English", Text(lang));
+			Assert.Equal("Notifications", Text(game.Node("SettingsForm", "NotificationsText")));
+			Assert.Equal(1033, TestGame.SavedProfile().language);
+
+			// Each toggle flips the setting, its icon, and the saved profile.
+			Login was = TestGame.SavedProfile();
+			game.Click("SettingsForm", "MusicBtn");
+			game.Click("SettingsForm", "SoundBtn");
+			game.Click("SettingsForm", "NotificationsButton");
+			Login saved = TestGame.SavedProfile();
+			Assert.Equal(new[] { !was.music, !was.sound, !was.notification }, new[] { saved.music, saved.sound, saved.notification });
+			Assert.Equal(was.music, game.Node("SettingsForm", "MusicBtn", "IconOff").gameObject.activeSelf);
+			Assert.Equal(was.sound, game.Node("SettingsForm", "SoundBtn", "IconOff").gameObject.activeSelf);
+			Assert.Equal(!was.notification, game.Node("SettingsForm", "NotificationsOn").gameObject.activeSelf);
+			Assert.Equal(was.notification, game.Node("SettingsForm", "NotificationsOff").gameObject.activeSelf);
+
+			game.Click("SettingsForm", "SupportButton");
+			Assert.Equal(new[] { game.Server.BaseUrl + "/support?loginId=" + game.Player.LoginId }, Host.OpenedUrls);
+			game.Click("SettingsForm", "CancelButton");
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void FacebookLogin_LinksTheAccount_FriendsFillTheStripAndTheCard()
+	{
+		const string Me = "100000000000001", FriendTwo = "100000000000002"; // stubs/Facebook/facebook_user.json
+		using (var game = new TestGame())
+		{
+			game.SaveProfile(Profile(game));
+			// Friend Two has played (synchronized) at level 4; Friend Three never has.
+			Login friend = game.Prototype();
+			friend.user.levelCurrent = 4;
+			friend.user.pets.Values.First().state = (int)PetState.Inactive;
+			game.Server.SetStoredLogin(FriendTwo, Newtonsoft.Json.JsonConvert.SerializeObject(friend));
+			game.Boot(FacebookLoginForm, FriendInfoForm);
+			Assert.True(Until(() => game.Player.HasServerRecord));
+			int diamonds = game.Player.DiamondCount;
+
+			game.Click("FbButton");
+			Assert.Equal(FormType.FacebookLoginForm, game.Top);
+			game.Click("FacebookLoginForm", "FacebookButton");
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
+			Assert.True(Until(() => game.Player.GetFriends() != null && game.Player.GetFriends().All(f => f.user != null)));
+
+			// The account now is the Facebook one: synchronized, then remapped to the external uid.
+			Login saved = TestGame.SavedProfile();
+			Assert.Equal(new[] { Me, Me, "device-1" }, new[] { saved.extUid, saved.uid, saved.localuid });
+			Assert.NotNull(game.Server.GetStoredLogin(Me));
+			Assert.Equal(diamonds + 25, game.Player.DiamondCount);
+			Assert.Equal("[" + Me + "," + FriendTwo + ",100000000000003]", game.Server.Commands.Last(c => c.Key == "setfriends").Value);
+
+			// The strip replaces the login button: the known players by level, then empty slots.
+			Assert.False(game.Node("FbButton").gameObject.activeSelf);
+			Transform strip = game.Node("FriendsPanel", "Panel");
+			Assert.True(strip.gameObject.activeInHierarchy);
+			Assert.Equal(9, strip.childCount);
+			Func<int, string, string> slot = (i, name) => Text(Utils3D.FindTransformByName(strip.GetChild(i), name));
+			Assert.Equal(new[] { "1", "12", "2", "4", "", "" }, new[] { slot(0, "FriendRating"), slot(0, "FriendLevel"), slot(1, "FriendRating"), slot(1, "FriendLevel"), slot(2, "FriendRating"), slot(2, "FriendLevel") });
+
+			// A friend's slot opens the card.
+			Utils3D.FindTransformByName(strip.GetChild(1), "AddFriend").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(FormType.FriendFormInfo, game.Top);
+			Assert.Equal("Friend Two", Text(game.Node("FriendInfoForm", "friendNameText")));
+			Assert.Equal("Level 4", Text(game.Node("FriendInfoForm", "levelText")));
+			// Its birds are the friend's active (favourite) pets: four of five.
+			Assert.Equal(4, game.Node("FriendInfoForm", "FavoriteBirdPanel").childCount);
+			game.Click("FriendInfoForm", "CloseButton");
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void MusicAndSound_TheThemePlaysOnlyWhileMusicIsOn_FormSoundsOnlyWhileSoundIsOn()
+	{
+		using (var game = new TestGame())
+		{
+			Login login = Profile(game);
+			login.music = login.sound = false;
+			game.SaveProfile(login);
+			game.Boot(SoundRoot, SettingsForm);
+			AudioSource music = GameObject.Find("MusicRoot").GetComponent<AudioSource>();
+			AudioSource sound = game.Node("SoundRoot").GetComponent<AudioSource>();
+
+			// Saved off: the lobby theme asked for at the start and the form's opening sound stay silent.
+			Assert.Equal("MainTheme", music.clip.name);
+			Assert.False(music.isPlaying);
+			game.Click("settingsButton");
+			Assert.Null(sound.lastOneShot);
+
+			// Sound on: the next click sounds. Music on: the theme plays; off again, it stops.
+			game.Click("SettingsForm", "SoundBtn");
+			Host.Tick(1f / 30);
+			Assert.Null(sound.lastOneShot);
+			game.Click("SettingsForm", "MusicBtn");
+			Assert.Equal("click", sound.lastOneShot.name);
+			Host.Tick(1f / 30);
+			Assert.True(music.isPlaying);
+			Assert.Equal("MainTheme", music.clip.name);
+			game.Click("SettingsForm", "MusicBtn");
+			Host.Tick(1f / 30);
+			Assert.False(music.isPlaying);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+}
