@@ -135,11 +135,12 @@ internal class FriendInfoForm : GuiForm
         levelText.text = String.Format(text, data.user.levelCurrent.ToString());
 
         text = localizationManager.Translate("missing_day");
-        // A lastLogin of zero hides the days-away line instead of showing "0".
+        // lastLogin is in epoch seconds (as GetOnlineFriendsCount reads it); the line shows whole
+        // days since then. A lastLogin of zero hides the days-away line instead of showing "0".
         if (data.lastLogin != 0)
         {
             missingDayText.gameObject.SetActive(true);
-            missingDayText.text = String.Format(text, data.lastLogin.ToString());
+            missingDayText.text = String.Format(text, ((CommonConvertUtils.GetEpochTimeSec() - data.lastLogin) / 86400).ToString());
         }
         else
         {
