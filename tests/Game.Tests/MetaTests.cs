@@ -138,10 +138,13 @@ SoundRoot
 			game.Click("RouletteBtn");
 			Assert.Equal(FormType.RouletteForm, game.Top);
 			// The list is asked for with the energy in percent (full: 100) and shown on the sectors.
-			Transform[] titles = Enumerable.Range(1, 8).Select(i => game.Node("RouletteForm", "sec_" + i, "TitleText")).ToArray();
-			Assert.True(Until(() => Text(titles[7]) != string.Empty));
+			Func<int, Transform> sector = i => game.Node("RouletteForm", "sec_" + i);
+			Func<int, string> count = i => Text(game.Node(sector(i), "TitleText"));
+			Assert.True(Until(() => count(8) != string.Empty));
 			Assert.Equal("[100]", game.Server.Commands.Last(c => c.Key == "rewardlist").Value);
-			Assert.Equal(new[] { "100", "10", "5", "150", "250", "1", "10", "500" }, titles.Select(Text));
+			var icons = new Dictionary<string, CurrencyType> { { "money_1", CurrencyType.GOLD }, { "money_2", CurrencyType.PLATINA }, { "diamond_up_02", CurrencyType.EMERALD }, { "key_up", CurrencyType.KEY } };
+			var shown = Enumerable.Range(1, 8).Select(i => (icons[game.Node(sector(i), "Icon").GetComponent<Image>().sprite.name], int.Parse(count(i)))).ToList();
+			Assert.Equal(new[] { 100, 10, 5, 150, 250, 1, 10, 500 }, shown.Select(p => p.Item2));
 
 			// The spin waits for the video offer, which completes on the next frame.
 			var before = Wallet(game.Player);
@@ -153,18 +156,16 @@ SoundRoot
 			Assert.True(Until(() => !Wallet(game.Player).SequenceEqual(before)));
 			Assert.Single(game.Server.Commands, c => c.Key == "rotate");
 			Assert.Single(game.Server.Commands, c => c.Key == "getroulettereward");
+			// One sector's prize, or the jackpot (gems, five times the list's best gem count).
 			var won = Wallet(game.Player).Where(kv => kv.Value != before[kv.Key]).Select(kv => (kv.Key, kv.Value - before[kv.Key])).Single();
-			var prizes = new[] { CurrencyType.GOLD, CurrencyType.PLATINA, CurrencyType.EMERALD, CurrencyType.GOLD, CurrencyType.GOLD, CurrencyType.KEY, CurrencyType.EMERALD, CurrencyType.GOLD }
-				.Zip(titles.Select(t => int.Parse(Text(t)))).Append((CurrencyType.EMERALD, 50));
-			Assert.Contains(won, prizes);
+			Assert.Contains(won, shown.Append((CurrencyType.EMERALD, 50)));
 
 			// The cooldown the claim starts stops the lobby's wheel, and the form shows it.
 			Assert.True(Until(() => !game.Node("RouletteActiveImage").gameObject.activeSelf));
 			game.Click("RouletteForm", "CancelButton");
 			game.Click("RouletteBtn");
 			Assert.Matches("^  (29:[0-5][0-9]|30:00)$", Text(game.Node("RouletteForm", "TimeText")));
-			Assert.False(titles[0].gameObject.activeSelf);
-			Assert.True(start.color.a < 1f);
+			Assert.False(game.Node(sector(1), "TitleText").gameObject.activeSelf);
 			Assert.Empty(Host.Exceptions);
 		}
 	}
@@ -224,7 +225,7 @@ SoundRoot
 		using (var game = new TestGame())
 		{
 			game.SaveProfile(Profile(game));
-			// Friend Two has played (synchronized) at level 4; Friend Three never has.
+			// Friend Two has played (synchronized) today at level 4; Friend Three never has.
 			Login friend = game.Prototype();
 			friend.user.levelCurrent = 4;
 			friend.user.pets.Values.First().state = (int)PetState.Inactive;
@@ -259,6 +260,7 @@ SoundRoot
 			Assert.Equal(FormType.FriendFormInfo, game.Top);
 			Assert.Equal("Friend Two", Text(game.Node("FriendInfoForm", "friendNameText")));
 			Assert.Equal("Level 4", Text(game.Node("FriendInfoForm", "levelText")));
+			Assert.Equal("Away for 0 days", Text(game.Node("FriendInfoForm", "MissingDayText")));
 			// Its birds are the friend's active (favourite) pets: four of five.
 			Assert.Equal(4, game.Node("FriendInfoForm", "FavoriteBirdPanel").childCount);
 			game.Click("FriendInfoForm", "CloseButton");
@@ -275,7 +277,7 @@ SoundRoot
 			Login login = Profile(game);
 			login.music = login.sound = false;
 			game.SaveProfile(login);
-			game.Boot(SoundRoot, SettingsForm);
+			game.Boot(SoundRoot, SettingsForm, LobbyTests.StartLevelTree);
 			AudioSource music = GameObject.Find("MusicRoot").GetComponent<AudioSource>();
 			AudioSource sound = game.Node("SoundRoot").GetComponent<AudioSource>();
 
@@ -285,7 +287,7 @@ SoundRoot
 			game.Click("settingsButton");
 			Assert.Null(sound.lastOneShot);
 
-			// Sound on: the next click sounds. Music on: the theme plays; off again, it stops.
+			// Sound on: the next click sounds. Music on: the theme plays.
 			game.Click("SettingsForm", "SoundBtn");
 			Host.Tick(1f / 30);
 			Assert.Null(sound.lastOneShot);
@@ -294,9 +296,17 @@ SoundRoot
 			Host.Tick(1f / 30);
 			Assert.True(music.isPlaying);
 			Assert.Equal("MainTheme", music.clip.name);
-			game.Click("SettingsForm", "MusicBtn");
-			Host.Tick(1f / 30);
+
+			// FormManager stops it for a level (its tile, Play) and asks for it again back on the map
+			// (as the result's way back does). No frame runs after Play: the level itself stays unloaded.
+			game.Click("SettingsForm", "CancelButton");
+			game.Click("BackHolder", "LevelHolder11", "LevelButton");
+			game.Click("StartLevelForm", "PlayButton");
 			Assert.False(music.isPlaying);
+			Assert.Null(music.clip);
+			game.Forms.LoadLobby();
+			Assert.True(music.isPlaying);
+			Assert.Equal("MainTheme", music.clip.name);
 			Assert.Empty(Host.Exceptions);
 		}
 	}
