@@ -1,0 +1,695 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using GameServer;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The match-3 rules a turn of LocationForm rests on: the shipped levels.txt read into BoardData,
+// BoardSelectLogic's link, blast, fall, move-search and shuffle rules over a grid of
+// BoardElementFrames (frames[col][row], as LocationForm builds it), and BoardData's refill draw;
+// then levels played through LocationForm itself in the game booted by the start (example/).
+[Collection("Engine")]
+public class Match3Tests
+{
+	/// <summary>
+	/// BoardData over the shipped levels.txt, decoded as the game reads it; the lines go into
+	/// LocalDataStorage's level table keyed as its reader keys them.
+	/// </summary>
+	static BoardData Levels(out PlayerPersistentData player)
+	{
+		Host.Reset();
+		var storage = new LocalDataStorage(null, new AppConfig(), null, null, null, null, new FacebookSocialNetwork(null, null));
+		var table = (Dictionary<int, string>)typeof(LocalDataStorage)
+			.GetField("levelData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+		byte[] file = Utils.Decrypt(File.ReadAllBytes(Path.Combine(FirstScene.FindRoot(), "src/Assets/StreamingAssets/cfg/levels.txt")));
+		foreach (string line in System.Text.Encoding.UTF8.GetString(file).Split('\n', StringSplitOptions.RemoveEmptyEntries))
+		{
+			int start = line.IndexOf("\"level\":") + 8;
+			table[int.Parse(line.Substring(start, line.IndexOf(",", start) - start))] = line;
+		}
+		player = new GameObject("player").AddComponent<PlayerPersistentData>();
+		return new BoardData(storage);
+	}
+
+	/// <summary>
+	/// A board from text lines, top line first: a digit 1-5 is a plain gem of that colour, 0
+	/// nothing (a hole), L a link gem, # a wall block, . an empty cell.
+	/// </summary>
+	static List<List<BoardElementFrame>> Board(params string[] lines)
+	{
+		var frames = new List<List<BoardElementFrame>>();
+		for (int col = 0; col < lines.Length; col++)
+		{
+			var line = new List<BoardElementFrame>();
+			for (int row = 0; row < lines[col].Length; row++)
+			{
+				char c = lines[col][row];
+				var frame = new BoardElementFrame(null, null, null);
+				if (c != '.')
+				{
+					int code = c == 'L' ? GemTypes.COLOR_LINK : c == '#' ? GemTypes.COLOR_WALL : c - '0';
+					frame.Data = new BoardElementData(new[] { code, 1, 0 }, col, row);
+				}
+				line.Add(frame);
+			}
+			frames.Add(line);
+		}
+		return frames;
+	}
+
+	static BoardSelectLogic Logic(List<List<BoardElementFrame>> frames, Dictionary<int, Dictionary<int, BoardElementFrame>> walls = null, Dictionary<PetType, PetData> pets = null)
+	{
+		var logic = new BoardSelectLogic();
+		logic.SetBoardData(frames, frames[0].Count, frames.Count);
+		logic.SetWallsData(walls ?? new Dictionary<int, Dictionary<int, BoardElementFrame>>());
+		logic.SetBacksData(new Dictionary<int, Dictionary<int, BoardElementFrame>>());
+		logic.SetPetData(pets ?? new Dictionary<PetType, PetData>());
+		return logic;
+	}
+
+	static Dictionary<int, Dictionary<int, BoardElementFrame>> Walls(params int[][] walls)
+	{
+		var d = new Dictionary<int, Dictionary<int, BoardElementFrame>>();
+		foreach (int[] w in walls)
+		{
+			var data = new BoardElementData(new int[3], w[0], w[1]) { TopWall = w[2], LeftWall = w[3] };
+			if (!d.ContainsKey(w[0])) d[w[0]] = new Dictionary<int, BoardElementFrame>();
+			d[w[0]][w[1]] = new BoardElementFrame(null, null, null) { Data = data };
+		}
+		return d;
+	}
+
+	static BoardElementData Gem(int[] type, int col = 3, int row = 3, int freezed = 0, bool locked = false)
+	{
+		return new BoardElementData(type, col, row, freezed, locked);
+	}
+
+	[Fact]
+	public void LevelLine_ParsesIntoBoardGoalsMovesAndBosses()
+	{
+		var board = Levels(out PlayerPersistentData player);
+		try
+		{
+			board.SetBoardData(14, player);
+			Assert.Equal(14, board.Level);
+			Assert.Equal(3, board.Setting);
+			Assert.Equal(3, player.Setting);
+			Assert.Equal(9, board.WIDTH);
+			Assert.Equal(9, board.HEIGHT);
+			Assert.Equal(25, board.MaxMoves);
+			Assert.Equal(11, board.Goals.Count);
+			Assert.Equal(1, board.Goals[0]);
+			BossData boss = Assert.Single(board.Bosses);
+			Assert.Equal("boss_4", boss.GetUniqId());
+			Assert.Equal(2500, boss.Health);
+			Assert.Equal(2500, boss.StartHealth);
+			Assert.Equal(2, boss.ShieldColor);
+			Assert.Equal(new[] { 30, 20, 25 }, boss.Abilities.AbilityChances);
+			Assert.Equal(new[] { 0, 2, 3 }, boss.Abilities.AbilityParameters);
+			Assert.Equal(new[] { 2, 3, 1 }, boss.Abilities.AbilityPerOnecess);
+			Assert.Equal(50, boss.Prizes[GemTypes.COLOR_MONEY_1]);
+			Assert.Equal(81, board.Gems.Count);
+			Assert.All(board.Gems, g => Assert.Equal(board.Gems.IndexOf(g), board.GetPosIndex(g.Col, g.Row)));
+
+			// Level 1: the tutorial's cells, (row, col) as LocationForm's tutorial lists give them.
+			board.SetBoardData(1, player);
+			Assert.Equal(1, player.Setting);
+			Func<int, int, int> code = (row, col) => board.Gems.Find(g => g.Row == row && g.Col == col).ElementType[0];
+			Assert.All(new[] { (3, 1), (4, 0), (5, 0), (6, 0), (6, 1), (7, 1), (7, 2) }, p => Assert.Equal(1, code(p.Item1, p.Item2)));
+			Assert.All(new[] { (4, 2), (5, 2), (6, 2) }, p => Assert.Equal(5, code(p.Item1, p.Item2)));
+			Assert.All(new[] { (3, 2), (4, 1), (5, 1), (6, 3), (7, 3) }, p => Assert.Equal(2, code(p.Item1, p.Item2)));
+
+			// Frozen and caged gems, walls and backs.
+			board.SetBoardData(7, player);
+			Assert.Equal(board.Backs.Count, board.Goals[10]);
+			Assert.All(board.Backs, b => Assert.Equal((int)GameItemType.BACK_ELEMENT, b.ElementType[0]));
+			Assert.Contains(board.Gems, g => g.Row == 2 && g.Col == 7 && g.Freezed == 2 && g.IsFreezed);
+			board.SetBoardData(9, player);
+			Assert.Equal(6, board.Gems.FindAll(g => g.Locked).Count);
+			board.SetBoardData(8, player);
+			Assert.Contains(board.Walls, w => w.Col == 6 && w.Row == 3 && w.TopWall == GemTypes.UNBREAKABLE_WALL_VALUE);
+			Assert.Empty(board.Bosses);
+
+			// The friends gate.
+			board.SetBoardData(10, player);
+			Assert.True(board.FriendsCount > 0 && board.FriendsPrice > 0);
+			board.SetBoardData(9, player);
+			Assert.Equal(0, board.FriendsCount);
+		}
+		finally
+		{
+			Host.Reset();
+		}
+	}
+
+	[Fact]
+	public void GetRandomGem_DrawsFromTheSpawnListButNeverAnExcludedCode()
+	{
+		var board = Levels(out PlayerPersistentData player);
+		try
+		{
+			board.SetBoardData(5, player);
+			var seen = new HashSet<int>();
+			for (int i = 0; i < 300; i++)
+			{
+				BoardElementData gem = board.GetRandomGem(new[] { 7, 1, 2 });
+				seen.Add(gem.ElementType[0]);
+				Assert.Equal(-1, gem.Col);
+				Assert.Equal(-1, gem.Row);
+			}
+			Assert.Equal(new HashSet<int> { 3, 4, 5 }, seen);
+			Assert.Contains(7, DrawCodes(board, new int[0]));
+			Assert.Equal(GemTypes.COLOR_NONE, board.GetRandomGem(new[] { 1, 2, 3, 4, 5, 7 }).ElementType[0]);
+		}
+		finally
+		{
+			Host.Reset();
+		}
+	}
+
+	static HashSet<int> DrawCodes(BoardData board, int[] excluded)
+	{
+		var seen = new HashSet<int>();
+		for (int i = 0; i < 300; i++)
+			seen.Add(board.GetRandomGem(excluded).ElementType[0]);
+		return seen;
+	}
+
+	[Fact]
+	public void Link_SameColourOrLinkGem_EightNeighbours_WallsAndTheDiagonalCornerRule()
+	{
+		var frames = Board(
+			"112",
+			"1L2",
+			"331");
+		var logic = Logic(frames);
+		Func<int, int, BoardElementData> at = (row, col) => frames[col][row].Data;
+
+		Assert.True(logic.canSelect(at(0, 0), at(1, 0), true));   // next in the line
+		Assert.True(logic.canSelect(at(0, 0), at(0, 1), true));   // line below
+		Assert.True(logic.canSelect(at(0, 0), at(1, 1), true));   // diagonal onto a link gem
+		Assert.True(logic.canSelect(at(1, 1), at(2, 0), true));   // a link gem takes any colour
+		Assert.False(logic.canSelect(at(0, 0), at(2, 2), true));  // two cells away
+		Assert.False(logic.canSelect(at(1, 0), at(2, 0), true));  // another colour
+		Assert.True(logic.canSelect(at(1, 0), at(2, 0), false));
+		Assert.False(logic.canSelect(at(0, 0), null, true));
+
+		// A left wall of (row 1, col 0) parts it from row 0; a top wall of (row 0, col 1) parts it
+		// from the line above.
+		logic = Logic(frames, Walls(new[] { 0, 1, 0, 1 }, new[] { 1, 0, 1, 0 }));
+		Assert.False(logic.canSelect(at(0, 0), at(1, 0), true));
+		Assert.False(logic.canSelect(at(1, 0), at(0, 0), true));
+		Assert.False(logic.canSelect(at(0, 0), at(0, 1), true));
+		Assert.True(logic.hasWallBetweenElements(at(0, 0), at(1, 0)));
+		Assert.False(logic.hasWallBetweenElements(at(0, 0), at(1, 1)));
+
+		// Diagonal (0,0)-(1,1): one wall segment at the corner lets it through; two segments
+		// crossing the corner, or both around one of the two cells, close it.
+		Assert.True(Logic(frames, Walls(new[] { 1, 0, 1, 0 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 1, 0, 1, 0 }, new[] { 1, 1, 1, 0 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 0, 1, 0, 1 }, new[] { 1, 1, 0, 1 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 1, 0, 1, 0 }, new[] { 0, 1, 0, 1 })).canSelect(at(0, 0), at(1, 1), true));
+		Assert.False(Logic(frames, Walls(new[] { 1, 1, 1, 1 })).canSelect(at(0, 0), at(1, 1), true));
+	}
+
+	[Fact]
+	public void BlastArea_OfBombsSelectorsXAndDynamite_GrowsWithThePet()
+	{
+		var logic = Logic(Board("1"));
+		Func<List<LogicPoint>, string> shape = points =>
+		{
+			var s = new List<string>();
+			foreach (var p in points) s.Add(p.x + ":" + p.y);
+			s.Sort(StringComparer.Ordinal);
+			return string.Join(" ", s);
+		};
+
+		// No pet of the colour: line bombs reach 3 cells each way, a round bomb the 3x3 block.
+		Assert.Equal("-1:0 -2:0 -3:0 0:0 1:0 2:0 3:0", shape(logic.getBombSelection(Gem(new[] { 1, 2, 1 }))));
+		Assert.Equal("0:-1 0:-2 0:-3 0:0 0:1 0:2 0:3", shape(logic.getBombSelection(Gem(new[] { 1, 2, 2 }))));
+		Assert.Equal(9, logic.getBombSelection(Gem(new[] { 1, 2, 3 })).Count);
+		Assert.Equal(49, logic.getBombSelection(Gem(new[] { 8, 2, 4 })).Count);
+		Assert.Equal("-1:0 -2:0 -3:0 0:-1 0:-2 0:-3 0:0 0:1 0:2 0:3 1:0 2:0 3:0", shape(logic.getBombSelection(Gem(new[] { 25, 1, 0 }))));
+		Assert.Equal(9, logic.getSelectorSelection(Gem(new[] { 1, 3, 0 })).Count);
+
+		// Locked or frozen pieces and plain gems blast nothing.
+		Assert.Null(logic.getBombSelection(Gem(new[] { 1, 2, 1 }, locked: true)));
+		Assert.Null(logic.getBombSelection(Gem(new[] { 1, 2, 1 }, freezed: 1)));
+		Assert.Null(logic.getBombSelection(Gem(new[] { 1, 1, 0 })));
+		Assert.Null(logic.getSelectorSelection(Gem(new[] { 1, 1, 0 })));
+
+		// A yellow pet of grade 10: line bombs reach 4 cells each way (grade / 5), a selector the
+		// 5x5 block of its view.
+		var pet = new PetData(PetType.Yellow, 1, 10, new PetPrototype());
+		logic = Logic(Board("1"), pets: new Dictionary<PetType, PetData> { { PetType.Yellow, pet } });
+		Assert.Equal(9, logic.getBombSelection(Gem(new[] { 1, 2, 1 })).Count);
+		Assert.Equal(7, logic.getBombSelection(Gem(new[] { 2, 2, 1 })).Count);
+		Assert.Equal(25, logic.getSelectorSelection(Gem(new[] { 1, 3, 0 })).Count);
+
+		// The blast marks which walls it breaks: a row breaks left walls, a column top walls.
+		Func<int[], int> blaze = type => { var g = Gem(new[] { 3, 1, 0 }); g.SetBlazeByGem(Gem(type)); return g.Blazed; };
+		Assert.Equal(GemTypes.BLAZE_HORIZONTAL, blaze(new[] { 1, 2, 1 }));
+		Assert.Equal(GemTypes.BLAZE_VERTICAL, blaze(new[] { 1, 2, 2 }));
+		Assert.Equal(3, blaze(new[] { 1, 2, 3 }));
+		Assert.Equal(3, blaze(new[] { 25, 1, 0 }));
+	}
+
+	[Fact]
+	public void Falling_DropsStraightDown_SlidesPastABlockedLine_RefillsFromAbove_AndStaysOnTheBoard()
+	{
+		var frames = Board(
+			"123",
+			"4.5",
+			"123",
+			"000");
+		var logic = Logic(frames);
+		LogicPoint to = logic.getBottomPlace(frames[0][1].Data);
+		Assert.Equal(1, to.x);
+		Assert.Equal(1, to.y);
+		Assert.True(logic.getBottomPlace(frames[2][1].Data).IsZero());
+
+		// A top wall over the empty cell stops the straight drop; the line above it is open, so
+		// nothing slides in sideways either.
+		logic = Logic(frames, Walls(new[] { 1, 1, 1, 0 }));
+		Assert.True(logic.getBottomPlace(frames[0][1].Data).IsZero());
+
+		// Under a wall block nothing falls straight in, so a neighbour slides in diagonally.
+		frames = Board(
+			"123",
+			"4#5",
+			"1.3",
+			"000");
+		to = Logic(frames).getBottomPlace(frames[1][0].Data);
+		Assert.Equal(1, to.x);
+		Assert.Equal(2, to.y);
+
+		// A new gem enters above line 0 (Col -1) and drops into an empty top cell of its row.
+		frames = Board(
+			"1.3",
+			"456",
+			"000");
+		logic = Logic(frames);
+		var spawned = new BoardElementData(new[] { 2, 1, 0 }, -1, 1);
+		to = logic.getBottomPlace(spawned);
+		Assert.Equal(1, to.x);
+		Assert.Equal(0, to.y);
+		spawned.Row = 0;
+		Assert.True(logic.getBottomPlace(spawned).IsZero());
+
+		// On every shipped level a falling piece lands on the board (LocationForm indexes
+		// frames[col][row] with the answer): nothing lies under the last line.
+		var board = Levels(out PlayerPersistentData player);
+		try
+		{
+			for (int level = 1; level <= 20; level++)
+			{
+				board.SetBoardData(level, player);
+				frames = new List<List<BoardElementFrame>>();
+				for (int col = 0; col < board.HEIGHT; col++)
+				{
+					frames.Add(new List<BoardElementFrame>());
+					for (int row = 0; row < board.WIDTH; row++)
+						frames[col].Add(new BoardElementFrame(null, null, null));
+				}
+				var walls = new Dictionary<int, Dictionary<int, BoardElementFrame>>();
+				foreach (BoardElementData w in board.Walls)
+				{
+					if (!walls.ContainsKey(w.Col)) walls[w.Col] = new Dictionary<int, BoardElementFrame>();
+					walls[w.Col][w.Row] = new BoardElementFrame(null, null, null) { Data = w };
+				}
+				// The worst case: every piece that can fall has gone, the fixed ones stay.
+				foreach (BoardElementData gem in board.Gems)
+					if (!gem.CanFall)
+						frames[gem.Col][gem.Row].Data = gem;
+				logic = Logic(frames, walls);
+				foreach (BoardElementData gem in board.Gems)
+				{
+					if (!gem.CanFall)
+						continue;
+					to = logic.getBottomPlace(gem);
+					Assert.True(to.IsZero() || (to.y < board.HEIGHT && to.x >= 0 && to.x < board.WIDTH), "level " + level);
+				}
+			}
+		}
+		finally
+		{
+			Host.Reset();
+		}
+	}
+
+	[Fact]
+	public void NoMove_IsFound_AndTheShuffleMakesOne()
+	{
+		for (int seed = 1; seed <= 20; seed++)
+		{
+			UnityEngine.Random.InitState(seed);
+			// No two gems of one colour touch, even diagonally.
+			var frames = Board(
+				"1234",
+				"3412",
+				"1234",
+				"3412");
+			var logic = Logic(frames);
+			Assert.Empty(logic.getPossibleMoves());
+
+			// The pairs are swapped as LocationForm.shuffle swaps them.
+			List<BoardElementFrame> pairs = logic.getShuffles();
+			Assert.NotNull(pairs);
+			Assert.Equal(0, pairs.Count % 2);
+			for (int i = 0; i < pairs.Count; i += 2)
+			{
+				int[] a = (int[])pairs[i].Data.ElementType.Clone();
+				pairs[i].ChangeIcon(pairs[i + 1].Data.ElementType);
+				pairs[i].SaveChangedIcon();
+				pairs[i + 1].ChangeIcon(a);
+				pairs[i + 1].SaveChangedIcon();
+			}
+
+			List<List<BoardElementFrame>> moves = logic.getPossibleMoves();
+			Assert.NotEmpty(moves);
+			foreach (var move in moves)
+			{
+				Assert.Equal(3, move.Count);
+				Assert.True(logic.canSelect(move[0].Data, move[1].Data, true));
+				Assert.True(logic.canSelect(move[1].Data, move[2].Data, true));
+			}
+		}
+
+		// A board of blocks and single gems has nothing to chain, even ignoring colour.
+		Assert.Null(Logic(Board("1#2", "###", "3#4")).getShuffles());
+	}
+
+	// ---- Levels played through LocationForm in the booted game ----------------------------------
+
+	static object Field(object o, string name)
+	{
+		for (Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+			if (f != null) return f.GetValue(o);
+		}
+		throw new MissingFieldException(o.GetType().Name, name);
+	}
+
+	/// <summary>A node under parent with the given components.</summary>
+	static GameObject Node(GameObject parent, string name, params Type[] components)
+	{
+		var go = new GameObject(name, components);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static void Nodes(GameObject parent, Type component, params string[] names)
+	{
+		foreach (string name in names)
+			Node(parent, name, component == null ? new Type[0] : new[] { component });
+	}
+
+	/// <summary>
+	/// The GuiLobby scene's nodes a level needs (scene content is engine data, not shipped): the
+	/// LocationForm nodes its InitControls looks up, the EndMoveForm and ResultLevelForm a level
+	/// ends through, the frame templates (FrameRoot) the forms clone, and the sound root.
+	/// </summary>
+	static void BuildGuiLobby(GameObject root, int width)
+	{
+		Node(root, "SoundRoot", typeof(AudioSource));
+
+		var form = Node(root, "LocationForm");
+		Nodes(form, typeof(Image), "CheckersBg", "PodiumBg", "Match3PanelBlocker");
+		Node(form, "ShieldImage", typeof(ScaleControlEffect));
+		var grid = Node(form, "Panel", typeof(GridLayoutGroup)).GetComponent<GridLayoutGroup>();
+		grid.cellSize = new Vector2(152, 152);
+		grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+		grid.constraintCount = width;
+		Node(form, "BackToMapButton", typeof(Button));
+		Nodes(form, typeof(TextMeshProUGUI), "movesCountText", "levelTitleText");
+		Nodes(form, null, "MovesGreenEggImage", "MovesOrangeEggImage");
+		Node(form, "MovesRedEggImage", typeof(ScaleControlEffect));
+		Nodes(form, null, "LinkEffectContainer", "SelectionEffectContainer", "HitEffectContainer",
+			"ExplodeElementsContainer", "WallsContainer", "BacksContainer", "violetPetHolder", "redPetHolder",
+			"greenPetHolder", "bluePetHolder", "yellowPetHolder", "bossHolder", "goalContainer",
+			"BossHealthBarHolder", "abilityShadowPanel", "violetAbilityHolder", "redAbilityHolder",
+			"greenAbilityHolder", "blueAbilityHolder", "yellowAbilityHolder", "MsgCompleteHolder",
+			"MsgComplementHolder", "MsgComboHolder", "FormBlocker", "Match3Board");
+		Nodes(form, typeof(Toggle), "musicToggle", "soundFxToggle");
+		var top = Node(form, "TopPanel");
+		Nodes(top, typeof(FadeSpriteEffect), "leftHighlight", "rightHighlight");
+		Node(top, "leftPanelDiamonCountText", typeof(TextMeshProUGUI));
+		foreach (string name in new[] { "yellowSelected", "redSelected", "violetSelected", "blueSelected", "greenSelected" })
+			Node(form, name, typeof(ScaleControlEffect), typeof(RotateControlEffect));
+
+		var endMove = Node(root, "EndMoveForm");
+		Nodes(endMove, typeof(Button), "BuyButton", "CancelButton");
+		Nodes(endMove, typeof(TextMeshProUGUI), "messageText", "buyButtonText", "priceText", "movesCountText");
+
+		var result = Node(root, "ResultLevelForm");
+		Nodes(result, typeof(TextMeshProUGUI), "TitleText", "reasonText");
+		Node(result, "ShareButton", typeof(Button));
+		Node(Node(result, "ReplayButton", typeof(Button)), "energyCountText", typeof(TextMeshProUGUI));
+		Node(Node(result, "BackToMapButton", typeof(Button)), "highlightImage", typeof(FadeSpriteEffect));
+		Nodes(result, typeof(Image), "Background", "BacklightGradientPanel", "podiumLeftImage", "podiumRightImage",
+			"prizeCollectLeftImage", "prizeCollectRightImage", "TreesBackground");
+		var podium = Node(result, "Podium");
+		for (int i = 0; i < 5; i++)
+			Node(Node(podium, "halo" + i, typeof(Image)), "petHolder");
+		Nodes(result, null, "PrizePanel", "EffectContainer", "KeyStartPosition", "diamond", "gold", "platina", "FlyingPrizeContainer");
+
+		var frames = Node(root, "FrameRoot");
+		var gem = Node(frames, "BoardElementFrame", typeof(FadeSpriteEffect), typeof(MoveControlEffect), typeof(ScaleControlEffect), typeof(AudioSource));
+		Nodes(gem, typeof(Image), "Icon", "IconWallTop", "IconWallLeft", "FreezeIcon");
+		Node(gem, "OverlayIcon", typeof(SpriteRenderer));
+		Node(gem, "CountText", typeof(Text));
+		Node(Node(frames, "LinkElementFrame"), "LinkEffect", typeof(SpriteAnimator));
+		Node(frames, "BoardSelectionFrame", typeof(RotateControlEffect));
+		var goal = Node(frames, "GoalFrame");
+		Node(goal, "Icon", typeof(Image));
+		Node(goal, "Count", typeof(TextMeshProUGUI));
+		Node(goal, "CompleteImage");
+		var ability = Node(frames, "AbilityFrame");
+		Nodes(ability, typeof(Button), "ShowInfoButton", "ShowAbilityBuyButton");
+		Nodes(ability, typeof(Image), "abilityImage", "abilityOverlayImage", "abilityHighlightImage", "abilityFillerImage",
+			"abilityFillerDarkImage", "abilityDamageImage", "levelImage", "abilityBuyImage");
+		Nodes(ability, typeof(TextMeshProUGUI), "abilityDamageText", "abilityBuyText", "petNameText", "petLevelText");
+		Node(ability, "IconPanel", typeof(ScaleControlEffect));
+		Node(ability, "InfoPanel");
+		var health = Node(frames, "BossHealthBarFrame");
+		Node(health, "HealthBarBg");
+		Nodes(health, typeof(Image), "HealthBar", "HealthBarDark");
+		Node(health, "HealthText", typeof(TextMeshProUGUI), typeof(ScaleControlEffect));
+		var message = Node(frames, "MessageFrame");
+		Node(message, "Panel", typeof(Animator));
+		foreach (string name in new[] { "Win", "Combo1", "Combo2", "Combo3", "Сompliment1", "Сompliment2", "Сompliment3", "Сompliment4" })
+			Node(Node(message, name), "Text", typeof(TextMeshProUGUI));
+		var prize = Node(frames, "ResultLevelFrame");
+		Node(prize, "Icon", typeof(Image));
+		Node(prize, "CountText", typeof(TextMeshProUGUI), typeof(RollTextEffect));
+		Nodes(prize, null, "backgroundWin", "backgroundLose");
+	}
+
+	/// <summary>The level scene's nodes LevelAnimManager reads: clouds, mountains, four ground tiles.</summary>
+	static void BuildLevelScene(GameObject root)
+	{
+		Node(root, "objectsPool");
+		Nodes(Node(root, "clouds"), null, "cloud0", "cloud1");
+		Nodes(Node(root, "mountains"), null, "mountain0", "mountain1");
+		var pool = Node(root, "groundTilePool");
+		for (int i = 0; i < 4; i++)
+			Node(Node(pool, "groundTile" + i), "boss_holder");
+	}
+
+	/// <summary>
+	/// The game booted to the lobby from the first scene, the shipped data and the stand-in server,
+	/// with the scene nodes above built as the scenes load.
+	/// </summary>
+	sealed class Game : IDisposable
+	{
+		public readonly FormManager Forms;
+		public readonly LocationForm Location;
+		public readonly Match3Manager Match3;
+		public readonly PlayerPersistentData Player;
+		readonly string dir = Path.Combine(Path.GetTempPath(), "match3-test-" + Guid.NewGuid().ToString("N"));
+		readonly StandInServer server = StandInServer.Start(0);
+
+		/// <summary>
+		/// Boots with its own copy of StreamingAssets whose main.xml points at a server on a free
+		/// port.
+		/// </summary>
+		public Game()
+		{
+			Application.streamingAssetsPath = null;
+			FirstScene.SetPaths(FirstScene.FindRoot(), Path.Combine(dir, "persistent"));
+			string assets = Path.Combine(dir, "StreamingAssets");
+			foreach (string file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(assets, Path.GetRelativePath(Application.streamingAssetsPath, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(file, to);
+			}
+			string mainXml = Path.Combine(assets, "cfg", "main.xml");
+			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace("127.0.0.1:47100", "127.0.0.1:" + server.Port));
+			Application.streamingAssetsPath = assets;
+			Host.Reset();
+			Host.SceneLoaded += root =>
+			{
+				if (root.name == "GuiLobby") BuildGuiLobby(root, 9);
+				else if (root.name.StartsWith("match3background_")) BuildLevelScene(root);
+			};
+			StartGameManager start = FirstScene.Build();
+			// Up when the lobby is ready and the store has the server's point list.
+			Assert.True(Host.Run(0, 60, () => Field(start, "formManager") != null && Field(Field(start, "formManager"), "state").ToString() == "Ready"
+				&& ((InAppPurchaseManager)Field(Field(start, "formManager"), "inApp")).InitData), "the lobby did not open");
+			Forms = (FormManager)Field(start, "formManager");
+			Match3 = (Match3Manager)Field(Forms, "match3Manager");
+			Player = start.GetComponent<PlayerPersistentData>();
+			Location = (LocationForm)Forms.Get(FormType.Location);
+			// The lobby's own forms have no nodes here; what they report is theirs.
+			Host.Exceptions.Clear();
+		}
+
+		public string State { get { return Field(Location, "State").ToString(); } }
+
+		public int Moves { get { return (int)Field(Location, "Moves"); } }
+
+		public Dictionary<int, int> Goals { get { return (Dictionary<int, int>)Field(Location, "goalList"); } }
+
+		public List<List<BoardElementFrame>> Frames { get { return (List<List<BoardElementFrame>>)Field(Location, "frames"); } }
+
+		/// <summary>
+		/// Runs 50 ms frames until the condition holds or 30 s have passed (bundles and the server
+		/// answer in real time).
+		/// </summary>
+		public bool Tick(Func<bool> until, double seconds = 30)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!until() && clock.Elapsed.TotalSeconds < seconds)
+			{
+				Host.Tick(0.05f);
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.Empty(Host.Exceptions);
+			return until();
+		}
+
+		/// <summary>
+		/// Opens a level as the map and the start form do (board, level id, energy, start), clicks
+		/// through the loading screen, closes the goals and waits for the board to settle. adjust
+		/// may change the level's data first.
+		/// </summary>
+		public void Open(int level, Action<BoardData> adjust = null)
+		{
+			Match3.boardData.SetBoardData(level, Player);
+			if (adjust != null) adjust(Match3.boardData);
+			Forms.LevelId = level - 1;
+			Player.RemoveEnergy(Match3.boardData.EnergyPrice);
+			Forms.HideAllForms();
+			Forms.StartLevel(false);
+			Assert.True(Tick(() =>
+			{
+				Input.SetMouseButton(0, ((LevelManager)Field(Forms, "levelManager")).Ready);
+				return Location.IsOpen;
+			}), "the level did not open");
+			Input.SetMouseButton(0, false);
+			Host.Tick(0.05f);
+			Forms.HideForm(FormType.LevelGoalsForm);
+			Assert.True(Tick(() => State == "NONE"), "the board did not settle: " + State);
+		}
+
+		/// <summary>Three linked gems of one colour, found with the game's own link rule.</summary>
+		public List<BoardElementFrame> Chain(int colour)
+		{
+			var all = new List<BoardElementFrame>();
+			Frames.ForEach(all.AddRange);
+			foreach (var a in all)
+				foreach (var b in all)
+					foreach (var c in all)
+						if (a.Data != null && a.Data.ElementType[0] == colour && a.Data.IsDefault && b != a && c != a && c != b
+							&& Match3.selectLogic.canSelect(a.Data, b.Data, true) && Match3.selectLogic.canSelect(b.Data, c.Data, true))
+							return new List<BoardElementFrame> { a, b, c };
+			return null;
+		}
+
+		/// <summary>Presses the left button on the first gem, drags over the others, lets go.</summary>
+		public void Drag(List<BoardElementFrame> chain)
+		{
+			foreach (var frame in chain)
+			{
+				Input.mousePosition = frame.GetScreenPosition() + new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+				Input.SetMouseButton(0, true);
+				Host.Tick(0.05f);
+			}
+			Input.SetMouseButton(0, false);
+			Host.Tick(0.05f);
+		}
+
+		public void Dispose()
+		{
+			Host.Reset();
+			server.Dispose();
+			Application.streamingAssetsPath = null;
+			Directory.Delete(dir, true);
+		}
+	}
+
+	[Fact]
+	public void Play_DraggingAChainOfThree_SpendsAMove_CountsTheGoal_AndRefillsTheBoard()
+	{
+		using (var game = new Game())
+		{
+			game.Open(2);
+			Assert.Equal(20, game.Moves);
+			Assert.Equal(12, game.Goals[4]);
+
+			List<BoardElementFrame> chain = game.Chain(4);
+			game.Drag(chain);
+			Assert.Equal(19, game.Moves);
+			Assert.True(game.Tick(() => game.State == "NONE"), "the turn did not end: " + game.State);
+
+			Assert.Equal(9, game.Goals[4]);
+			Assert.All(game.Frames, line => Assert.All(line, f => Assert.NotNull(f.Data)));
+			Assert.All(chain, f => Assert.True(f.Data.ElementType[0] >= 1 && f.Data.ElementType[0] <= 5));
+		}
+	}
+
+	[Fact]
+	public void Play_TheLastGoalWinsTheLevel_AndTheLastMoveWithTheStoreUnpaidLosesIt()
+	{
+		// Won: a level whose goal is three blue gems.
+		using (var game = new Game())
+		{
+			int difficulty = game.Player.GameDifficult;
+			game.Open(2, board => board.Goals[4] = 3);
+			game.Drag(game.Chain(4));
+			Assert.True(game.Tick(() => game.State == "STATE_END_GAME"), "no victory: " + game.State);
+			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
+			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
+			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
+			Assert.True((bool)Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
+			Assert.Equal(difficulty + 1, game.Player.GameDifficult);
+		}
+
+		// Lost: one move; the store offers more moves, the purchase is not paid, the player gives
+		// up and the level ends lost, back to the lobby.
+		using (var game = new Game())
+		{
+			game.Open(2, board => board.MaxMoves = 1);
+			game.Drag(game.Chain(4));
+			Assert.True(game.Tick(() => game.Forms.IsFormOnTop(FormType.EndMoveForm)), "no offer of moves: " + game.State);
+			Assert.Equal(0, game.Moves);
+			var endMove = game.Forms.Get(FormType.EndMoveForm);
+			((Button)Field(endMove, "buyButton")).onClick.Invoke();
+			game.Tick(() => false, 1);
+			Assert.Equal(0, game.Moves);
+			Assert.True(game.Location.IsOpen);
+			((Button)Field(endMove, "cancelButton")).onClick.Invoke();
+			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
+			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
+			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
+			Assert.False((bool)Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
+			Assert.Equal(1, game.Player.CurrentLevel);
+		}
+	}
+}
