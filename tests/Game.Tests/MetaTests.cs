@@ -91,18 +91,17 @@ SoundRoot
 ";
 
 	/// <summary>
-	/// A saved profile past the tutorials (level 12: the lobby offers the roulette, the mini game,
-	/// the Facebook button) that took today's daily bonus, in English.
+	/// A player past the tutorials (level 12: the lobby offers the roulette, the mini game, the
+	/// Facebook button) with full energy (50 of 50), in English; more may change the profile further.
 	/// </summary>
-	static Login Profile(TestGame game)
+	static TestGame Game(Action<Login> more, params string[] trees)
 	{
-		Login login = game.Prototype();
-		login.localuid = "device-1";
-		login.language = 1033;
-		login.user.levelCurrent = 12;
-		login.user.lastBonusId = 0;
-		login.lastBonusTime = DateTime.Now;
-		return login;
+		return TestGame.AtLevel(12, more: p =>
+		{
+			p.localuid = "device-1";
+			p.language = 1033;
+			more?.Invoke(p);
+		}, trees: trees);
 	}
 
 	/// <summary>Runs frames of a fixed length until the condition holds (30 s of real time at most).</summary>
@@ -129,10 +128,8 @@ SoundRoot
 	[Fact]
 	public void Roulette_ShowsTheRewardList_SpinsAfterTheVideo_CreditsThePrize_ThenShowsTheCooldown()
 	{
-		using (var game = new TestGame())
+		using (var game = Game(null, RouletteForm))
 		{
-			game.SaveProfile(Profile(game));
-			game.Boot(RouletteForm);
 			Assert.True(Until(() => game.Node("RltBtnPanel").gameObject.activeSelf));
 
 			game.Click("RouletteBtn");
@@ -173,10 +170,8 @@ SoundRoot
 	[Fact]
 	public void Settings_LanguageReloadsTheTexts_TogglesAreSaved_SupportOpensTheLink()
 	{
-		using (var game = new TestGame())
+		using (var game = Game(null, SettingsForm))
 		{
-			game.SaveProfile(Profile(game));
-			game.Boot(SettingsForm);
 			Assert.True(Until(() => game.Player.HasServerRecord));
 			game.Click("settingsButton");
 			Assert.Equal(FormType.SettingsForm, game.Top);
@@ -222,15 +217,13 @@ SoundRoot
 	public void FacebookLogin_LinksTheAccount_FriendsFillTheStripAndTheCard()
 	{
 		const string Me = "100000000000001", FriendTwo = "100000000000002"; // stubs/Facebook/facebook_user.json
-		using (var game = new TestGame())
+		using (var game = Game(null, FacebookLoginForm, FriendInfoForm))
 		{
-			game.SaveProfile(Profile(game));
 			// Friend Two has played (synchronized) today at level 4; Friend Three never has.
 			Login friend = game.Prototype();
 			friend.user.levelCurrent = 4;
 			friend.user.pets.Values.First().state = (int)PetState.Inactive;
 			game.Server.SetStoredLogin(FriendTwo, Newtonsoft.Json.JsonConvert.SerializeObject(friend));
-			game.Boot(FacebookLoginForm, FriendInfoForm);
 			Assert.True(Until(() => game.Player.HasServerRecord));
 			int diamonds = game.Player.DiamondCount;
 
@@ -252,11 +245,11 @@ SoundRoot
 			Transform strip = game.Node("FriendsPanel", "Panel");
 			Assert.True(strip.gameObject.activeInHierarchy);
 			Assert.Equal(9, strip.childCount);
-			Func<int, string, string> slot = (i, name) => Text(Utils3D.FindTransformByName(strip.GetChild(i), name));
+			Func<int, string, string> slot = (i, name) => Text(game.Node(strip.GetChild(i), name));
 			Assert.Equal(new[] { "1", "12", "2", "4", "", "" }, new[] { slot(0, "FriendRating"), slot(0, "FriendLevel"), slot(1, "FriendRating"), slot(1, "FriendLevel"), slot(2, "FriendRating"), slot(2, "FriendLevel") });
 
 			// A friend's slot opens the card.
-			Utils3D.FindTransformByName(strip.GetChild(1), "AddFriend").GetComponent<Button>().onClick.Invoke();
+			game.Click(game.Node(strip.GetChild(1), "AddFriend"));
 			Assert.Equal(FormType.FriendFormInfo, game.Top);
 			Assert.Equal("Friend Two", Text(game.Node("FriendInfoForm", "friendNameText")));
 			Assert.Equal("Level 4", Text(game.Node("FriendInfoForm", "levelText")));
@@ -272,12 +265,8 @@ SoundRoot
 	[Fact]
 	public void MusicAndSound_TheThemePlaysOnlyWhileMusicIsOn_FormSoundsOnlyWhileSoundIsOn()
 	{
-		using (var game = new TestGame())
+		using (var game = Game(p => p.music = p.sound = false, SoundRoot, SettingsForm, LobbyTests.StartLevelTree))
 		{
-			Login login = Profile(game);
-			login.music = login.sound = false;
-			game.SaveProfile(login);
-			game.Boot(SoundRoot, SettingsForm, LobbyTests.StartLevelTree);
 			AudioSource music = GameObject.Find("MusicRoot").GetComponent<AudioSource>();
 			AudioSource sound = game.Node("SoundRoot").GetComponent<AudioSource>();
 
