@@ -10,8 +10,23 @@ using Xunit;
 // The core that start-up runs through: the resource path (ResourceManager → AssetBundleLoader →
 // WWW), the config, the localization and the zlib helpers.
 [Collection("Engine")]
-public class CoreTests
+public class CoreTests : IDisposable
 {
+	readonly System.Collections.Generic.List<string> temp = new System.Collections.Generic.List<string>();
+
+	/// <summary>A new folder name under the temp path, deleted with what is in it after the test.</summary>
+	string Temp()
+	{
+		temp.Add(Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N")));
+		return temp[temp.Count - 1];
+	}
+
+	public void Dispose()
+	{
+		foreach (string dir in temp)
+			if (Directory.Exists(dir)) Directory.Delete(dir, true);
+	}
+
 	static string RepoAssets()
 	{
 		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
@@ -20,12 +35,12 @@ public class CoreTests
 		throw new DirectoryNotFoundException("src/Assets");
 	}
 
-	static void ResetEngine(string dataPath)
+	void ResetEngine(string dataPath)
 	{
 		Host.Reset();
 		Application.dataPath = dataPath;
 		Application.streamingAssetsPath = null;
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
+		Application.persistentDataPath = Temp();
 		new GameObject("LoadingRoot");
 	}
 
@@ -84,7 +99,7 @@ public class CoreTests
 	{
 		using (var server = GameServer.StandInServer.Start(0))
 		{
-			string assets = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
+			string assets = Temp();
 			Directory.CreateDirectory(Path.Combine(assets, "StreamingAssets", "cfg"));
 			File.WriteAllText(Path.Combine(assets, "StreamingAssets", "cfg", "main.xml"),
 				File.ReadAllText(Path.Combine(RepoAssets(), "StreamingAssets", "cfg", "main.xml")).Replace(":47100", ":" + server.Port));
@@ -115,7 +130,7 @@ public class CoreTests
 	[Fact]
 	public void LocalizationManager_TranslatesFromTheLngFile_AndTextControlShowsMissingKeysUnwrapped()
 	{
-		string assets = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
+		string assets = Temp();
 		Directory.CreateDirectory(Path.Combine(assets, "StreamingAssets", "lng"));
 		// play_button is text 4: 0x6A000004.
 		File.WriteAllText(Path.Combine(assets, "StreamingAssets", "lng", "1033.xml"),
