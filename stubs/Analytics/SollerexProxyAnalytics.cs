@@ -1,54 +1,27 @@
 // Stands in for the Sollerex proxy analytics SDK (not the real SDK; nothing is sent anywhere):
 // every event is written to the game's log.
 using System.Collections.Generic;
-using Newtonsoft.Json;
 using UnityEngine;
 
 class SollerexProxyAnalytics : MonoBehaviour, IAnalyticsSystem
 {
-	private ILogger logger;
-	private string uid;
+	private AnalyticsLog log;
 
 	public void Init(AppConfig cfg, ILogger logger, string uid, bool loginNew)
 	{
-		this.logger = logger;
-		this.uid = uid;
-		write("initialized for user " + uid + (loginNew ? " (new)" : string.Empty));
+		log = new AnalyticsLog("SollerexProxy", uid, logger);
+		log.Write("initialized for user " + uid + (loginNew ? " (new)" : string.Empty));
 	}
 
-	public void TutorialEventSend(TutorialAnalyticsParams tutorialEven)
-	{
-		write("tutorial " + tutorialEven + " (" + (int)tutorialEven + ")");
-	}
+	public void TutorialEventSend(TutorialAnalyticsParams tutorialEven) { log.TutorialEventSend(tutorialEven); }
 
-	public void UserLevelUpSend(int level, Dictionary<string, int> values)
-	{
-		write("level up " + level + " " + JsonConvert.SerializeObject(values));
-	}
+	public void UserLevelUpSend(int level, Dictionary<string, int> values) { log.UserLevelUpSend(level, values); }
 
-	public void AccrualResourcesSend(string currencyName, int amount, ResourcesAccuralType accrualType)
-	{
-		write("accrual " + amount + " " + currencyName + " " + accrualType);
-	}
+	public void AccrualResourcesSend(string currencyName, int amount, ResourcesAccuralType accrualType) { log.AccrualResourcesSend(currencyName, amount, accrualType); }
 
-	public void InAppPurchase(ConsumptionResourcesData data)
-	{
-		write("in-app purchase " + JsonConvert.SerializeObject(data));
-	}
+	public void InAppPurchase(ConsumptionResourcesData data) { log.InAppPurchase(data); }
 
-	public void RealPaymentSend(string paymentId, float inAppPrice, string inAppName, string inAppCurrencyISOCode)
-	{
-		write("real payment " + paymentId + ": " + inAppName + " for " + inAppPrice + " " + inAppCurrencyISOCode);
-	}
+	public void RealPaymentSend(string paymentId, float inAppPrice, string inAppName, string inAppCurrencyISOCode) { log.RealPaymentSend(paymentId, inAppPrice, inAppName, inAppCurrencyISOCode); }
 
-	public void CustomEventSend(CustomEventData data)
-	{
-		write("custom event " + data.GetType().Name + " " + JsonConvert.SerializeObject(data));
-	}
-
-	private void write(string message)
-	{
-		if (logger != null)
-			logger.Send("SollerexProxy [" + uid + "]: " + message);
-	}
+	public void CustomEventSend(CustomEventData data) { log.CustomEventSend(data); }
 }
