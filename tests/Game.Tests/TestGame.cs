@@ -114,8 +114,14 @@ sealed class TestGame : IDisposable
 	/// <summary>Clicks the Button at that node, as a player can: it must be shown and interactable.</summary>
 	public void Click(params string[] names)
 	{
-		Button button = Node(names).GetComponent<Button>();
-		Assert.True(button != null && button.gameObject.activeInHierarchy && button.interactable, string.Join("/", names) + " can't be clicked");
+		Click(Node(names));
+	}
+
+	/// <summary>Clicks the Button at that node (e.g. one of several clones of a frame template).</summary>
+	public static void Click(Transform node)
+	{
+		Button button = node.GetComponent<Button>();
+		Assert.True(button != null && button.gameObject.activeInHierarchy && button.interactable, node.name + " can't be clicked");
 		button.onClick.Invoke();
 	}
 
