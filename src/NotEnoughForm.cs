@@ -198,7 +198,7 @@ internal class NotEnoughForm : GuiForm
 
             // For example, a price of 500 with a balance of 200 records 300.
             subtractMoney[currType] = Math.Abs(playerData.GetMoneyValue(currType) - money.GetMoneyData(currType));
-            if (playerData.GetMoneyValue(currType) == money.GetMoneyData(currType))
+            if (playerData.GetMoneyValue(currType) >= money.GetMoneyData(currType))
             {
                 subtractMoney[currType] = money.GetMoneyData(currType);
             }
