@@ -207,7 +207,7 @@ JackpotForm: FadeSpriteEffect
 	{
 		using (var game = new TestGame())
 		{
-			Login login = Profile(game, 1500, 15, 100, 0);
+			Login login = Profile(game, 1500, 20, 100, 0);
 			login.user.pets["1"].currentLevel = 10; // Yellow 1.1: the grade-10 price is 1000 gold and 5 platina
 			game.SaveProfile(login);
 			game.Boot(BirdShopForm, BirdInfoForm, BirdUpgradeForm, NotEnoughForm);
@@ -238,23 +238,24 @@ JackpotForm: FadeSpriteEffect
 			Host.Tick(0.6f);
 			Host.Tick(0.6f);
 			Assert.Equal(11, yellow.PetGrade);
-			Assert.Equal(new[] { 500, 10, 100 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
+			Assert.Equal(new[] { 500, 15, 100 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
 			Assert.Equal(11, TestGame.SavedProfile().user.pets["1"].currentLevel);
 
-			// 1100 gold and 10 platina are due, 500 gold held: NotEnoughForm asks 90 gems for the
-			// 600 gold missing and charges nothing yet.
+			// 1100 gold and 10 platina are due, 500 gold and 15 platina held: NotEnoughForm asks 90
+			// gems for the 600 gold missing and charges nothing yet.
 			game.Click("BirdUpgradeForm", "UpgradeButton");
 			Assert.Equal(FormType.NotEnoughForm, game.Top);
 			Assert.Equal("600", Text(game.Node("NotEnoughForm", "goldHolder", "CountText")));
+			Assert.Equal("10", Text(game.Node("NotEnoughForm", "platinaHolder", "CountText")));
 			Assert.Equal("90", Text(game.Node("NotEnoughForm", "diamondHolder", "CountText")));
 			Assert.Equal(11, yellow.PetGrade);
 			Assert.Equal(500, player.MoneyGoldCount);
 
-			// The top-up takes the gems, the gold and platina held, and upgrades the pet.
+			// The top-up takes the gems, the gold held and the platina due, and upgrades the pet.
 			game.Click("NotEnoughForm", "UpgradeButton");
 			Assert.Equal(FormType.BirdUpgradeForm, game.Top);
 			Assert.Equal(12, yellow.PetGrade);
-			Assert.Equal(new[] { 0, 0, 10 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
+			Assert.Equal(new[] { 0, 5, 10 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
 
 			// Back to the map.
 			game.Click("BirdUpgradeForm", "CancelButton");
