@@ -235,9 +235,10 @@ JackpotForm: FadeSpriteEffect
 			TestGame.Click(Utils3D.FindTransformByName(nest, "UpgradeButton"));
 			Assert.Equal(FormType.BirdUpgradeForm, game.Top);
 			game.Click("BirdUpgradeForm", "UpgradeButton");
-			Host.Tick(0.6f);
+			Host.Tick(0.6f); // the level-up fireworks and messages
 			Host.Tick(0.6f);
 			Assert.Equal(11, yellow.PetGrade);
+			Assert.Equal("11", Text(game.Node("BirdUpgradeForm", "titileLevelText")));
 			Assert.Equal(new[] { 500, 15, 100 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
 			Assert.Equal(11, TestGame.SavedProfile().user.pets["1"].currentLevel);
 
@@ -302,10 +303,11 @@ JackpotForm: FadeSpriteEffect
 			Play(2);
 
 			// No key: the box stays shut and nothing is given.
-			TestGame.Click(ClosedBox(game));
+			Transform box = ClosedBox(game);
+			TestGame.Click(box);
 			Play(1);
 			Assert.Equal(new[] { 0, 0, 1000, 0 }, Money(player));
-			Assert.True(ClosedBox(game).gameObject.activeInHierarchy);
+			Assert.True(box.gameObject.activeInHierarchy);
 
 			// Three keys for three times game.xml's EMERALD->KEY rate (5 gems).
 			Assert.Equal("15", Text(game.Node("MiniGameForm", "BuyKeyButton", "diamondCountText")));
