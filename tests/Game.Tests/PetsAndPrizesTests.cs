@@ -180,20 +180,18 @@ JackpotForm: FadeSpriteEffect
 
 	static LocalizationManager Loc(TestGame game) { return (LocalizationManager)TestGame.Field(game.Forms, "localizationManager"); }
 
-	/// <summary>A player past the tutorials (level 12) with the given money (gold, platina, gems, keys).</summary>
-	static Login Profile(TestGame game, int gold, int platina, int gems, int keys)
+	/// <summary>A player past the tutorials (level 12) with the given gold, platina and gems, booted to the lobby.</summary>
+	static TestGame Player12(int gold, int platina, int gems, Action<Login> more, params string[] trees)
 	{
-		Login login = game.Prototype();
-		login.localuid = "device-1";
-		login.user.levelCurrent = 12;
-		login.user.money = new Money();
-		login.user.money.SetMoneyData(CurrencyType.GOLD, gold);
-		login.user.money.SetMoneyData(CurrencyType.PLATINA, platina);
-		login.user.money.SetMoneyData(CurrencyType.EMERALD, gems);
-		login.user.money.SetMoneyData(CurrencyType.KEY, keys);
-		login.lastBonusTime = DateTime.Now;
-		login.user.lastBonusId = 0;
-		return login;
+		return TestGame.AtLevel(12, more: p =>
+		{
+			p.user.money = new Money();
+			p.user.money.SetMoneyData(CurrencyType.GOLD, gold);
+			p.user.money.SetMoneyData(CurrencyType.PLATINA, platina);
+			p.user.money.SetMoneyData(CurrencyType.EMERALD, gems);
+			p.user.money.SetMoneyData(CurrencyType.KEY, 0);
+			more(p);
+		}, trees: trees);
 	}
 
 	/// <summary>The shop's nest of a pet: the grids go Green, Yellow, Red, Purple, Blue, three subtypes each.</summary>
@@ -205,12 +203,9 @@ JackpotForm: FadeSpriteEffect
 	[Fact]
 	public void PetShop_InfoAndUpgrade_ChargeGoldAndPlatina_ShortMoneyOpensNotEnough_WhereGemsTopItUp()
 	{
-		using (var game = new TestGame())
+		// Yellow 1.1 at grade 10, whose price is 1000 gold and 5 platina.
+		using (var game = Player12(1500, 20, 100, p => p.user.pets["1"].currentLevel = 10, BirdShopForm, BirdInfoForm, BirdUpgradeForm, NotEnoughForm))
 		{
-			Login login = Profile(game, 1500, 20, 100, 0);
-			login.user.pets["1"].currentLevel = 10; // Yellow 1.1: the grade-10 price is 1000 gold and 5 platina
-			game.SaveProfile(login);
-			game.Boot(BirdShopForm, BirdInfoForm, BirdUpgradeForm, NotEnoughForm);
 			PlayerPersistentData player = game.Player;
 			PetData yellow = player.GetPetData(PetType.Yellow, 1);
 			LocalizationManager loc = Loc(game);
@@ -225,14 +220,14 @@ JackpotForm: FadeSpriteEffect
 			Assert.False(Utils3D.FindTransformByName(Nest(game, 1, 2), "ButtonPanel").gameObject.activeSelf);
 
 			// Info: the pet's name and story; OK closes it.
-			TestGame.Click(Utils3D.FindTransformByName(nest, "UpgradeAvalibleButton"));
+			game.Click(Utils3D.FindTransformByName(nest, "UpgradeAvalibleButton"));
 			Assert.Equal(FormType.BirdInfoForm, game.Top);
 			Assert.Equal(loc.PetDescription(1, 1), Text(game.Node("BirdInfoForm", "MessageText")));
 			game.Click("BirdInfoForm", "OkButton");
 			Assert.Equal(FormType.BirdShopForm, game.Top);
 
 			// Upgrade: the price from pets.json is charged and the grade goes up (and is saved).
-			TestGame.Click(Utils3D.FindTransformByName(nest, "UpgradeButton"));
+			game.Click(Utils3D.FindTransformByName(nest, "UpgradeButton"));
 			Assert.Equal(FormType.BirdUpgradeForm, game.Top);
 			game.Click("BirdUpgradeForm", "UpgradeButton");
 			Host.Tick(0.6f); // the level-up fireworks and messages
@@ -288,15 +283,16 @@ JackpotForm: FadeSpriteEffect
 	[Fact]
 	public void MiniGame_AKeyOpensABoxForALottoAward_NoKeyNothing_KeysForGems_AndTheJackpotForm()
 	{
-		using (var game = new TestGame())
+		// Full energy of 100 (no energy prizes) and every pet owned (no pet prizes).
+		Action<Login> more = p =>
 		{
-			Login login = Profile(game, 0, 0, 1000, 0);
-			login.user.energyCurrent = login.user.energyMax = 100; // no energy prizes
-			for (int type = 1; type <= 5; type++) // every pet owned: no pet prizes
+			p.user.energyCurrent = p.user.energyMax = 100;
+			for (int type = 1; type <= 5; type++)
 				for (int sub = 2; sub <= 3; sub++)
-					login.user.pets[(type * 3 - 3 + sub).ToString()] = new PetServerData { type = type + "." + sub, currentLevel = 1 };
-			game.SaveProfile(login);
-			game.Boot(MiniGameForm, JackpotForm);
+					p.user.pets[(type * 3 - 3 + sub).ToString()] = new PetServerData { type = type + "." + sub, currentLevel = 1 };
+		};
+		using (var game = Player12(0, 0, 1000, more, MiniGameForm, JackpotForm))
+		{
 			PlayerPersistentData player = game.Player;
 			game.Click("LobbySelectLevelForm", "MinigameButton");
 			Assert.Equal(FormType.MinigameForm, game.Top);
@@ -304,7 +300,7 @@ JackpotForm: FadeSpriteEffect
 
 			// No key: the box stays shut and nothing is given.
 			Transform box = ClosedBox(game);
-			TestGame.Click(box);
+			game.Click(box);
 			Play(1);
 			Assert.Equal(new[] { 0, 0, 1000, 0 }, Money(player));
 			Assert.True(box.gameObject.activeInHierarchy);
@@ -322,7 +318,7 @@ JackpotForm: FadeSpriteEffect
 				if (player.KeysCount == 0)
 					game.Click("MiniGameForm", "BuyKeyButton");
 				int[] before = Money(player);
-				TestGame.Click(ClosedBox(game));
+				game.Click(ClosedBox(game));
 				int[] gain = Money(player).Zip(before, (a, b) => a - b).ToArray();
 				Assert.Equal(-1, gain[3]);
 				int won = Array.FindIndex(gain, g => g > 0);
@@ -345,13 +341,9 @@ JackpotForm: FadeSpriteEffect
 	[Fact]
 	public void DailyBonus_ShownWhenDue_TakingItAddsTheDaysMoneyAndRecordsTheDay()
 	{
-		using (var game = new TestGame())
+		// Days 0 to 2 taken, the last one yesterday.
+		using (var game = Player12(0, 0, 0, p => { p.user.lastBonusId = 2; p.lastBonusTime = DateTime.Now.AddDays(-1); }, BirdShopForm))
 		{
-			Login login = Profile(game, 0, 0, 0, 0);
-			login.user.lastBonusId = 2;
-			login.lastBonusTime = DateTime.Now.AddDays(-1);
-			game.SaveProfile(login);
-			game.Boot(BirdShopForm);
 			Assert.True(game.Form(FormType.DailyBonusForm).IsOpen);
 
 			// Day 3 of game.xml is 300 gold.

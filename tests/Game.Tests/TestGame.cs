@@ -44,8 +44,9 @@ sealed class TestGame : IDisposable
 
 	/// <summary>
 	/// Builds the first scene and runs the player loop until the condition holds (30 s at most).
-	/// The GuiLobby scene gets the base lobby tree and the given trees. A second Boot is a new
-	/// start of the app on the same data (the engine is reset first; PlayerPrefs stay saved).
+	/// The GuiLobby scene gets the base lobby tree and the given trees, a level scene the nodes of
+	/// LevelScene. A second Boot is a new start of the app on the same data (the engine is reset
+	/// first; PlayerPrefs stay saved).
 	/// </summary>
 	public void Boot(Func<bool> until, params string[] trees)
 	{
@@ -53,6 +54,8 @@ sealed class TestGame : IDisposable
 			Host.Reset();
 		Host.SceneLoaded += root =>
 		{
+			if (root.name.StartsWith("match3background_"))
+				Build(root, LevelScene);
 			if (root.name != "GuiLobby") return;
 			Build(root, BaseLobby);
 			foreach (string tree in trees) Build(root, tree);
@@ -69,11 +72,42 @@ sealed class TestGame : IDisposable
 		Assert.Empty(Host.Exceptions);
 	}
 
+	/// <summary>
+	/// A new game booted to the lobby with a saved profile at the given level (the levels below it
+	/// completed), the daily bonus taken today and no energy due for an hour, so a player past the
+	/// tutorial (level 11 on) sees the level map alone; more may change the profile further.
+	/// </summary>
+	public static TestGame AtLevel(int level, int levelMin = 0, int energy = 50, Action<Login> more = null, params string[] trees)
+	{
+		var game = new TestGame();
+		Login p = game.Prototype();
+		p.user.levelCurrent = p.user.levelMax = level;
+		p.user.levelMin = levelMin;
+		p.user.energyCurrent = energy;
+		p.user.energyTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600;
+		p.user.lastBonusId = 0;
+		p.lastBonusTime = DateTime.Now;
+		more?.Invoke(p);
+		game.SaveProfile(p);
+		try
+		{
+			game.Boot(trees);
+		}
+		catch
+		{
+			game.Dispose();
+			throw;
+		}
+		return game;
+	}
+
 	public PlayerPersistentData Player { get { return Start.GetComponent<PlayerPersistentData>(); } }
 
 	public ClientTransportManager Transport { get { return Start.GetComponent<ClientTransportManager>(); } }
 
 	public FormManager Forms { get { return (FormManager)Field(Start, "formManager"); } }
+
+	public Match3Manager Match3 { get { return (Match3Manager)Field(Forms, "match3Manager"); } }
 
 	/// <summary>The game's manager of the given kind (TutorialManager, LevelManager ...).</summary>
 	public T Manager<T>() where T : IGameManager
@@ -102,7 +136,13 @@ sealed class TestGame : IDisposable
 	/// </summary>
 	public Transform Node(params string[] names)
 	{
-		Transform t = GameObject.Find("GuiLobby").transform;
+		return Node(GameObject.Find("GuiLobby").transform, names);
+	}
+
+	/// <summary>As Node(names), starting below the given node.</summary>
+	public Transform Node(Transform from, params string[] names)
+	{
+		Transform t = from;
 		foreach (string name in names)
 		{
 			t = Utils3D.FindTransformByName(t, name);
@@ -112,17 +152,22 @@ sealed class TestGame : IDisposable
 	}
 
 	/// <summary>Clicks the Button at that node, as a player can: it must be shown and interactable.</summary>
-	public void Click(params string[] names)
-	{
-		Click(Node(names));
-	}
+	public void Click(params string[] names) { Click(Node(names)); }
 
-	/// <summary>Clicks the Button at that node (e.g. one of several clones of a frame template).</summary>
-	public static void Click(Transform node)
+	public void Click(Transform node)
 	{
 		Button button = node.GetComponent<Button>();
 		Assert.True(button != null && button.gameObject.activeInHierarchy && button.interactable, node.name + " can't be clicked");
 		button.onClick.Invoke();
+	}
+
+	/// <summary>Presses and releases a key over two frames (GetKeyDown holds in the first).</summary>
+	public void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Host.Tick();
+		Input.SetKey(key, false);
+		Host.Tick();
 	}
 
 	/// <summary>Runs the given number of frames.</summary>
@@ -163,8 +208,8 @@ sealed class TestGame : IDisposable
 
 	/// <summary>
 	/// The lobby every test gets: what ShowLobbyForms shows (the level map, the top bar, the
-	/// tutorial overlay a player below level 11 gets, the discount offer) and the daily bonus that
-	/// the level map's Show asks for.
+	/// tutorial overlay a player below level 11 gets, the discount offer), the message box the
+	/// lobby's back key asks with, and the daily bonus that the level map's Show asks for.
 	/// </summary>
 	public const string BaseLobby = @"
 LobbySelectLevelForm
@@ -208,6 +253,13 @@ TutorialForm
       Panel: GridLayoutGroup
     nextButton: Button
       glowImage: Image, FadeSpriteEffect
+MessageBox: FadeSpriteEffect
+  Content: ScaleControlEffect
+    messageText: TextMeshProUGUI
+    OkButton: Button
+      okButtonText: TextMeshProUGUI
+    CancelButton: Button
+      cancelButtonText: TextMeshProUGUI
 DailyBonusForm: FadeSpriteEffect
   Content: MoveControlEffect
     ArrowsProgressBarHolder
@@ -250,7 +302,7 @@ FrameRoot
     AddFriend: Button
     FriendRating: TextMeshProUGUI
     FriendLevel: TextMeshProUGUI
-  BoardElementFrame
+  BoardElementFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect, AudioSource
     Icon: Image
     OverlayIcon: SpriteRenderer
     IconWallTop: Image
@@ -284,6 +336,26 @@ FrameRoot
     Arrow7
       Filling: Image
       Done: Image
+";
+
+	/// <summary>A level scene's nodes (match3background_N) that LevelAnimManager.ReadObjects reads.</summary>
+	public const string LevelScene = @"
+objectsPool
+clouds
+  cloud0
+  cloud1
+mountains
+  mountain0
+  mountain1
+groundTilePool
+  groundTile0
+    boss_holder
+  groundTile1
+    boss_holder
+  groundTile2
+    boss_holder
+  groundTile3
+    boss_holder
 ";
 
 	static Dictionary<string, Type> componentTypes;
