@@ -90,6 +90,13 @@ SoundRoot
   open_windows: AudioSource
 ";
 
+	public const string RateAppForm = @"
+RateAppForm
+  OkButton: Button
+  NoButton: Button
+  CancelButton: Button
+";
+
 	/// <summary>
 	/// A player past the tutorials (level 12: the lobby offers the roulette, the mini game, the
 	/// Facebook button) with full energy (50 of 50), in English; more may change the profile further.
@@ -296,6 +303,45 @@ SoundRoot
 			game.Forms.LoadLobby();
 			Assert.True(music.isPlaying);
 			Assert.Equal("MainTheme", music.clip.name);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void RateApp_AskedAfterAPlayedLevel_OnceADay_OkOpensTheStorePage()
+	{
+		// No keys: the mini game lets the player back to the map at once.
+		using (var game = Game(p => p.user.money.SetMoneyData(CurrencyType.KEY, 0), LobbyTests.StartLevelTree, PetsAndPrizesTests.MiniGameForm, RateAppForm))
+		{
+			// The mini game's way back to the map is where the game asks.
+			Func<FormType> miniGameAndBack = () =>
+			{
+				game.Click("MinigameButton");
+				Assert.Equal(FormType.MinigameForm, game.Top);
+				game.Click("MiniGameForm", "BackToMapButton");
+				return game.Top;
+			};
+			// A level started (its tile, Play), then the map again as the result's back does after a
+			// loss. No frame runs in between: the level itself stays unloaded.
+			Action playALevel = () =>
+			{
+				game.Click("BackHolder", "LevelHolder11", "LevelButton");
+				game.Click("StartLevelForm", "PlayButton");
+				game.Forms.LoadLobby();
+			};
+
+			Assert.Equal(FormType.LobbySelectLevelForm, miniGameAndBack());
+			playALevel();
+			Assert.Equal(FormType.RateAppForm, miniGameAndBack());
+			game.Click("RateAppForm", "OkButton");
+			Assert.Equal(new[] { "market://details?id=com.example.game" }, Host.OpenedUrls);
+			Assert.Equal(FormType.LobbySelectLevelForm, game.Top);
+			Login saved = TestGame.SavedProfile();
+			Assert.Equal((2, true, DateTime.Today.AddDays(1)), (saved.rateFormShowCount, saved.isRateFormShowToday, saved.nextDay));
+
+			// Not again the same day.
+			playALevel();
+			Assert.Equal(FormType.LobbySelectLevelForm, miniGameAndBack());
 			Assert.Empty(Host.Exceptions);
 		}
 	}
