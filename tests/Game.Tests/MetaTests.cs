@@ -37,9 +37,6 @@ FrameRoot
     Icon: Image
     TitleText: TextMeshProUGUI
     SrcSound: AudioSource
-  MiniGamePrizeFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect
-    image: Image
-    text: TextMeshProUGUI, RollTextEffect
 ";
 
 	public const string SettingsForm = @"

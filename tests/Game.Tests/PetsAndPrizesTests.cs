@@ -159,9 +159,6 @@ MiniGameForm
 FrameRoot
   MiniGameFrame: ScaleControlEffect, FadeSpriteEffect
     BoxButton: Image, Button
-  MiniGamePrizeFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect
-    image: Image
-    text: TextMeshProUGUI, RollTextEffect
 ";
 
 	public const string JackpotForm = @"

@@ -286,6 +286,9 @@ DiscountForm: FadeSpriteEffect
 	/// <summary>The frame templates under FrameRoot that FormManager.GetFrame clones for the lobby.</summary>
 	public const string BaseFrames = @"
 FrameRoot
+  MiniGamePrizeFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect
+    image: Image
+    text: TextMeshProUGUI, RollTextEffect
   SelectLevelFrame
     LevelButton: Button, ScaleControlEffect
       completeImage: Image
