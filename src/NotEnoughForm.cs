@@ -196,14 +196,12 @@ internal class NotEnoughForm : GuiForm
                 return 0;
             }
 
-            // For example, a price of 500 with a balance of 200 records 300.
-            subtractMoney[currType] = Math.Abs(playerData.GetMoneyValue(currType) - money.GetMoneyData(currType));
-            if (playerData.GetMoneyValue(currType) >= money.GetMoneyData(currType))
-            {
-                subtractMoney[currType] = money.GetMoneyData(currType);
-            }
-
-            return subtractMoney[currType];
+            // A short currency shows what is missing (a price of 500 with a balance of 200 shows 300)
+            // and records the whole balance, which the gems top up; one held in full records the price.
+            int balance = playerData.GetMoneyValue(currType);
+            int price = money.GetMoneyData(currType);
+            subtractMoney[currType] = Math.Min(balance, price);
+            return balance >= price ? price : price - balance;
         }
 
 

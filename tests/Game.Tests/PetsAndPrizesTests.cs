@@ -204,7 +204,7 @@ JackpotForm: FadeSpriteEffect
 	public void PetShop_InfoAndUpgrade_ChargeGoldAndPlatina_ShortMoneyOpensNotEnough_WhereGemsTopItUp()
 	{
 		// Yellow 1.1 at grade 10, whose price is 1000 gold and 5 platina.
-		using (var game = Player12(1500, 20, 100, p => p.user.pets["1"].currentLevel = 10, BirdShopForm, BirdInfoForm, BirdUpgradeForm, NotEnoughForm))
+		using (var game = Player12(1800, 20, 100, p => p.user.pets["1"].currentLevel = 10, BirdShopForm, BirdInfoForm, BirdUpgradeForm, NotEnoughForm))
 		{
 			PlayerPersistentData player = game.Player;
 			PetData yellow = player.GetPetData(PetType.Yellow, 1);
@@ -234,24 +234,24 @@ JackpotForm: FadeSpriteEffect
 			Host.Tick(0.6f);
 			Assert.Equal(11, yellow.PetGrade);
 			Assert.Equal("11", Text(game.Node("BirdUpgradeForm", "titileLevelText")));
-			Assert.Equal(new[] { 500, 15, 100 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
+			Assert.Equal(new[] { 800, 15, 100 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
 			Assert.Equal(11, TestGame.SavedProfile().user.pets["1"].currentLevel);
 
-			// 1100 gold and 10 platina are due, 500 gold and 15 platina held: NotEnoughForm asks 90
-			// gems for the 600 gold missing and charges nothing yet.
+			// 1100 gold and 10 platina are due, 800 gold and 15 platina held: NotEnoughForm asks 54
+			// gems for the 300 gold missing and charges nothing yet.
 			game.Click("BirdUpgradeForm", "UpgradeButton");
 			Assert.Equal(FormType.NotEnoughForm, game.Top);
-			Assert.Equal("600", Text(game.Node("NotEnoughForm", "goldHolder", "CountText")));
+			Assert.Equal("300", Text(game.Node("NotEnoughForm", "goldHolder", "CountText")));
 			Assert.Equal("10", Text(game.Node("NotEnoughForm", "platinaHolder", "CountText")));
-			Assert.Equal("90", Text(game.Node("NotEnoughForm", "diamondHolder", "CountText")));
+			Assert.Equal("54", Text(game.Node("NotEnoughForm", "diamondHolder", "CountText")));
 			Assert.Equal(11, yellow.PetGrade);
-			Assert.Equal(500, player.MoneyGoldCount);
+			Assert.Equal(800, player.MoneyGoldCount);
 
 			// The top-up takes the gems, the gold held and the platina due, and upgrades the pet.
 			game.Click("NotEnoughForm", "UpgradeButton");
 			Assert.Equal(FormType.BirdUpgradeForm, game.Top);
 			Assert.Equal(12, yellow.PetGrade);
-			Assert.Equal(new[] { 0, 5, 10 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
+			Assert.Equal(new[] { 0, 5, 46 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
 
 			// Back to the map.
 			game.Click("BirdUpgradeForm", "CancelButton");
