@@ -5,41 +5,12 @@ using UnityEngine;
 using Xunit;
 
 // The player's progress through the real forms as FormManager builds them from the GuiLobby nodes
-// below (the result form's in Match3Tests): a level's end (ResultLevelForm), a friends-gated level (BlockLevelForm), energy
-// (BuyEnergyForm) and the gem shop with its discount offer (BuyDiamondForm, DiscountForm).
+// (the gem shop's below, the others' where their tests keep them): a level's end (ResultLevelForm),
+// a friends-gated level (BlockLevelForm), energy (BuyEnergyForm) and the gem shop with its
+// discount offer (BuyDiamondForm, DiscountForm).
 [Collection("Engine")]
 public class ProgressTests
 {
-	public const string BlockLevelForm = @"
-BlockLevelForm: FadeSpriteEffect
-  Content: ScaleControlEffect
-    diamondCount: TextMeshProUGUI
-    CancelButton: Button
-    UnlockButton: Button
-      unlockText: TextMeshProUGUI
-      highlightImage: Image, FadeSpriteEffect
-    unlockDiamond: Image
-    ReasonBlockHolder
-FrameRoot
-  BlockLevelFrame
-    RequirementStateImage: Image
-    RequirementText: TextMeshProUGUI
-    AddFriendsButton: Button
-      highlightImage: Image, FadeSpriteEffect
-";
-
-	public const string BuyEnergyForm = @"
-BuyEnergyForm: FadeSpriteEffect
-  Content: MoveControlEffect
-    energyCountText: TextMeshProUGUI
-    diamondCountText: TextMeshProUGUI
-    birdEffect: Image, RotateControlEffect
-    CancelButton: Button
-    BuyEnergyForVoiceButton: Button, Image
-      voicesCount: TextMeshProUGUI
-    BuyMaxEnergyCountButton: Button, Image
-";
-
 	public const string BuyDiamondForm = @"
 BuyDiamondForm: FadeSpriteEffect
   Content: MoveControlEffect
@@ -58,15 +29,6 @@ FrameRoot
       buyButtonText: TextMeshProUGUI
 ";
 
-	public const string DiscountForm = @"
-DiscountForm: FadeSpriteEffect
-  Content: MoveControlEffect
-    TitleText: TextMeshProUGUI
-    Titleimage: Image, UrlImageLoader
-    BuyNowButton: Button
-    CancelButton: Button
-";
-
 	static string Text(Transform node) { return node.GetComponent<TextMeshProUGUI>().text; }
 
 	static long Now() { return CommonConvertUtils.GetEpochTimeSec(); }
@@ -83,7 +45,7 @@ DiscountForm: FadeSpriteEffect
 	[Fact]
 	public void LevelEnd_ResultForm_AddsTheCollectedCurrencies_RaisesTheLevel_GivesKeys_MovesGameDifficult()
 	{
-		using (var game = TestGame.AtLevel(5, more: p => p.user.gameDifficult = 9, trees: Match3Tests.ResultTree))
+		using (var game = TestGame.AtLevel(5, more: p => p.user.gameDifficult = 9, trees: new[] { Match3Tests.ResultTree, PetsAndPrizesTests.MiniGameForm }))
 		{
 			PlayerPersistentData player = game.Player;
 
@@ -104,6 +66,9 @@ DiscountForm: FadeSpriteEffect
 			for (int i = 0; i < 20; i++) Host.Tick(0.25f);
 			Transform prizes = game.Node("ResultLevelForm", "PrizePanel");
 			Assert.Equal(new[] { "100", "5", "2", "1" }, Enumerable.Range(0, prizes.childCount).Select(i => Text(Utils3D.FindTransformByName(prizes.GetChild(i), "CountText"))));
+			// A key won leads to the mini game.
+			game.Click("ResultLevelForm", "BackToMapButton");
+			Assert.Equal(FormType.MinigameForm, game.Top);
 
 			// Level 6: no key; GameDifficult stays at its top, 10. Back to the map.
 			end(true, 6, 0, 0, 0);
@@ -142,7 +107,7 @@ DiscountForm: FadeSpriteEffect
 	public void BlockedLevel_UnlocksFreeWithEnoughFriendsOnline_ElseForItsGemPrice_TooFewGemsOpenTheShop()
 	{
 		// Level 10 is friends-gated (FriendsCount 3, FriendsPrice 5 in cfg/levels.txt).
-		using (var game = TestGame.AtLevel(10, 10, more: p => p.user.money.SetMoneyData(CurrencyType.EMERALD, 3), trees: new[] { BlockLevelForm, BuyDiamondForm }))
+		using (var game = TestGame.AtLevel(10, 10, more: p => p.user.money.SetMoneyData(CurrencyType.EMERALD, 3), trees: new[] { LobbyTests.BlockLevelTree, BuyDiamondForm }))
 		{
 			string[] tile = { "LobbySelectLevelForm", "LevelHolder9", "LevelButton" };
 			string[] unlock = { "BlockLevelForm", "UnlockButton" };
@@ -152,7 +117,7 @@ DiscountForm: FadeSpriteEffect
 				Login p = TestGame.SavedProfile();
 				change(p);
 				game.SaveProfile(p);
-				game.Boot(() => game.Forms != null && game.Forms.IsReady("GuiLobby") && game.Form(FormType.LobbySelectLevelForm).IsOpen && until(), BlockLevelForm, BuyDiamondForm);
+				game.Boot(() => game.Forms != null && game.Forms.IsReady("GuiLobby") && game.Form(FormType.LobbySelectLevelForm).IsOpen && until(), LobbyTests.BlockLevelTree, BuyDiamondForm);
 			};
 
 			// No friends, 3 gems: the gate asks 5 gems; unlocking opens the gem shop, nothing is spent.
@@ -191,7 +156,7 @@ DiscountForm: FadeSpriteEffect
 	public void Energy_RegeneratesUpToTheMaximum_GemsBuyFiveMore_RestoreUnpaidChangesNothing()
 	{
 		// Saved 20 minutes after the next unit became due: three are due, two fit.
-		using (var game = TestGame.AtLevel(12, energy: 48, more: p => p.user.energyTime = Now() - 1200, trees: BuyEnergyForm))
+		using (var game = TestGame.AtLevel(12, energy: 48, more: p => p.user.energyTime = Now() - 1200, trees: LobbyTests.BuyEnergyTree))
 		{
 			AwaitPoints(game);
 			PlayerPersistentData player = game.Player;
@@ -228,7 +193,7 @@ DiscountForm: FadeSpriteEffect
 	[Fact]
 	public void GemShop_ShowsThePacksOfThePointList_UnpaidBuyAddsNothing_NoDiscountOfferWithoutOne()
 	{
-		using (var game = TestGame.AtLevel(12, trees: new[] { BuyDiamondForm, DiscountForm }))
+		using (var game = TestGame.AtLevel(12, trees: BuyDiamondForm))
 		{
 			AwaitPoints(game);
 			LocalizationManager loc = game.Manager<LocalizationManager>();
