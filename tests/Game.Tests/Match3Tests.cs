@@ -464,24 +464,6 @@ FrameRoot
     HealthBar: Image
     HealthBarDark: Image
     HealthText: TextMeshProUGUI, ScaleControlEffect
-  MessageFrame
-    Panel: Animator
-    Win
-      Text: TextMeshProUGUI
-    Combo1
-      Text: TextMeshProUGUI
-    Combo2
-      Text: TextMeshProUGUI
-    Combo3
-      Text: TextMeshProUGUI
-    Сompliment1
-      Text: TextMeshProUGUI
-    Сompliment2
-      Text: TextMeshProUGUI
-    Сompliment3
-      Text: TextMeshProUGUI
-    Сompliment4
-      Text: TextMeshProUGUI
 ";
 
 	/// <summary>The offer of more moves when a level's moves run out.</summary>
@@ -495,7 +477,7 @@ EndMoveForm
   movesCountText: TextMeshProUGUI
 ";
 
-	/// <summary>The window a level ends on, won or lost, and the prize card it clones.</summary>
+	/// <summary>The window a level ends on, won or lost (its prize card is in TestGame.BaseFrames).</summary>
 	internal const string ResultTree = @"
 ResultLevelForm
   TitleText: TextMeshProUGUI
@@ -530,12 +512,6 @@ ResultLevelForm
   gold
   platina
   FlyingPrizeContainer
-FrameRoot
-  ResultLevelFrame
-    Icon: Image
-    CountText: TextMeshProUGUI, RollTextEffect
-    backgroundWin
-    backgroundLose
 ";
 
 	/// <summary>

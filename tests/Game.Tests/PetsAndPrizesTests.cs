@@ -84,29 +84,6 @@ FrameRoot
     havingBirdImage: Image
     birdImage: Image
     birdLevelText: TextMeshProUGUI
-  MessageFrame
-    Panel: Animator
-    Win
-      Text: TextMeshProUGUI
-    Combo1
-      Text: TextMeshProUGUI
-    Combo2
-      Text: TextMeshProUGUI
-    Combo3
-      Text: TextMeshProUGUI
-    Сompliment1
-      Text: TextMeshProUGUI
-    Сompliment2
-      Text: TextMeshProUGUI
-    Сompliment3
-      Text: TextMeshProUGUI
-    Сompliment4
-      Text: TextMeshProUGUI
-  ResultLevelFrame
-    Icon: Image
-    CountText: TextMeshProUGUI, RollTextEffect
-    backgroundWin
-    backgroundLose
 ";
 
 	public const string NotEnoughForm = @"

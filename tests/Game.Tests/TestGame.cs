@@ -283,7 +283,7 @@ DiscountForm: FadeSpriteEffect
     CancelButton: Button
 ";
 
-	/// <summary>The frame templates under FrameRoot that FormManager.GetFrame clones for the lobby.</summary>
+	/// <summary>The frame templates under FrameRoot that FormManager.GetFrame clones, shared by the forms.</summary>
 	public const string BaseFrames = @"
 FrameRoot
   MiniGamePrizeFrame: FadeSpriteEffect, MoveControlEffect, ScaleControlEffect
@@ -317,6 +317,29 @@ FrameRoot
     PrizeCount: TextMeshProUGUI
     DayNumText: TextMeshProUGUI
     DayNumTextRecieved: TextMeshProUGUI
+  MessageFrame
+    Panel: Animator
+    Win
+      Text: TextMeshProUGUI
+    Combo1
+      Text: TextMeshProUGUI
+    Combo2
+      Text: TextMeshProUGUI
+    Combo3
+      Text: TextMeshProUGUI
+    Сompliment1
+      Text: TextMeshProUGUI
+    Сompliment2
+      Text: TextMeshProUGUI
+    Сompliment3
+      Text: TextMeshProUGUI
+    Сompliment4
+      Text: TextMeshProUGUI
+  ResultLevelFrame
+    Icon: Image
+    CountText: TextMeshProUGUI, RollTextEffect
+    backgroundWin
+    backgroundLose
   ArrowsProgressBarFrame
     Arrow1
       Filling: Image
