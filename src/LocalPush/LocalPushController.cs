@@ -5,9 +5,8 @@ namespace LocalPush
 {
 	/// <summary>
 	/// Schedules the local pushes for when the player is away: energy full again, the next daily
-	/// bonus due, and a return reminder. Each scheduling cancels the earlier pushes first, and
-	/// schedules nothing while notifications are switched off. It runs at Init and again whenever
-	/// the application goes to the background, so the times follow the current state.
+	/// bonus due, and a return reminder. Init cancels the earlier pushes first, and schedules
+	/// nothing while notifications are switched off.
 	/// </summary>
 	class LocalPushController : MonoBehaviour
 	{
@@ -28,12 +27,6 @@ namespace LocalPush
 			this.logger = logger;
 
 			schedule();
-		}
-
-		private void OnApplicationPause(bool paused)
-		{
-			if (paused && strategy != null)
-				schedule();
 		}
 
 		private void schedule()

@@ -17,8 +17,9 @@ namespace LocalPush
 			public DateTime FireDate;
 		}
 
-		private readonly List<ScheduledPush> scheduled = new List<ScheduledPush>();
-		private int lastId;
+		// The device keeps one list of the app's notifications, whichever plugin object asks.
+		private static readonly List<ScheduledPush> scheduled = new List<ScheduledPush>();
+		private static int lastId;
 
 		/// <summary>The pushes scheduled and not cancelled, in the order they were created.</summary>
 		public IList<ScheduledPush> Scheduled

@@ -159,8 +159,11 @@ public class ServicesTests
 			Assert.InRange((manager.Scheduled[0].FireDate - full).TotalSeconds, -2, 2);
 			Assert.Equal(DateTime.Today.AddDays(1), manager.Scheduled[1].FireDate);
 
+			// The next language load sets up the pushes again (StartGameManager): with notifications off
+			// the earlier ones are cancelled and none is scheduled.
 			game.Player.NotificationEnable = false;
-			Host.SendApplicationPause(true);
+			loc.ReInit(1049);
+			Assert.True(Host.Run(0, 10, () => loc.Ready));
 			Assert.Empty(manager.Scheduled);
 		}
 	}
