@@ -14,7 +14,7 @@ namespace UnityEngine
 	public class Object
 	{
 		private static int nextId;
-		private readonly int id = ++nextId;
+		private int id = ++nextId;
 		internal bool destroyed;
 
 		public string name { get; set; }
@@ -80,12 +80,7 @@ namespace UnityEngine
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null)
-			{
-				var copy = (Object)original.MemberwiseClone();
-				copy.AssignNewId();
-				return copy;
-			}
+			if (source == null) return original.CloneShallow();
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			GameObject clone = source.CloneTree(map);
 			clone.name = source.name + "(Clone)";
@@ -99,12 +94,10 @@ namespace UnityEngine
 			return original is GameObject ? clone : (Object)map[original];
 		}
 
-		private void AssignNewId() { typeof(Object).GetField("id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, ++nextId); }
-
 		internal Object CloneShallow()
 		{
 			var copy = (Object)MemberwiseClone();
-			copy.AssignNewId();
+			copy.id = ++nextId;
 			return copy;
 		}
 
