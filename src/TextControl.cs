@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Localises the TextMeshPro label it sits on. The label's first text (OriginalText) is the key;
 /// it may also be given in the "!_key_!" form. A key the localization has no text for comes back
-/// from Translate wrapped as "!_key_!", and the label then shows the key itself, so texts that
-/// are not keys (numbers, names) stay as they were.
+/// from Translate wrapped as "!_key_!"; the label then keeps the text it holds now, so texts that
+/// are not keys (numbers, names, labels the code fills) stay as they are.
 /// </summary>
 class TextControl : MonoBehaviour
 {
@@ -28,8 +28,11 @@ class TextControl : MonoBehaviour
 			OriginalText = label.text;
 
 		string key = Unwrap(OriginalText);
+		if (string.IsNullOrEmpty(key))
+			return;
 		string text = localizationManager.Translate(key);
-		label.text = IsWrapped(text) ? key : text;
+		if (!IsWrapped(text))
+			label.text = text;
 	}
 
 	private static bool IsWrapped(string text)

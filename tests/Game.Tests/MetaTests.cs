@@ -181,6 +181,11 @@ RateAppForm
 			Assert.Equal(FormType.SettingsForm, game.Top);
 			Transform title = game.Node("SettingsForm", "Title"), lang = game.Node("SettingsForm", "LangTitle");
 			Assert.Equal("English", Text(lang));
+			// Labels the code fills (the top bar, the map's level numbers) keep their texts.
+			Func<string> numbers = () => string.Join(" ", game.Node("LobbyTopForm").GetComponentsInChildren<TextMeshProUGUI>()
+				.Concat(game.Node("LobbySelectLevelForm").GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name == "LevelText")).Select(t => t.text));
+			string shown = numbers();
+			Assert.StartsWith("50/50  500 20 10 1 2 3 ", shown);
 
 			// Languages 1049, 1033 (main.xml): right from English is Russian, left goes back.
 			game.Click("SettingsForm", "BtnRight");
@@ -196,6 +201,7 @@ RateAppForm
 			Assert.Equal("English", Text(lang));
 			Assert.Equal("Notifications", Text(game.Node("SettingsForm", "NotificationsText")));
 			Assert.Equal(1033, TestGame.SavedProfile().language);
+			Assert.Equal(shown, numbers());
 
 			// Each toggle flips the setting, its icon, and the saved profile.
 			Login was = TestGame.SavedProfile();
