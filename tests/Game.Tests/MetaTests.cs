@@ -258,6 +258,14 @@ RateAppForm
 			Func<int, string, string> slot = (i, name) => Text(game.Node(strip.GetChild(i), name));
 			Assert.Equal(new[] { "1", "12", "2", "4", "", "" }, new[] { slot(0, "FriendRating"), slot(0, "FriendLevel"), slot(1, "FriendRating"), slot(1, "FriendLevel"), slot(2, "FriendRating"), slot(2, "FriendLevel") });
 
+			// An empty slot invites with the localized event text.
+			var log = new System.IO.StringWriter();
+			System.IO.TextWriter console = Console.Out;
+			Console.SetOut(log);
+			game.Click(game.Node(strip.GetChild(2), "AddFriend"));
+			Console.SetOut(console);
+			Assert.Contains("to [app_non_users]: Join me in the game and help me through the levels!", log.ToString());
+
 			// A friend's slot opens the card.
 			game.Click(game.Node(strip.GetChild(1), "AddFriend"));
 			Assert.Equal(FormType.FriendFormInfo, game.Top);

@@ -124,6 +124,7 @@ FrameRoot
 			game.Click(tile);
 			Assert.Equal(FormType.BlockLevelForm, game.Top);
 			Assert.Equal(string.Format(tr("unblock_for"), 5), Text(game.Node("BlockLevelForm", "unlockText")));
+			Assert.Equal("You need 3 friends who played in the last 5 days to open this level", Text(game.Node("BlockLevelForm", "RequirementText")));
 			game.Click(unlock);
 			Assert.Equal(FormType.BuyDiamondForm, game.Top);
 			Assert.Equal(new[] { 10, 3 }, new[] { game.Player.MinLevel, game.Player.DiamondCount });
