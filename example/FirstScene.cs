@@ -71,7 +71,7 @@ static class FirstScene
 
 		var loading = Child(canvas, "LoadingScreen");
 		loading.AddComponent<GuiControl>();
-		Child(loading, "PercentSlider").AddComponent<GuiControl>().gameObject.AddComponent<Slider>();
+		Child(loading, "PercentSlider").AddComponent<GuiControl>().gameObject.AddComponent<Slider>().maxValue = 100;
 		Child(loading, "HintPanel").AddComponent<GuiControl>();
 		foreach (string name in new[] { "HintText", "EnvironmentLoadingText", "ClickToContinueText" })
 			Child(loading, name).AddComponent<GuiControl>().gameObject.AddComponent<TextMeshProUGUI>();

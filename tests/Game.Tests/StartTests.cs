@@ -45,6 +45,7 @@ public class StartTests
 			Transform screen = GameObject.Find("UICamera").transform.Find("Canvas/LoadingScreen");
 			Assert.Equal(loc.Translate("tutor_hint_1"), screen.Find("HintText").GetComponent<TMPro.TextMeshProUGUI>().text);
 			Assert.Equal(loc.Translate("environment_loading"), screen.Find("EnvironmentLoadingText").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.Equal(100, screen.Find("PercentSlider").GetComponent<UnityEngine.UI.Slider>().value);
 
 			string uid = player.LoginUID;
 			Application.Quit();
