@@ -141,6 +141,7 @@ internal class NotEnoughForm : GuiForm
             // This value is both the gem shortfall that is displayed and the amount checked in
             // UpgradeButtonClick.
             diamond = data.GetBrilliantsForUpgrade(playerData.MoneyGoldCount, playerData.MoneyPlatinaCount);
+            subtractMoney.Clear();
             AddPriceFrame(data);
         }
 

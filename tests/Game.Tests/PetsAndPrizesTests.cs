@@ -227,6 +227,14 @@ JackpotForm: FadeSpriteEffect
 			Assert.Equal(12, yellow.PetGrade);
 			Assert.Equal(new[] { 0, 5, 46 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount, player.DiamondCount });
 
+			// A gold-only top-up after it (Red 2.1 at grade 1: 100 gold) takes no platina.
+			game.Click("BirdUpgradeForm", "CancelButton");
+			game.Click(Utils3D.FindTransformByName(Nest(game, 2, 1), "UpgradeButton"));
+			game.Click("BirdUpgradeForm", "UpgradeButton");
+			game.Click("NotEnoughForm", "UpgradeButton");
+			Assert.Equal(2, player.GetPetData(PetType.Red, 1).PetGrade);
+			Assert.Equal(new[] { 0, 5 }, new[] { player.MoneyGoldCount, player.MoneyPlatinaCount });
+
 			// Back to the map.
 			game.Click("BirdUpgradeForm", "CancelButton");
 			game.Click("BirdShopForm", "BackToMapButton");
