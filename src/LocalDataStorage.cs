@@ -592,8 +592,8 @@ internal class LocalDataStorage {
             loginResult.extUid = Login.extUid;
             
             Login = loginResult;
-            Write();
             playerInstance.RemapLogin(Login);
+            Write();
             facebook.GetFriends(string.Empty, string.Empty, string.Empty);
             logger.Send("Complete remap for Login.uid - " + Login.uid + "; Login.id - " + Login.id);
         } else {

@@ -80,6 +80,7 @@ public class ServerTests
 			var server = game.Prototype();
 			server.user.levelCurrent = 7;
 			server.user.pets.Remove(server.user.pets.Keys.First());
+			server.user.money.SetMoneyData(CurrencyType.GOLD, 4321);
 			game.Server.SetStoredLogin(FacebookUid, JsonConvert.SerializeObject(server));
 
 			game.Boot(() => game.Player != null && game.Player.LoginUID == FacebookUid);
@@ -89,6 +90,8 @@ public class ServerTests
 			Assert.NotNull(game.Server.GetStoredLogin("device-1"));
 			Assert.Equal(7, game.Player.CurrentLevel);
 			Assert.Equal(4, game.Player.GetAllAvailablePets().Count);
+			Assert.True(Host.Run(0, 10, () => game.Form(FormType.LobbyTopForm).IsOpen));
+			Assert.Equal("4321", game.Node("LobbyTopForm", "moneyGoldCountText").GetComponent<TMPro.TextMeshProUGUI>().text);
 			var saved = TestGame.SavedProfile();
 			Assert.Equal(FacebookUid, saved.uid);
 			Assert.Equal(7, saved.user.levelCurrent);
