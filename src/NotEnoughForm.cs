@@ -233,8 +233,7 @@ internal class NotEnoughForm : GuiForm
 
                 foreach (KeyValuePair<CurrencyType, int> kvp in subtractMoney)
                 {
-                    // Each charge is capped at the current balance, so a balance of 200 against a
-                    // recorded 300 charges 200.
+                    // Each charge is capped at the current balance.
                     int val = playerData.GetMoneyValue(kvp.Key) - kvp.Value < 0 ? playerData.GetMoneyValue(kvp.Key) : kvp.Value;
                     mon.SetMoneyData(kvp.Key, val);
                 }
