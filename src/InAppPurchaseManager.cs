@@ -57,7 +57,7 @@ class InAppPurchaseManager
 	public PayItem PayItemMoves { get; private set; }
 
 	/// <summary>
-	/// Seconds left of the current discount offer; the point list carries no offer, so it stays 0.
+	/// Seconds left of the current discount offer (0: none), as the point list gives it.
 	/// </summary>
 	public long DiscountTimer { get; private set; }
 
@@ -75,7 +75,7 @@ class InAppPurchaseManager
 
 	/// <summary>
 	/// The reply value is the PPoints JSON: the gem packs in list order, the energy item and the
-	/// moves item (named by their pointItem).
+	/// moves item (named by their pointItem), and the discount offer (seconds left, image URL, title).
 	/// </summary>
 	private void onPPoints(Command cmd)
 	{
@@ -97,6 +97,9 @@ class InAppPurchaseManager
 				diamondsPackSkus.Add(item.externPoint);
 		}
 
+		DiscountTimer = points.discountTimer;
+		DiscountUrlImage = points.discountUrlImage;
+		DiscountTitleTetxt = points.discountTitle;
 		PointsData = points;
 		InitData = diamondsPackSkus.Count >= DIAMONDS_PACK_COUNT;
 		logger.Send("InAppPurchaseManager " + PointsData + ", InitData = " + InitData);

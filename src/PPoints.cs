@@ -4,6 +4,9 @@ using System.Collections.Generic;
 class PPoints {
     public string result;
     public List<PayItem> pointsList;
+    public long discountTimer;
+    public string discountUrlImage;
+    public string discountTitle;
 
     public PPoints() {
 

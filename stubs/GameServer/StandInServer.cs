@@ -19,7 +19,7 @@ namespace GameServer
 	/// Serves, on http://127.0.0.1:{port}/:
 	/// POST /api/bow/auth?sign=S&amp;s=1 (auth), POST /game (game commands, headers ticket and command),
 	/// GET /{prefix}-{hd|sd}/{name}-{hd|sd}.xml and /{prefix}-{hd|sd}/bundles-{hd|sd}.zip (content
-	/// update), POST /api/{project}/store/ (Sentry sink).
+	/// update), GET /discount.png (the discount offer's image), POST /api/{project}/store/ (Sentry sink).
 	/// </summary>
 	public sealed partial class StandInServer : IDisposable
 	{
@@ -148,6 +148,8 @@ namespace GameServer
 					HandleUpdateXml(ctx, m.Groups[2].Value);
 				else if (req.HttpMethod == "GET" && (m = Regex.Match(path, "^/(.+)-(hd|sd)/bundles-(hd|sd)\\.zip$")).Success && m.Groups[2].Value == m.Groups[3].Value)
 					HandleUpdateZip(ctx, m.Groups[2].Value);
+				else if (req.HttpMethod == "GET" && path == DiscountImagePath)
+					Reply(ctx, 200, "image/png", DiscountImage);
 				else
 				{
 					Log("404 " + req.HttpMethod + " " + req.Url.PathAndQuery);

@@ -192,20 +192,27 @@ FrameRoot
 	}
 
 	[Fact]
-	public void GemShop_ShowsThePacksOfThePointList_UnpaidBuyAddsNothing_NoDiscountOfferWithoutOne()
+	public void GemShop_TheDiscountOfferLeadsThere_ShowsThePacksOfThePointList_UnpaidBuyAddsNothing()
 	{
 		using (var game = TestGame.AtLevel(12, trees: BuyDiamondForm))
 		{
 			AwaitPoints(game);
 			LocalizationManager loc = game.Manager<LocalizationManager>();
 
-			// The point list carries no discount: no offer form, no discount button, no timer.
-			Assert.False(game.Form(FormType.DiscountForm).IsOpen);
-			Assert.False(game.Node("LobbySelectLevelForm", "DiscountButton").gameObject.activeSelf);
-
-			game.Click("LobbyTopForm", "buyDiamondsButton");
+			// The lobby shown with the point list in (on a device the bundles take longer than the
+			// reply): past level 6 the discount button counts down; the offer opens with its title and image.
+			game.Forms.ShowLobbyForms();
+			Assert.Matches(@"^\d\d:\d\d:\d\d$", Text(game.Node("LobbySelectLevelForm", "DiscountButton", "timerText")));
+			Assert.Equal(FormType.DiscountForm, game.Top);
+			Assert.Equal("Special offer on gems", Text(game.Node("DiscountForm", "TitleText")));
+			Assert.True(Host.Run(0, 5, () => game.Node("DiscountForm", "Titleimage").GetComponent<UnityEngine.UI.Image>().sprite != null), "no offer image");
+			// Its Buy now, as the lobby's discount button, opens the gem shop, which shows the time left.
+			game.Click("DiscountForm", "BuyNowButton");
 			Assert.Equal(FormType.BuyDiamondForm, game.Top);
-			Assert.Equal("", Text(game.Node("BuyDiamondForm", "TimeText")));
+			game.Click("BuyDiamondForm", "CancelButton");
+			game.Click("LobbySelectLevelForm", "DiscountButton");
+			Assert.Equal(FormType.BuyDiamondForm, game.Top);
+			Assert.Matches("^" + loc.Translate("discount_end") + @" \d\d:\d\d:\d\d$", Text(game.Node("BuyDiamondForm", "TimeText")));
 			Assert.Equal("10", Text(game.Node("BuyDiamondForm", "Content", "diamondCount")));
 			// Six packs, built from the last to the first, with their gems, price, bonus and badge.
 			Transform panel = game.Node("BuyDiamondForm", "DiamondShopPanel");
