@@ -212,7 +212,7 @@ FrameRoot
 			game.Click("BuyDiamondForm", "CancelButton");
 			game.Click("LobbySelectLevelForm", "DiscountButton");
 			Assert.Equal(FormType.BuyDiamondForm, game.Top);
-			Assert.Matches("^" + loc.Translate("discount_end") + @" \d\d:\d\d:\d\d$", Text(game.Node("BuyDiamondForm", "TimeText")));
+			Assert.Matches(@"^Offer ends in \d\d:\d\d:\d\d$", Text(game.Node("BuyDiamondForm", "TimeText")));
 			Assert.Equal("10", Text(game.Node("BuyDiamondForm", "Content", "diamondCount")));
 			// Six packs, built from the last to the first, with their gems, price, bonus and badge.
 			Transform panel = game.Node("BuyDiamondForm", "DiamondShopPanel");
