@@ -28,7 +28,6 @@ class InAppPurchaseManager
 	public ILogger logger;
 
 	private readonly AndroidPayWebRequest payRequest;
-	private readonly ClientTransportManager transport;
 	private readonly GameAnalyticsManager gameAnalytics;
 	private readonly List<string> diamondsPackSkus = new List<string>();
 
@@ -36,7 +35,6 @@ class InAppPurchaseManager
 	{
 		this.payRequest = payRequest;
 		this.logger = logger;
-		this.transport = transport;
 		this.gameAnalytics = gameAnalytics;
 
 		PayItemEnergy = new PayItem();
