@@ -1,4 +1,3 @@
-
 /// <summary>
 /// Renaming any member breaks every class that implements this interface.
 /// </summary>

@@ -1,8 +1,6 @@
 using System;
 
 
-
-
 using UnityEngine;
 
 using Random = UnityEngine.Random;
