@@ -10,7 +10,6 @@ using System.Collections;
 /// </summary>
 class AssetBundleLoader : MonoBehaviour
 {
-    AssetBundleResource resource;
     ILogger logger;
     LoadingScheduler scheduler;
     Profiler profiler;
@@ -27,22 +26,11 @@ class AssetBundleLoader : MonoBehaviour
     }
 
     public void Load( AssetBundleResource resource, ILogger logger, LoadingScheduler scheduler, Profiler profiler, bool instantiate ) {
-        if (resource == null) {
-            return;
-        }
-        this.resource = resource;
         this.logger = logger;
         this.scheduler = scheduler;
         this.profiler = profiler;
 
-        if (scheduler != null) {
-            slot = scheduler.CreateSlot(resource.Url);
-        }
-        else {
-            LoadingSlot direct = new LoadingSlot();
-            direct.url = resource.Url;
-            slot = direct;
-        }
+        slot = scheduler.CreateSlot(resource.Url);
         loading = StartCoroutine(Loading());
     }
 
@@ -79,7 +67,7 @@ class AssetBundleLoader : MonoBehaviour
     }
 
     void ReleaseSlot() {
-        if ( slot.HasValue && scheduler != null ) {
+        if ( slot.HasValue ) {
             scheduler.DestroySlot(slot);
         }
         slot = null;
@@ -107,6 +95,5 @@ class AssetBundleLoader : MonoBehaviour
             www.Dispose();
             www = null;
         }
-        resource = null;
     }
 }

@@ -15,12 +15,10 @@ class FacebookSocialNetwork
 	public event Action<string, FriendData> OnLogin;
 	public event Action<List<FriendData>> OnFriendsRecive;
 
-	private readonly AppConfig cfg;
 	private readonly ILogger logger;
 
 	public FacebookSocialNetwork(AppConfig cfg, ILogger logger)
 	{
-		this.cfg = cfg;
 		this.logger = logger;
 	}
 

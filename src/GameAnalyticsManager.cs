@@ -7,14 +7,12 @@ using System.Collections.Generic;
 /// </summary>
 class GameAnalyticsManager
 {
-	private readonly AppConfig cfg;
 	private readonly List<IAnalyticsSystem> systems;
 	private readonly ILogger logger;
 
 	public GameAnalyticsManager(AppConfig cfg, List<IAnalyticsSystem> systems, ILogger logger)
 	{
-		this.cfg = cfg;
-		this.systems = systems ?? new List<IAnalyticsSystem>();
+		this.systems = systems;
 		this.logger = logger;
 	}
 

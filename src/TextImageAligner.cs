@@ -5,8 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Lays out a label and an icon side by side (text, spacing, icon), the pair centred on this
 /// object, so the icon follows the text whatever its length. Recalculate runs after the text
-/// changes, e.g. once localization has been applied. Without the fields set, the first label and
-/// image below this object are used.
+/// changes, e.g. once localization has been applied.
 /// </summary>
 class TextImageAligner : MonoBehaviour
 {
@@ -16,13 +15,6 @@ class TextImageAligner : MonoBehaviour
 
 	public void Recalculate()
 	{
-		if (text == null)
-			text = gameObject.GetComponentInChildren<TextMeshProUGUI>(true);
-		if (image == null)
-			image = gameObject.GetComponentInChildren<Image>(true);
-		if (text == null || image == null)
-			return;
-
 		RectTransform textRect = text.rectTransform;
 		RectTransform imageRect = image.rectTransform;
 

@@ -15,7 +15,6 @@ namespace LocalPush
 		private ILocalPushStrategy strategy;
 		private LocalizationManager loc;
 		private PlayerPersistentData playerData;
-		private GameAnalyticsManager analytics;
 		private ILogger logger;
 
 		public void Init(ILocalPushStrategy manager, LocalizationManager loc, PlayerPersistentData playerData, GameAnalyticsManager analytics, ILogger logger)
@@ -23,7 +22,6 @@ namespace LocalPush
 			this.strategy = manager;
 			this.loc = loc;
 			this.playerData = playerData;
-			this.analytics = analytics;
 			this.logger = logger;
 
 			schedule();

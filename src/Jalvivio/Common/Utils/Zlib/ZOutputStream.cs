@@ -5,8 +5,9 @@ using System.IO.Compression;
 namespace Jalvivio.Common.Utils.Zlib
 {
 	/// <summary>
-	/// Writes through zlib into the output stream. Made with a level it deflates what is written
-	/// (PFlush ends the zlib stream); made without one it inflates: the zlib data written is
+	/// Writes through zlib into the output stream. Made with a level it deflates what is written at
+	/// zlib's default level, the only one the callers pass (PFlush ends the zlib stream); made
+	/// without one it inflates: the zlib data written is
 	/// inflated into the output on Flush, PFlush or close. PClose (and Dispose) ends the stream and
 	/// closes the output.
 	/// </summary>
@@ -24,22 +25,11 @@ namespace Jalvivio.Common.Utils.Zlib
 			inflateBuffer = new MemoryStream();
 		}
 
-		/// <summary>Deflates what is written into the output at the zlib level given.</summary>
+		/// <summary>Deflates what is written into the output at zlib's default level.</summary>
 		public ZOutputStream(Stream output, int level)
 		{
 			this.output = output;
-			deflater = new ZLibStream(output, ToCompressionLevel(level), true);
-		}
-
-		private static CompressionLevel ToCompressionLevel(int level)
-		{
-			if (level == zlibConst.Z_DEFAULT_COMPRESSION)
-				return CompressionLevel.Optimal;
-			if (level == zlibConst.Z_NO_COMPRESSION)
-				return CompressionLevel.NoCompression;
-			if (level >= zlibConst.Z_BEST_COMPRESSION)
-				return CompressionLevel.SmallestSize;
-			return level < 6 ? CompressionLevel.Fastest : CompressionLevel.Optimal;
+			deflater = new ZLibStream(output, CompressionLevel.Optimal, true);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
