@@ -54,8 +54,6 @@ namespace UnityEngine
 
 		public TextureFormat format { get; private set; }
 
-		public void Apply() { }
-
 		// Image bytes are not decoded here: the texture keeps a blank placeholder of its size.
 		public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
 	}
@@ -69,8 +67,6 @@ namespace UnityEngine
 		}
 
 		public bool Create() { return true; }
-
-		public void Release() { }
 	}
 
 	public class Sprite : Object
@@ -85,11 +81,6 @@ namespace UnityEngine
 		{
 			return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
 		}
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-		{
-			return Create(texture, rect, pivot);
-		}
 	}
 
 	public class Shader : Object
@@ -99,54 +90,22 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
-		private readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-		private readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-
 		public Material(Shader shader) { this.shader = shader; }
 
 		public Material(string contents) { shader = new Shader { name = contents }; }
-
-		public Material(Material source)
-		{
-			shader = source.shader;
-			color = source.color;
-			name = source.name;
-		}
 
 		internal Material() { }
 
 		public Shader shader { get; set; }
 
-		public Color color { get; set; } = Color.white;
+		public void SetTexture(string propertyName, Texture texture) { }
 
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+		public void SetTextureOffset(string propertyName, Vector2 offset) { }
 
-		public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
-
-		public Texture GetTexture(string propertyName) { return textures.TryGetValue(propertyName, out Texture t) ? t : null; }
-
-		public void SetTextureOffset(string propertyName, Vector2 offset) { offsets[propertyName] = offset; }
-
-		public Vector2 GetTextureOffset(string propertyName) { return offsets.TryGetValue(propertyName, out Vector2 v) ? v : Vector2.zero; }
-
-		public void SetTextureScale(string propertyName, Vector2 scale) { scales[propertyName] = scale; }
-
-		public Vector2 GetTextureScale(string propertyName) { return scales.TryGetValue(propertyName, out Vector2 v) ? v : Vector2.one; }
-
-		public void SetColor(string propertyName, Color c) { if (propertyName == "_Color") color = c; }
-
-		public void SetFloat(string propertyName, float value) { }
+		public void SetTextureScale(string propertyName, Vector2 scale) { }
 	}
 
-	public class AudioClip : Object
-	{
-		public float length { get { return 0f; } }
-	}
-
-	public class AnimationClip : Object { }
-
-	public class Font : Object { }
+	public class AudioClip : Object { }
 
 	/// <summary>A stand-in bundle: blank placeholder assets of the types and names its file lists.</summary>
 	public class AssetBundle : Object
@@ -196,23 +155,7 @@ namespace UnityEngine
 
 		public Object mainAsset { get { return assets.Count > 0 ? assets[0] : null; } }
 
-		public bool isStreamedSceneAssetBundle { get { return scenes.Count > 0; } }
-
 		public Object[] LoadAll() { return assets.ToArray(); }
-
-		public Object[] LoadAll(Type type) { return assets.FindAll(type.IsInstanceOfType).ToArray(); }
-
-		public Object[] LoadAllAssets() { return LoadAll(); }
-
-		public Object Load(string name) { return assets.Find(a => a.name == name); }
-
-		public Object Load(string name, Type type) { return assets.Find(a => a.name == name && type.IsInstanceOfType(a)); }
-
-		public Object LoadAsset(string name) { return Load(name); }
-
-		public T LoadAsset<T>(string name) where T : Object { return Load(name, typeof(T)) as T; }
-
-		public bool Contains(string name) { return assets.Exists(a => a.name == name); }
 
 		public void Unload(bool unloadAllLoadedObjects)
 		{
@@ -270,8 +213,6 @@ namespace UnityEngine
 				case "Material": o = new Material(Shader.Find("Sprites/Default")); break;
 				case "AudioClip": o = new AudioClip(); break;
 				case "TextAsset": o = new TextAsset(); break;
-				case "AnimationClip": o = new AnimationClip(); break;
-				case "Font": o = new Font(); break;
 				case "Shader": o = new Shader(); break;
 				default: return null;
 			}
@@ -293,12 +234,10 @@ namespace UnityEngine
 			{ ".txt", "TextAsset" }, { ".xml", "TextAsset" }, { ".json", "TextAsset" }, { ".bytes", "TextAsset" },
 			{ ".csv", "TextAsset" }, { ".html", "TextAsset" }, { ".prefab", "GameObject" }, { ".png", "Texture2D" },
 			{ ".jpg", "Texture2D" }, { ".psd", "Texture2D" }, { ".tga", "Texture2D" }, { ".mat", "Material" },
-			{ ".wav", "AudioClip" }, { ".mp3", "AudioClip" }, { ".ogg", "AudioClip" }, { ".anim", "AnimationClip" }
+			{ ".wav", "AudioClip" }, { ".mp3", "AudioClip" }, { ".ogg", "AudioClip" }
 		};
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
@@ -337,8 +276,6 @@ namespace UnityEngine
 			op.Complete();
 			return op;
 		}
-
-		public static void UnloadAsset(Object assetToUnload) { loaded.Remove(assetToUnload); }
 	}
 
 	/// <summary>
@@ -434,8 +371,6 @@ namespace UnityEngine
 
 		public float progress { get { return isDone ? 1f : 0f; } }
 
-		public float uploadProgress { get { return isDone ? 1f : 0f; } }
-
 		public Dictionary<string, string> responseHeaders { get; private set; }
 
 		public string error { get { return isDone ? err : null; } }
@@ -467,10 +402,6 @@ namespace UnityEngine
 				return bundle;
 			}
 		}
-
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 
 		public void Dispose() { }
 	}

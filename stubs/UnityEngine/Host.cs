@@ -89,10 +89,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SendApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
-
-		public static void SendApplicationFocus(bool focused) { Broadcast("OnApplicationFocus", focused); }
-
 		public static void SendApplicationQuit() { Broadcast("OnApplicationQuit", null); PlayerPrefs.Save(); }
 
 		/// <summary>Drops every object, asset and setting of the engine, for a fresh start.</summary>
@@ -251,11 +247,8 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
 	public sealed class Coroutine : YieldInstruction
 	{
-		private readonly MonoBehaviour owner;
 		private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		private object waitingOn;
 		private float waitUntil;
@@ -263,9 +256,8 @@ namespace UnityEngine
 		private bool waiting;
 		internal bool done;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+		internal Coroutine(IEnumerator routine)
 		{
-			this.owner = owner;
 			stack.Push(routine);
 		}
 

@@ -20,8 +20,6 @@ namespace UnityEngine
 		public string name { get; set; }
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID() { return id; }
-
 		public override string ToString() { return (name ?? "") + " (" + GetType().Name + ")"; }
 
 		public override bool Equals(object other) { return other is Object o ? this == o : (other == null && destroyed); }
@@ -45,38 +43,14 @@ namespace UnityEngine
 			if (!IsNull(obj)) Host.QueueDestroy(obj);
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			if (!IsNull(obj)) obj.DestroyNow();
-		}
-
 		internal virtual void DestroyNow() { destroyed = true; }
-
-		public static Object Instantiate(Object original) { return Instantiate(original, null); }
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Instantiate(original, (Transform)null, position, rotation, true);
-		}
-
-		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Instantiate(original, parent, Vector3.zero, Quaternion.identity, false);
-		}
-
-		private static Object Instantiate(Object original, Transform parent, Vector3 position, Quaternion rotation, bool place)
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -84,12 +58,8 @@ namespace UnityEngine
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			GameObject clone = source.CloneTree(map);
 			clone.name = source.name + "(Clone)";
-			if (parent != null) clone.transform.SetParentInternal(parent);
-			if (place)
-			{
-				clone.transform.position = position;
-				clone.transform.rotation = rotation;
-			}
+			clone.transform.position = position;
+			clone.transform.rotation = rotation;
 			clone.ActivateClone();
 			return original is GameObject ? clone : (Object)map[original];
 		}
@@ -99,15 +69,6 @@ namespace UnityEngine
 			var copy = (Object)MemberwiseClone();
 			copy.id = ++nextId;
 			return copy;
-		}
-
-		public static void DontDestroyOnLoad(Object target) { }
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			foreach (var c in Host.AllComponents())
-				if (c is T t && c.gameObject.activeInHierarchy) return t;
-			return null;
 		}
 	}
 
@@ -167,8 +128,6 @@ namespace UnityEngine
 			if (before != activeInHierarchy) Host.ActiveChanged(this, !before);
 		}
 
-		public bool isStatic { get; set; }
-
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -190,20 +149,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component GetComponent(Type type)
-		{
-			foreach (var c in components)
-				if (type.IsInstanceOfType(c)) return c;
-			return null;
-		}
-
-		public Component GetComponent(string type)
-		{
-			foreach (var c in components)
-				if (c.GetType().Name == type) return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			var list = new List<T>();
@@ -220,8 +165,6 @@ namespace UnityEngine
 			return all.Length > 0 ? all[0] : default(T);
 		}
 
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			var list = new List<T>();
@@ -236,24 +179,6 @@ namespace UnityEngine
 				if (c is T t) list.Add(t);
 			foreach (var child in go.transform.children)
 				Collect(child.gameObject, includeInactive, list);
-		}
-
-		public T GetComponentInParent<T>()
-		{
-			for (var t = transform; t != null; t = t.parent)
-			{
-				var c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-
-		public void SendMessage(string methodName) { SendMessage(methodName, null); }
-
-		public void SendMessage(string methodName, object value)
-		{
-			foreach (var c in components.ToArray())
-				if (c is MonoBehaviour mb) Host.Invoke(mb, methodName, value == null ? null : new[] { value });
 		}
 
 		public static GameObject Find(string name)
@@ -383,21 +308,9 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
-
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
 
-		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-
-		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(false); }
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-
-		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-
-		public void SendMessage(string methodName) { owner.SendMessage(methodName); }
-
-		public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
 
 		internal override void DestroyNow()
 		{
@@ -441,7 +354,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			var co = new Coroutine(this, routine);
+			var co = new Coroutine(routine);
 			coroutines.Add(co);
 			co.Step();
 			return co;
@@ -458,24 +371,6 @@ namespace UnityEngine
 		{
 			if (routine != null) routine.done = true;
 		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (var co in coroutines) co.done = true;
-		}
-
-		public void Invoke(string methodName, float time)
-		{
-			StartCoroutine(InvokeLater(methodName, time));
-		}
-
-		private IEnumerator InvokeLater(string methodName, float time)
-		{
-			yield return new WaitForSeconds(time);
-			Host.Invoke(this, methodName, null);
-		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -497,8 +392,6 @@ namespace UnityEngine
 			get { return parentTransform; }
 			set { SetParent(value, true); }
 		}
-
-		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 
 		public void SetParent(Transform p) { SetParent(p, true); }
 
@@ -541,20 +434,6 @@ namespace UnityEngine
 
 		public Transform GetChild(int index) { return children[index]; }
 
-		public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-
-		public void SetSiblingIndex(int index)
-		{
-			if (parentTransform == null) return;
-			var list = parentTransform.children;
-			list.Remove(this);
-			list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-		}
-
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-
 		public Transform Find(string n)
 		{
 			Transform t = this;
@@ -571,18 +450,6 @@ namespace UnityEngine
 
 		public Transform FindChild(string n) { return Find(n); }
 
-		public bool IsChildOf(Transform p)
-		{
-			for (var t = this; t != null; t = t.parentTransform)
-				if (t == p) return true;
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (var c in children.ToArray()) c.SetParent(null);
-		}
-
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
 		public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
@@ -590,10 +457,6 @@ namespace UnityEngine
 		public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
 
 		public Vector3 localScale { get { return localScl; } set { localScl = value; } }
-
-		public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
-
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		public Vector3 lossyScale
 		{
@@ -629,23 +492,7 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
 		}
 
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-
-		public Vector3 up { get { return rotation * Vector3.up; } }
-
-		public Vector3 right { get { return rotation * Vector3.right; } }
-
-		public void Translate(Vector3 v) { localPos += v; }
-
 		public void Rotate(Vector3 axis, float angle) { localRot = localRot * Quaternion.AngleAxis(angle, axis); }
-
-		public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers); }
-
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-
-		public void LookAt(Transform target) { if (target != null) LookAt(target.position); }
-
-		public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up); }
 	}
 
 	public sealed class RectTransform : Transform
@@ -664,10 +511,6 @@ namespace UnityEngine
 
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
-		public Vector2 offsetMin { get; set; }
-
-		public Vector2 offsetMax { get; set; }
-
 		public Rect rect
 		{
 			get
@@ -682,12 +525,5 @@ namespace UnityEngine
 				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 			}
 		}
-
-		public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-		{
-			sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-		}
-
-		public enum Axis { Horizontal, Vertical }
 	}
 }

@@ -15,14 +15,10 @@ namespace UnityEngine
 	{
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get { return deltaTime; } }
-		public static float unscaledTime { get { return time; } }
 		public static float fixedTime { get { return time; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup { get { return (float)Host.RealTime; } }
-		public static float timeSinceLevelLoad { get { return time; } }
 
 		internal static void Advance(float dt)
 		{
@@ -59,20 +55,6 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; set; }
 
-		public static bool anyKey { get { return current.Count > 0; } }
-
-		public static bool anyKeyDown
-		{
-			get
-			{
-				foreach (var k in current)
-					if (!previous.Contains(k)) return true;
-				return false;
-			}
-		}
-
-		public static int touchCount { get { return 0; } }
-
 		/// <summary>Host side: presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
 		public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
 
@@ -107,23 +89,14 @@ namespace UnityEngine
 		{
 			return buttonName == "Fire1" && (GetMouseButton(0) || GetKey(KeyCode.LeftControl));
 		}
-
-		public static bool GetButtonDown(string buttonName)
-		{
-			return buttonName == "Fire1" && (GetMouseButtonDown(0) || GetKeyDown(KeyCode.LeftControl));
-		}
-
-		public static float GetAxis(string axisName) { return 0f; }
 	}
 
 	public static class Screen
 	{
 		public static int width { get; set; } = 1280;
 		public static int height { get; set; } = 720;
-		public static float dpi { get; set; } = 160f;
 		public static bool showCursor { get; set; } = true;
 		public static bool lockCursor { get; set; }
-		public static bool fullScreen { get; set; } = true;
 		public static int sleepTimeout { get; set; }
 	}
 
@@ -146,8 +119,6 @@ namespace UnityEngine
 			Debug.Log("PlayFullScreenMovie: " + path);
 			return true;
 		}
-
-		public static void Vibrate() { }
 	}
 
 	public enum RuntimePlatform
@@ -187,25 +158,11 @@ namespace UnityEngine
 			set { persistent = value; PlayerPrefs.Reload(); }
 		}
 
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
-
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-
-		public static bool isEditor { get { return false; } }
-
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 
 		public static int targetFrameRate { get; set; } = 30;
 
 		public static string unityVersion { get { return "4.6-standin"; } }
-
-		public static string version { get { return "1.0"; } }
-
-		public static bool isPlaying { get { return true; } }
-
-		public static bool runInBackground { get; set; }
-
-		public static string systemLanguage { get { return System.Globalization.CultureInfo.CurrentCulture.EnglishName; } }
 
 		public static void Quit()
 		{
@@ -222,8 +179,6 @@ namespace UnityEngine
 
 		// Unity 4: one callback at a time; a new one replaces the old.
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
-
-		public static void RegisterLogCallbackThreaded(LogCallback handler) { logCallback = handler; }
 
 		internal static void ResetLog() { logCallback = null; scenes.Clear(); }
 
@@ -263,8 +218,6 @@ namespace UnityEngine
 		}
 
 		public static void LoadLevel(int index) { Debug.Log("LoadLevel " + index + ": this stand-in has no built-in scenes"); }
-
-		public static void LoadLevel(string name) { LoadLevelAdditiveAsync(name); }
 	}
 
 	public class AsyncOperation : YieldInstruction
@@ -274,34 +227,16 @@ namespace UnityEngine
 
 		public bool isDone { get { return complete; } }
 
-		public float progress { get { return complete ? 1f : 0f; } }
-
-		public bool allowSceneActivation { get; set; } = true;
-
-		public int priority { get; set; }
-
 		internal void Complete() { complete = true; }
 	}
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
-
 		public static void Log(object message) { Application.Log(Convert.ToString(message), Environment.StackTrace, LogType.Log); }
-
-		public static void Log(object message, Object context) { Log(message); }
-
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 
 		public static void LogWarning(object message) { Application.Log(Convert.ToString(message), Environment.StackTrace, LogType.Warning); }
 
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
-
 		public static void LogError(object message) { Application.Log(Convert.ToString(message), Environment.StackTrace, LogType.Error); }
-
-		public static void LogError(object message, Object context) { LogError(message); }
-
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
 		public static void LogException(Exception exception)
 		{
@@ -309,12 +244,6 @@ namespace UnityEngine
 		}
 
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-
-		public static void Break() { }
 	}
 
 	/// <summary>Kept in a JSON file under persistentDataPath, written on Save and on quit.</summary>
@@ -347,7 +276,6 @@ namespace UnityEngine
 
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 
 		public static string GetString(string key) { return GetString(key, ""); }
 
@@ -363,18 +291,7 @@ namespace UnityEngine
 			return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
 		}
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
-		public static float GetFloat(string key, float defaultValue)
-		{
-			return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
-		}
-
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-		public static void DeleteKey(string key) { Values.Remove(key); }
-
-		public static void DeleteAll() { Values.Clear(); }
 
 		public static void Save()
 		{
@@ -408,12 +325,8 @@ namespace UnityEngine
 		}
 
 		public static string deviceModel { get { return "Headless stand-in"; } }
-		public static string deviceName { get { return Environment.MachineName; } }
 		public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
 		public static bool supportsShadows { get { return false; } }
 		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-		public static int graphicsMemorySize { get { return 0; } }
-		public static string graphicsDeviceName { get { return "none"; } }
-		public static int processorCount { get { return Environment.ProcessorCount; } }
 	}
 }
