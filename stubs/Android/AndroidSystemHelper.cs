@@ -10,11 +10,8 @@ class AndroidSystemHelper : ISystemHelper
 	private const int NeverSleep = -1;
 	private const int SystemSetting = -2;
 
-	private readonly LocalizationManager loc;
-
 	public AndroidSystemHelper(ILogger logger, LocalizationManager loc) : base(logger)
 	{
-		this.loc = loc;
 	}
 
 	/// <summary>

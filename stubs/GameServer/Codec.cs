@@ -65,7 +65,7 @@ namespace GameServer
 			int bits = 0;
 			foreach (char c0 in text)
 			{
-				char c = c0 == ' ' ? '+' : c0 == '-' ? '+' : c0 == '_' ? '/' : c0;
+				char c = c0 == ' ' ? '+' : c0;
 				int v = Chars.IndexOf(c);
 				if (v < 0)
 				{

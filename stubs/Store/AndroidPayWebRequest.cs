@@ -9,8 +9,6 @@ using UnityEngine;
 class PurchaseResult
 {
 	public string Sku;
-	public string LoginId;
-	public int PointId;
 	public bool Paid;
 	/// <summary>The store's order number of a paid purchase; null when unpaid.</summary>
 	public string OrderId;
@@ -39,7 +37,7 @@ class AndroidPayWebRequest : MonoBehaviour
 	/// </summary>
 	public void Purchase(string sku, string loginId, int pointId, PurchaseResultHandler onResult)
 	{
-		var result = new PurchaseResult { Sku = sku, LoginId = loginId, PointId = pointId, Currency = cfg != null ? cfg.Currency : null };
+		var result = new PurchaseResult { Sku = sku, Currency = cfg != null ? cfg.Currency : null };
 		send("Store: purchase of " + sku + " (point " + pointId + ") for login " + loginId + " asked");
 		pending.Enqueue(new KeyValuePair<PurchaseResult, PurchaseResultHandler>(result, onResult));
 	}
