@@ -182,8 +182,8 @@ RateAppForm
 			Transform title = game.Node("SettingsForm", "Title"), lang = game.Node("SettingsForm", "LangTitle");
 			Assert.Equal("English", Text(lang));
 			// Labels the code fills (the top bar, the map's level numbers) keep their texts.
-			Func<string> numbers = () => string.Join(" ", game.Node("LobbyTopForm").GetComponentsInChildren<TextMeshProUGUI>()
-				.Concat(game.Node("LobbySelectLevelForm").GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name == "LevelText")).Select(t => t.text));
+			Func<string> numbers = () => string.Join(" ", game.Node("LobbyTopForm").GetComponentsInChildren<TextMeshProUGUI>(false)
+				.Concat(game.Node("LobbySelectLevelForm").GetComponentsInChildren<TextMeshProUGUI>(false).Where(t => t.name == "LevelText")).Select(t => t.text));
 			string shown = numbers();
 			Assert.StartsWith("50/50  500 20 10 1 2 3 ", shown);
 
