@@ -159,11 +159,11 @@ BuyEnergyForm: FadeSpriteEffect
 	}
 
 	[Fact]
-	public void Tutorial_ANewPlayerIsGreeted_NextPointsAtTheFirstLevel_WhichStartsAtOnce()
+	public void Tutorial_ANewPlayerIsGreeted_NextPointsAtTheFirstLevel_WhichStartsAtOnce_NextLeadsToItsFirstLine()
 	{
 		using (var game = new TestGame())
 		{
-			game.Boot();
+			game.Boot(Match3Tests.LocationTree);
 			var tutorial = game.Manager<TutorialManager>();
 			Assert.Equal(FormType.TutorialForm, game.Top);
 			Assert.Equal(TutorialState.BoukanHello, tutorial.GetCurrentState());
@@ -183,6 +183,21 @@ BuyEnergyForm: FadeSpriteEffect
 			Assert.Equal(45, game.Player.Energy);
 			Assert.Equal(1, game.Match3.boardData.Level);
 			Assert.Equal("WaitLevelManager", TestGame.Field(game.Forms, "state").ToString());
+
+			// In the level Next passes Clue's steps around the auto attack, HowToSelect's too, and
+			// the board is the player's for the first green line.
+			var level = game.Manager<LevelManager>();
+			Assert.True(Host.Run(0, 30, () => { Input.SetMouseButton(0, level.Ready); return game.Form(FormType.Location).IsOpen; }), "the level did not open");
+			Input.SetMouseButton(0, false);
+			Transform next = game.Node("TutorialForm", "nextButton");
+			for (int i = 0; i < 2000 && tutorial.GetCurrentState() != TutorialState.HowToSelect; i++)
+			{
+				if (game.Top == FormType.TutorialForm && next.gameObject.activeInHierarchy) game.Click(next);
+				Host.Tick(0.05f);
+			}
+			game.Click(next);
+			Assert.Equal(TutorialState.SelectFirstGreenLine, tutorial.GetCurrentState());
+			Assert.Equal(FormType.Location, game.Top);
 			Assert.Empty(Host.Exceptions);
 		}
 	}
