@@ -5239,7 +5239,7 @@ internal class LocationForm : GuiForm
                 break;
 
             case TutorialState.SelectYellowSelector:
-                tutorialSelectList = new List<LogicPoint>() { new LogicPoint(5, 4), new LogicPoint(5, 3), new LogicPoint(5, 3) };
+                tutorialSelectList = new List<LogicPoint>() { new LogicPoint(5, 4), new LogicPoint(5, 3), new LogicPoint(4, 3) };
                 ShowTutorialSelection(tutorialSelectList);
                 State = Match3State.STATE_SELECTION;
                 break;

@@ -520,11 +520,18 @@ ResultLevelForm
 	/// </summary>
 	sealed class Game : IDisposable
 	{
-		readonly TestGame game = new TestGame();
+		readonly TestGame game;
 
-		public Game()
+		/// <summary>A new player's game; given a level, a saved player's at that level with the level's start window (TestGame.AtLevel).</summary>
+		public Game(int level = 0)
 		{
-			game.Boot(LocationTree, EndMoveTree, ResultTree);
+			if (level > 0)
+				game = TestGame.AtLevel(level, trees: new[] { LocationTree, EndMoveTree, ResultTree, LobbyTests.StartLevelTree });
+			else
+			{
+				game = new TestGame();
+				game.Boot(LocationTree, EndMoveTree, ResultTree);
+			}
 			Assert.True(Host.Run(0, 30, () => ((InAppPurchaseManager)TestGame.Field(Forms, "inApp")).InitData), "the store has no points");
 			// The board's grid as the scene sets it: 152-unit cells, nine to a line.
 			var grid = game.Node("LocationForm", "Panel").GetComponent<GridLayoutGroup>();
@@ -533,6 +540,7 @@ ResultLevelForm
 			grid.constraintCount = 9;
 		}
 
+		public TestGame Test { get { return game; } }
 		public FormManager Forms { get { return game.Forms; } }
 		public PlayerPersistentData Player { get { return game.Player; } }
 		public LocationForm Location { get { return (LocationForm)game.Form(FormType.Location); } }
@@ -664,6 +672,30 @@ ResultLevelForm
 			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
 			Assert.False((bool)TestGame.Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
 			Assert.Equal(1, game.Player.CurrentLevel);
+		}
+	}
+
+	[Fact]
+	public void Tutorial_Level6sSelectorStep_IsDoneWithTheChainItPointsAt()
+	{
+		// Through the map tile and the start window; Next on the selector's message, then a drag
+		// over the cells the step lists: three yellow pieces, the selector among them.
+		using (var game = new Game(6))
+		{
+			TestGame t = game.Test;
+			var tutorial = t.Manager<TutorialManager>();
+			t.Click(t.Node("LevelHolder5", "LevelButton"));
+			t.Click("StartLevelForm", "PlayButton");
+			Assert.True(game.Tick(() => { Input.SetMouseButton(0, t.Manager<LevelManager>().Ready); return game.Location.IsOpen; }), "the level did not open");
+			Input.SetMouseButton(0, false);
+			Assert.True(game.Tick(() => game.State == "NONE"), "the board did not settle: " + game.State);
+			t.Click("TutorialForm", "nextButton");
+			Assert.Equal(TutorialState.SelectYellowSelector, tutorial.GetCurrentState());
+			var cells = ((List<LogicPoint>)TestGame.Field(game.Location, "tutorialSelectList")).ConvertAll(p => game.Frames[p.y][p.x]);
+			Assert.Contains(cells, f => f.Data.IsSelector);
+			game.Drag(cells);
+			Assert.Equal(19, game.Moves);
+			Assert.True(game.Tick(() => tutorial.GetCurrentState() == TutorialState.SelectorUpgradeMessage), "the step was not done: " + game.State);
 		}
 	}
 }
