@@ -676,6 +676,25 @@ ResultLevelForm
 	}
 
 	[Fact]
+	public void Play_ALinkOrDynamiteCannonShootsItsPieceOntoThePlainGemBelowIt()
+	{
+		// Level 13's two dynamite cannons start charged, level 11's link cannon charges as the
+		// board settles; by the first turn's end each has shot. The chain lies far above them;
+		// level 11's oil, which may spread onto the link cannon's target first, is left out.
+		foreach (var (level, colour) in new[] { (13, 2), (11, 4) })
+			using (var game = new Game())
+			{
+				game.Open(level, board => board.Gems.ForEach(g => { if (g.ElementType[0] == GemTypes.COLOR_INFECTION) g.ElementType[0] = GemTypes.COLOR_A; }));
+				var cannons = new List<BoardElementData>();
+				game.Frames.ForEach(line => cannons.AddRange(line.ConvertAll(f => f.Data).FindAll(d => d != null && d.ElementType[0] == GemTypes.COLOR_CANNON && d.ElementType[1] >= GemTypes.CANNON_LINK_GEM)));
+				Assert.Equal(level == 13 ? 2 : 1, cannons.Count);
+				game.Drag(game.Chain(colour));
+				Assert.True(game.Tick(() => game.State == "NONE"), "the turn did not end: " + game.State);
+				Assert.All(cannons, c => Assert.Equal(c.ElementType[1] == GemTypes.CANNON_LINK_GEM ? GemTypes.COLOR_LINK : GemTypes.COLOR_DYNAMITE, game.Frames[c.Col + 1][c.Row].Data.ElementType[0]));
+			}
+	}
+
+	[Fact]
 	public void Tutorial_Level6sSelectorStep_IsDoneWithTheChainItPointsAt()
 	{
 		// Through the map tile and the start window; Next on the selector's message, then a drag
