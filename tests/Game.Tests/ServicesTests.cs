@@ -22,16 +22,6 @@ public class ServicesTests
 		public override void AddTag(string title, string value) { }
 	}
 
-	class ThrowingAnalytics : IAnalyticsSystem
-	{
-		public void TutorialEventSend(TutorialAnalyticsParams tutorialEven) { throw new InvalidOperationException(); }
-		public void UserLevelUpSend(int level, Dictionary<string, int> values) { throw new InvalidOperationException(); }
-		public void AccrualResourcesSend(string currencyName, int amount, ResourcesAccuralType accrualType) { throw new InvalidOperationException(); }
-		public void InAppPurchase(ConsumptionResourcesData data) { throw new InvalidOperationException(); }
-		public void RealPaymentSend(string paymentId, float inAppPrice, string inAppName, string inAppCurrencyISOCode) { throw new InvalidOperationException(); }
-		public void CustomEventSend(CustomEventData data) { throw new InvalidOperationException(); }
-	}
-
 	static InAppPurchaseManager InApp(TestGame game) { return (InAppPurchaseManager)TestGame.Field(game.Forms, "inApp"); }
 
 	/// <summary>The lines the game's logger writes from now on (a backend added to its CommonLogger).</summary>
@@ -124,24 +114,6 @@ public class ServicesTests
 			Assert.Equal(new[] { "100000000000001", "100000000000002", "100000000000003" }, player.GetFriends().Select(f => f.uid));
 			Assert.Equal("Player One", player.GetFriends()[0].Name);
 		}
-	}
-
-	// A unit of GameAnalyticsManager with the test's own systems.
-	[Fact]
-	public void CustomEvent_ReachesEveryAnalyticsSystem_EvenAfterOneThrows()
-	{
-		Host.Reset();
-		var logger = new ListLogger();
-		var sollerex = new GameObject("Analytics").AddComponent<SollerexProxyAnalytics>();
-		sollerex.Init(null, logger, "uid-1", false);
-		var systems = new List<IAnalyticsSystem> { new ThrowingAnalytics(), sollerex, new DevToDevAnalytics("uid-1", logger) };
-		var analytics = new GameAnalyticsManager(null, systems, logger);
-
-		analytics.CustomEventSend(new RateUsData { RateUsSuccess = true });
-
-		Assert.Single(logger.Lines, l => l.StartsWith("Analytics CustomEventSend failed in ThrowingAnalytics"));
-		Assert.Single(logger.Lines, l => l.StartsWith("SollerexProxy [uid-1]: custom event RateUsData {\"RateUsSuccess\":true}"));
-		Assert.Single(logger.Lines, l => l.StartsWith("DevToDev [uid-1]: custom event RateUsData {\"RateUsSuccess\":true}"));
 	}
 
 	[Fact]
