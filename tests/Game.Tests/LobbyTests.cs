@@ -3,6 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // The lobby's jobs through the real forms as FormManager builds and joins them (TestGame): the
 // level map, starting a level, the tutorial's first lobby steps, the message box and the back key.
@@ -69,8 +70,6 @@ BuyEnergyForm: FadeSpriteEffect
       diamondCountText: TextMeshProUGUI
     CancelButton: Button
 ";
-
-	static string Text(Transform node) { return node.GetComponent<TMP_Text>().text; }
 
 	static string TileText(TestGame game, int holder)
 	{

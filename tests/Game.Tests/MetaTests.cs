@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestGame;
 
 // The meta screens as FormManager builds and joins them, driven through their buttons: the
 // roulette, the settings, the Facebook login and friends, music and sound, rating the app.
@@ -107,21 +106,6 @@ RateAppForm
 			more?.Invoke(p);
 		}, trees: trees);
 	}
-
-	/// <summary>Runs frames of a fixed length until the condition holds (30 s of real time at most).</summary>
-	static bool Until(Func<bool> done, float step = 1f / 30)
-	{
-		var clock = Stopwatch.StartNew();
-		while (!done())
-		{
-			if (clock.Elapsed.TotalSeconds > 30) return false;
-			Host.Tick(step);
-			Thread.Sleep(1);
-		}
-		return true;
-	}
-
-	static string Text(Transform t) { return t.GetComponent<TextMeshProUGUI>().text; }
 
 	static Dictionary<CurrencyType, int> Wallet(PlayerPersistentData p)
 	{
@@ -259,12 +243,7 @@ RateAppForm
 			Assert.Equal(new[] { "1", "12", "2", "4", "", "" }, new[] { slot(0, "FriendRating"), slot(0, "FriendLevel"), slot(1, "FriendRating"), slot(1, "FriendLevel"), slot(2, "FriendRating"), slot(2, "FriendLevel") });
 
 			// An empty slot invites with the localized event text.
-			var log = new System.IO.StringWriter();
-			System.IO.TextWriter console = Console.Out;
-			Console.SetOut(log);
-			game.Click(game.Node(strip.GetChild(2), "AddFriend"));
-			Console.SetOut(console);
-			Assert.Contains("to [app_non_users]: Join me in the game and help me through the levels!", log.ToString());
+			Assert.Contains("to [app_non_users]: Join me in the game and help me through the levels!", Logged(() => game.Click(game.Node(strip.GetChild(2), "AddFriend"))));
 
 			// A friend's slot opens the card.
 			game.Click(game.Node(strip.GetChild(1), "AddFriend"));

@@ -4,6 +4,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // Pets and prizes through the real forms as FormManager builds them from the GuiLobby nodes below:
 // the pet shop with its info and upgrade forms and the top-up with gems (BirdShopForm,
@@ -149,8 +150,6 @@ JackpotForm: FadeSpriteEffect
     jackpotPlatinaPanel
     TakeButton: Button
 ";
-
-	static string Text(Transform node) { return node.GetComponent<TextMeshProUGUI>().text; }
 
 	static LocalizationManager Loc(TestGame game) { return (LocalizationManager)TestGame.Field(game.Forms, "localizationManager"); }
 

@@ -176,6 +176,33 @@ sealed class TestGame : IDisposable
 		for (int i = 0; i < count; i++) Host.Tick();
 	}
 
+	/// <summary>Runs frames of a fixed length until the condition holds or the seconds (real time) have passed.</summary>
+	public static bool Until(Func<bool> done, float step = 0.05f, double seconds = 30)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!done())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds) return false;
+			Host.Tick(step);
+			System.Threading.Thread.Sleep(1);
+		}
+		return true;
+	}
+
+	/// <summary>What the game writes to the console (its log) while the action runs.</summary>
+	public static string Logged(Action action)
+	{
+		var log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try { action(); }
+		finally { Console.SetOut(console); }
+		return log.ToString();
+	}
+
+	/// <summary>The text of the label at that node.</summary>
+	public static string Text(Transform node) { return node.GetComponent<TMPro.TMP_Text>().text; }
+
 	/// <summary>The shipped new-user profile, as LocalDataStorage reads it.</summary>
 	public Login Prototype()
 	{
