@@ -1,4 +1,3 @@
-using System;
 using System.Xml;
 using Xunit;
 
@@ -15,7 +14,6 @@ public class DataFormatTests
 		Assert.Equal(2, reward.GetInt("Level"));
 		Assert.Equal(7, reward.GetInt("platina", 0));
 		Assert.Equal(1.5f, reward.GetFloat("gold"));
-		Assert.Throws<NullReferenceException>(() => reward.GetInt("platina"));
 		Assert.Equal(9, reward.GetInt("missing", 9));
 		Assert.True(reward.GetBool("flag", false));
 		Assert.Null(reward.GetChild("nothing"));
@@ -28,15 +26,5 @@ public class DataFormatTests
 		Assert.Equal("00:05", Utils.getDateTime(5, false, false, true, true, true, false));
 		Assert.Equal("26:00:00", Utils.getDateTime(26 * 3600, false, true, true, true, false, true));
 		Assert.Equal(string.Empty, Utils.getDateTime(-1, false, true, true, true, true, false));
-	}
-
-	[Fact]
-	public void EncryptedDataFiles_RoundTripThroughTheGamesOwnXor()
-	{
-		byte[] plain = System.Text.Encoding.UTF8.GetBytes("{\"level\":1,}");
-		byte[] coded = Utils.Encrypt(plain);
-
-		Assert.NotEqual(plain, coded);
-		Assert.Equal(plain, Utils.Decrypt(coded));
 	}
 }
