@@ -3,6 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // The player's progress through the real forms as FormManager builds them from the GuiLobby nodes
 // (the gem shop's below, the others' where their tests keep them): a level's end (ResultLevelForm),
@@ -28,8 +29,6 @@ FrameRoot
     BuyButton: Button
       buyButtonText: TextMeshProUGUI
 ";
-
-	static string Text(Transform node) { return node.GetComponent<TextMeshProUGUI>().text; }
 
 	static long Now() { return CommonConvertUtils.GetEpochTimeSec(); }
 
@@ -231,9 +230,10 @@ FrameRoot
 			game.Frames(3);
 			Assert.Equal(10, game.Player.DiamondCount);
 			Store(game).AnswerPaidForTests();
-			buy();
-			game.Frames(3);
+			string log = Logged(() => { buy(); game.Frames(3); });
 			Assert.Equal(60, game.Player.DiamondCount);
+			// One report to each analytics system the config enables.
+			Assert.Equal(new[] { "SollerexProxy", "DevToDev" }, log.Split('\n').Where(l => l.Contains("real payment") && l.Contains("diamonds_1")).Select(l => l.Trim().Split(' ')[0]));
 			Assert.Equal("60", Text(game.Node("LobbyTopForm", "diamondCountText")));
 			Assert.Empty(Host.Exceptions);
 		}

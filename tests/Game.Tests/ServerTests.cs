@@ -8,34 +8,13 @@ using Xunit;
 // The game against the stand-in server: the start (example/FirstScene) boots StartGameManager
 // with its own copy of StreamingAssets whose main.xml points at a server started on a free port
 // (TestGame).
-// Sign-in and sync, a refused sign-in, the remap to the external uid, the friends list and the
+// A refused sign-in, the remap to the external uid, the friends list and the
 // content update all run through the game's own classes as the start joins them.
 [Collection("Engine")]
 public class ServerTests
 {
 	const string FacebookUid = "100000000000001"; // the stand-in FB user (stubs/Facebook/facebook_user.json)
 	const string FriendUid = "100000000000002";
-
-	[Fact]
-	public void SignInAndSync_StoresTheProfileOnTheServer_AndTheClientSavesUidAndId()
-	{
-		using (var game = new TestGame())
-		{
-			game.Boot(() => game.Player != null && game.Player.HasServerRecord);
-
-			var stored = JsonConvert.DeserializeObject<Login>(game.Server.GetStoredLogin(game.Player.LoginUID));
-			Assert.Equal(game.Player.LocalUID, stored.localuid);
-			Assert.Equal(game.Player.LoginId, stored.id);
-			Assert.Equal(5, stored.user.pets.Count);
-			var saved = TestGame.SavedProfile();
-			Assert.Equal(game.Player.LoginUID, saved.uid);
-			Assert.Equal(stored.id, saved.id);
-			Assert.True(game.Transport.isOnline);
-			Assert.True(Host.Run(0, 10, () => game.Server.Commands.Count >= 3));
-			Assert.Contains(game.Server.Commands, c => c.Key == "ppoints" && c.Value == "[google,USD]");
-			Assert.Contains(game.Server.Commands, c => c.Key == "roulletecooldown");
-		}
-	}
 
 	[Fact]
 	public void RefusedSignIn_OldVersion_ReachesTheConnectionError_AndItsReportsReachSentry()

@@ -28,6 +28,7 @@ public class StartTests
 				Utils.EncryptBase64(PlayerPrefs.GetString("player_prefs_sec"))));
 			Assert.Equal(player.LoginUID, saved.uid);
 			Assert.Equal(player.LocalUID, saved.localuid);
+			Assert.Equal(saved.id, JsonConvert.DeserializeObject<Login>(game.Server.GetStoredLogin(saved.uid)).id);
 			Assert.Equal(1, saved.user.levelCurrent);
 
 			// Pets, levels, lotto, game and tutorial data, and the language.
