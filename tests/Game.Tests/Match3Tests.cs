@@ -5,6 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestGame;
 
 // The match-3 rules a turn of LocationForm rests on: the shipped levels.txt read into BoardData,
 // BoardSelectLogic's link, blast, fall, move-search and shuffle rules over a grid of
@@ -434,7 +435,15 @@ LocationForm
   violetSelected: ScaleControlEffect, RotateControlEffect
   blueSelected: ScaleControlEffect, RotateControlEffect
   greenSelected: ScaleControlEffect, RotateControlEffect
+LevelGoalsForm
+  darkBg: FadeSpriteEffect
+  Panel: MoveControlEffect
+    goalsContainer: GridLayoutGroup
 FrameRoot
+  GoalBigFrame
+    Icon: Image
+    Count: TextMeshProUGUI
+    GoalText: TextMeshProUGUI
   LinkElementFrame
     LinkEffect: SpriteAnimator
   BoardSelectionFrame: RotateControlEffect
@@ -515,23 +524,16 @@ ResultLevelForm
 ";
 
 	/// <summary>
-	/// The game (TestGame) booted to the lobby with a new profile and the trees above, and the
-	/// store's point list in; and a level's play in it.
+	/// The game (TestGame) booted to the lobby with a saved player at a level, the level screens'
+	/// trees and the store's point list in; and a level's play in it.
 	/// </summary>
 	sealed class Game : IDisposable
 	{
 		readonly TestGame game;
 
-		/// <summary>A new player's game; given a level, a saved player's at that level with the level's start window (TestGame.AtLevel).</summary>
-		public Game(int level = 0)
+		public Game(int level)
 		{
-			if (level > 0)
-				game = TestGame.AtLevel(level, trees: new[] { LocationTree, EndMoveTree, ResultTree, LobbyTests.StartLevelTree });
-			else
-			{
-				game = new TestGame();
-				game.Boot(LocationTree, EndMoveTree, ResultTree);
-			}
+			game = TestGame.AtLevel(level, trees: new[] { LocationTree, EndMoveTree, ResultTree, LobbyTests.StartLevelTree });
 			Assert.True(Host.Run(0, 30, () => ((InAppPurchaseManager)TestGame.Field(Forms, "inApp")).InitData), "the store has no points");
 			// The board's grid as the scene sets it: 152-unit cells, nine to a line.
 			var grid = game.Node("LocationForm", "Panel").GetComponent<GridLayoutGroup>();
@@ -549,41 +551,24 @@ ResultLevelForm
 		public Dictionary<int, int> Goals { get { return (Dictionary<int, int>)TestGame.Field(Location, "goalList"); } }
 		public List<List<BoardElementFrame>> Frames { get { return (List<List<BoardElementFrame>>)TestGame.Field(Location, "frames"); } }
 
-		/// <summary>Runs 50 ms frames until the condition holds or the seconds (real time: bundles, server) have passed.</summary>
-		public bool Tick(Func<bool> until, double seconds = 30)
-		{
-			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!until() && clock.Elapsed.TotalSeconds < seconds)
-			{
-				Host.Tick(0.05f);
-				System.Threading.Thread.Sleep(1);
-			}
-			Assert.Empty(Host.Exceptions);
-			return until();
-		}
-
 		/// <summary>
-		/// Opens a level as the map and the start form do (board, level id, energy, start), clicks
-		/// through the loading screen, closes the goals and waits for the board to settle. adjust
-		/// may change the level's data first.
+		/// Opens the player's level as the player does: its map tile, then Play in the start window;
+		/// clicks through the loading screen and waits for the board to settle. adjust may change
+		/// the level's data, which the tile has set, first.
 		/// </summary>
-		public void Open(int level, Action<BoardData> adjust = null)
+		public void Open(Action<BoardData> adjust = null)
 		{
-			game.Match3.boardData.SetBoardData(level, Player);
+			game.Click(game.Node("LevelHolder" + (Player.CurrentLevel - 1) % 20, "LevelButton"));
 			if (adjust != null) adjust(game.Match3.boardData);
-			Forms.LevelId = level - 1;
-			Player.RemoveEnergy(game.Match3.boardData.EnergyPrice);
-			Forms.HideAllForms();
-			Forms.StartLevel(false);
-			Assert.True(Tick(() =>
+			game.Click("StartLevelForm", "PlayButton");
+			Assert.True(Until(() =>
 			{
-				Input.SetMouseButton(0, ((LevelManager)TestGame.Field(Forms, "levelManager")).Ready);
+				Input.SetMouseButton(0, game.Manager<LevelManager>().Ready);
 				return Location.IsOpen;
 			}), "the level did not open");
 			Input.SetMouseButton(0, false);
-			Host.Tick(0.05f);
-			Forms.HideForm(FormType.LevelGoalsForm);
-			Assert.True(Tick(() => State == "NONE"), "the board did not settle: " + State);
+			Assert.True(Until(() => State == "NONE"), "the board did not settle: " + State);
+			Assert.Empty(Host.Exceptions);
 		}
 
 		/// <summary>Three linked gems of one colour, found with the game's own link rule.</summary>
@@ -619,34 +604,36 @@ ResultLevelForm
 	[Fact]
 	public void Play_DraggingAChainOfThree_SpendsAMove_CountsTheGoal_AndRefillsTheBoard()
 	{
-		using (var game = new Game())
+		// Level 17: plain gems between walls; 15 each of colours 1 to 3 to take.
+		using (var game = new Game(17))
 		{
-			game.Open(2);
-			Assert.Equal(20, game.Moves);
-			Assert.Equal(12, game.Goals[4]);
+			game.Open();
+			Assert.Equal(25, game.Moves);
+			Assert.Equal(15, game.Goals[3]);
 
-			List<BoardElementFrame> chain = game.Chain(4);
+			List<BoardElementFrame> chain = game.Chain(3);
 			game.Drag(chain);
-			Assert.Equal(19, game.Moves);
-			Assert.True(game.Tick(() => game.State == "NONE"), "the turn did not end: " + game.State);
+			Assert.Equal(24, game.Moves);
+			Assert.True(Until(() => game.State == "NONE"), "the turn did not end: " + game.State);
 
-			Assert.Equal(9, game.Goals[4]);
+			Assert.Equal(12, game.Goals[3]);
 			Assert.All(game.Frames, line => Assert.All(line, f => Assert.NotNull(f.Data)));
 			Assert.All(chain, f => Assert.True(f.Data.ElementType[0] >= 1 && f.Data.ElementType[0] <= 5));
+			Assert.Empty(Host.Exceptions);
 		}
 	}
 
 	[Fact]
 	public void Play_TheLastGoalWinsTheLevel_AndTheLastMoveWithTheStoreUnpaidLosesIt()
 	{
-		// Won: a level whose goal is three blue gems.
-		using (var game = new Game())
+		// Won: level 17 with three gems of colour 3 its only goal.
+		using (var game = new Game(17))
 		{
 			int difficulty = game.Player.GameDifficult;
-			game.Open(2, board => board.Goals[4] = 3);
-			game.Drag(game.Chain(4));
-			Assert.True(game.Tick(() => game.State == "STATE_END_GAME"), "no victory: " + game.State);
-			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
+			game.Open(board => { board.Goals[1] = board.Goals[2] = 0; board.Goals[3] = 3; });
+			game.Drag(game.Chain(3));
+			Assert.True(Until(() => game.State == "STATE_END_GAME"), "no victory: " + game.State);
+			Assert.True(Until(() => !game.Location.IsOpen), "the level did not end");
 			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
 			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
 			Assert.True((bool)TestGame.Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
@@ -655,23 +642,23 @@ ResultLevelForm
 
 		// Lost: one move; the store offers more moves, the purchase is not paid, the player gives
 		// up and the level ends lost, back to the lobby.
-		using (var game = new Game())
+		using (var game = new Game(17))
 		{
-			game.Open(2, board => board.MaxMoves = 1);
-			game.Drag(game.Chain(4));
-			Assert.True(game.Tick(() => game.Forms.IsFormOnTop(FormType.EndMoveForm)), "no offer of moves: " + game.State);
+			game.Open(board => board.MaxMoves = 1);
+			game.Drag(game.Chain(3));
+			Assert.True(Until(() => game.Forms.IsFormOnTop(FormType.EndMoveForm)), "no offer of moves: " + game.State);
 			Assert.Equal(0, game.Moves);
 			var endMove = game.Forms.Get(FormType.EndMoveForm);
 			((Button)TestGame.Field(endMove, "buyButton")).onClick.Invoke();
-			game.Tick(() => false, 1);
+			Until(() => false, 0.05f, 1);
 			Assert.Equal(0, game.Moves);
 			Assert.True(game.Location.IsOpen);
 			((Button)TestGame.Field(endMove, "cancelButton")).onClick.Invoke();
-			Assert.True(game.Tick(() => !game.Location.IsOpen), "the level did not end");
+			Assert.True(Until(() => !game.Location.IsOpen), "the level did not end");
 			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
 			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
 			Assert.False((bool)TestGame.Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
-			Assert.Equal(1, game.Player.CurrentLevel);
+			Assert.Equal(17, game.Player.CurrentLevel);
 		}
 	}
 
@@ -682,14 +669,14 @@ ResultLevelForm
 		// board settles; by the first turn's end each has shot. The chain lies far above them;
 		// level 11's oil, which may spread onto the link cannon's target first, is left out.
 		foreach (var (level, colour) in new[] { (13, 2), (11, 4) })
-			using (var game = new Game())
+			using (var game = new Game(level))
 			{
-				game.Open(level, board => board.Gems.ForEach(g => { if (g.ElementType[0] == GemTypes.COLOR_INFECTION) g.ElementType[0] = GemTypes.COLOR_A; }));
+				game.Open(board => board.Gems.ForEach(g => { if (g.ElementType[0] == GemTypes.COLOR_INFECTION) g.ElementType[0] = GemTypes.COLOR_A; }));
 				var cannons = new List<BoardElementData>();
 				game.Frames.ForEach(line => cannons.AddRange(line.ConvertAll(f => f.Data).FindAll(d => d != null && d.ElementType[0] == GemTypes.COLOR_CANNON && d.ElementType[1] >= GemTypes.CANNON_LINK_GEM)));
 				Assert.Equal(level == 13 ? 2 : 1, cannons.Count);
 				game.Drag(game.Chain(colour));
-				Assert.True(game.Tick(() => game.State == "NONE"), "the turn did not end: " + game.State);
+				Assert.True(Until(() => game.State == "NONE"), "the turn did not end: " + game.State);
 				Assert.All(cannons, c => Assert.Equal(c.ElementType[1] == GemTypes.CANNON_LINK_GEM ? GemTypes.COLOR_LINK : GemTypes.COLOR_DYNAMITE, game.Frames[c.Col + 1][c.Row].Data.ElementType[0]));
 			}
 	}
@@ -697,24 +684,20 @@ ResultLevelForm
 	[Fact]
 	public void Tutorial_Level6sSelectorStep_IsDoneWithTheChainItPointsAt()
 	{
-		// Through the map tile and the start window; Next on the selector's message, then a drag
+		// Next on the selector's message, then a drag
 		// over the cells the step lists: three yellow pieces, the selector among them.
 		using (var game = new Game(6))
 		{
 			TestGame t = game.Test;
 			var tutorial = t.Manager<TutorialManager>();
-			t.Click(t.Node("LevelHolder5", "LevelButton"));
-			t.Click("StartLevelForm", "PlayButton");
-			Assert.True(game.Tick(() => { Input.SetMouseButton(0, t.Manager<LevelManager>().Ready); return game.Location.IsOpen; }), "the level did not open");
-			Input.SetMouseButton(0, false);
-			Assert.True(game.Tick(() => game.State == "NONE"), "the board did not settle: " + game.State);
+			game.Open();
 			t.Click("TutorialForm", "nextButton");
 			Assert.Equal(TutorialState.SelectYellowSelector, tutorial.GetCurrentState());
 			var cells = ((List<LogicPoint>)TestGame.Field(game.Location, "tutorialSelectList")).ConvertAll(p => game.Frames[p.y][p.x]);
 			Assert.Contains(cells, f => f.Data.IsSelector);
 			game.Drag(cells);
 			Assert.Equal(19, game.Moves);
-			Assert.True(game.Tick(() => tutorial.GetCurrentState() == TutorialState.SelectorUpgradeMessage), "the step was not done: " + game.State);
+			Assert.True(Until(() => tutorial.GetCurrentState() == TutorialState.SelectorUpgradeMessage), "the step was not done: " + game.State);
 		}
 	}
 }
