@@ -269,8 +269,12 @@ internal class SosListener {
 	private void ConnectCallback(IAsyncResult ar) {
 		Socket client = (Socket)ar.AsyncState;
 		// EndConnect throws if the connection failed, so onConnected is never invoked in that
-		// case.
-		client.EndConnect(ar);
+		// case, and logging stays off.
+		try {
+			client.EndConnect(ar);
+		} catch (Exception) {
+			return;
+		}
 		if (onConnected != null) {
 			onConnected(null, EventArgs.Empty);
 		}

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -5,6 +6,7 @@ using Xunit;
 
 // The start: StartGameManager boots from the first scene's placeholders (example/FirstScene) and
 // the shipped data, through the stand-in player loop, to the lobby; a second start finds the profile.
+// The first start logs to an SOS viewer that doesn't listen (a port just closed): logging stays off.
 [Collection("Engine")]
 public class StartTests
 {
@@ -13,6 +15,13 @@ public class StartTests
 	{
 		using (var game = new TestGame())
 		{
+			var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			closed.Start();
+			int sosPort = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+			closed.Stop();
+			string mainXml = Path.Combine(Application.streamingAssetsPath, "cfg", "main.xml");
+			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace("<SosEnabled>false</SosEnabled>",
+				"<SosEnabled>true</SosEnabled><SosIp>127.0.0.1</SosIp><SosPort>" + sosPort + "</SosPort>"));
 			game.Boot();
 			var start = game.Start;
 			var player = game.Player;
