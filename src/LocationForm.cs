@@ -4968,7 +4968,7 @@ internal class LocationForm : GuiForm
                 }
             }
 
-            if (SelectedElementType == data.ElementType[0])
+            if (SelectedElementType == data.ElementType[0] || data.ElementType[0] == GemTypes.COLOR_LINK)
             {
                 if (!data.IsSelected)
                 {

@@ -624,6 +624,22 @@ ResultLevelForm
 	}
 
 	[Fact]
+	public void Play_TwoGemsAndALinkGemBesideThem_AreTakenAsAMove()
+	{
+		// Level 13: two gems of colour 1, one below the other, then the link gem beside the second.
+		using (var game = new Game(13))
+		{
+			game.Open();
+			var chain = new List<BoardElementFrame> { game.Frames[1][1], game.Frames[2][1], game.Frames[2][2] };
+			Assert.Equal(new[] { 1, 1, GemTypes.COLOR_LINK }, chain.ConvertAll(f => f.Data.ElementType[0]));
+			game.Drag(chain);
+			Assert.Equal(24, game.Moves);
+			Assert.True(Until(() => game.State == "NONE"), "the turn did not end: " + game.State);
+			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void Play_TheLastGoalWinsTheLevel_AndTheLastMoveWithTheStoreUnpaidLosesIt()
 	{
 		// Won: level 17 with three gems of colour 3 its only goal.
