@@ -7049,12 +7049,12 @@ internal class LocationForm : GuiForm
     #region ========== Event Fields Subscribing ==========
     private void OnMusicToggleClick(bool enableMusic)
     {
-
+        playerData.MusicEnable = enableMusic;
     }
 
     private void OnSoundFxToggleClick(bool enableSoundFx)
     {
-
+        playerData.SoundEnable = enableSoundFx;
     }
     #endregion
     #endregion

@@ -387,6 +387,7 @@ public class Match3Tests
 	/// <summary>The level screen: the LocationForm nodes its InitControls looks up, the sound root, the frames it clones.</summary>
 	internal const string LocationTree = @"
 SoundRoot: AudioSource
+  three_gem: AudioSource
 LocationForm
   CheckersBg: Image
   PodiumBg: Image
@@ -636,6 +637,38 @@ ResultLevelForm
 			Assert.Equal(24, game.Moves);
 			Assert.True(Until(() => game.State == "NONE"), "the turn did not end: " + game.State);
 			Assert.Empty(Host.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Play_TheLevelsMusicAndSoundToggles_TurnTheThemeAndTheSoundsOffAndOn()
+	{
+		// The toggles start off: the first tap turns each on, as the settings already are.
+		using (var game = new Game(17))
+		{
+			game.Open();
+			AudioSource music = GameObject.Find("MusicRoot").GetComponent<AudioSource>();
+			var sound = (AudioSource)TestGame.Field(game.Test.Node("SoundRoot").GetComponent<SoundSourceController>(), "source");
+			Toggle musicToggle = game.Test.Node("LocationForm", "musicToggle").GetComponent<Toggle>();
+			Toggle soundToggle = game.Test.Node("LocationForm", "soundFxToggle").GetComponent<Toggle>();
+			Assert.True(music.isPlaying);
+			Assert.Equal("GameTheme", music.clip.name);
+
+			// Off: the theme stops, a chain's third gem makes no sound.
+			musicToggle.isOn = soundToggle.isOn = true;
+			musicToggle.isOn = soundToggle.isOn = false;
+			game.Test.Frames();
+			Assert.False(music.isPlaying);
+			game.Drag(game.Chain(3));
+			Assert.Null(sound.lastOneShot);
+			Assert.True(Until(() => game.State == "NONE"), "the turn did not end: " + game.State);
+
+			// On again: the theme plays, the next chain's third gem sounds.
+			musicToggle.isOn = soundToggle.isOn = true;
+			game.Test.Frames();
+			Assert.True(music.isPlaying);
+			game.Drag(game.Chain(3));
+			Assert.Equal("three_gem", sound.lastOneShot.name);
 		}
 	}
 
