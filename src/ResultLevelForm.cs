@@ -440,8 +440,6 @@ class ResultLevelForm : GuiForm
 
 		if (isWin) {
 			bool incrementLevel = (levelId == playerData.CurrentLevel);
-			// Called before CurrentLevel is read for the analytics below, so LevelId there may
-			// already be the incremented level.
 			playerData.ReciveGameResult(incrementLevel);
 
 			if (incrementLevel) {
@@ -466,7 +464,7 @@ class ResultLevelForm : GuiForm
 
 		LevelCompleteData	data = new LevelCompleteData()
 		{
-			LevelId = playerData.CurrentLevel,
+			LevelId = levelId,
 			Success = isWin,
 			Time = seconds,
 			RemainingMoves = holdenMoves,

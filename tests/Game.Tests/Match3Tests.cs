@@ -553,13 +553,13 @@ ResultLevelForm
 		public List<List<BoardElementFrame>> Frames { get { return (List<List<BoardElementFrame>>)TestGame.Field(Location, "frames"); } }
 
 		/// <summary>
-		/// Opens the player's level as the player does: its map tile, then Play in the start window;
-		/// clicks through the loading screen and waits for the board to settle. adjust may change
-		/// the level's data, which the tile has set, first.
+		/// Opens the player's level (or an earlier one, a replay) as the player does: its map tile,
+		/// then Play in the start window; clicks through the loading screen and waits for the board
+		/// to settle. adjust may change the level's data, which the tile has set, first.
 		/// </summary>
-		public void Open(Action<BoardData> adjust = null)
+		public void Open(Action<BoardData> adjust = null, int level = 0)
 		{
-			game.Click(game.Node("LevelHolder" + (Player.CurrentLevel - 1) % 20, "LevelButton"));
+			game.Click(game.Node("LevelHolder" + ((level > 0 ? level : Player.CurrentLevel) - 1) % 20, "LevelButton"));
 			if (adjust != null) adjust(game.Match3.boardData);
 			game.Click("StartLevelForm", "PlayButton");
 			Assert.True(Until(() =>
@@ -681,19 +681,23 @@ ResultLevelForm
 			int difficulty = game.Player.GameDifficult;
 			game.Open(board => { board.Goals[1] = board.Goals[2] = 0; board.Goals[3] = 3; });
 			game.Drag(game.Chain(3));
-			Assert.True(Until(() => game.State == "STATE_END_GAME"), "no victory: " + game.State);
-			Assert.True(Until(() => !game.Location.IsOpen), "the level did not end");
+			string log = Logged(() =>
+			{
+				Assert.True(Until(() => game.State == "STATE_END_GAME"), "no victory: " + game.State);
+				Assert.True(Until(() => !game.Location.IsOpen), "the level did not end");
+			});
+			Assert.Contains("custom event LevelCompleteData {\"LevelId\":17,\"Success\":true", log);
 			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
 			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
 			Assert.True((bool)TestGame.Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
 			Assert.Equal(difficulty + 1, game.Player.GameDifficult);
 		}
 
-		// Lost: one move; the store offers more moves, the purchase is not paid, the player gives
-		// up and the level ends lost, back to the lobby.
-		using (var game = new Game(17))
+		// Lost: a replay of level 17 at level 18 with one move; the store offers more moves, the
+		// purchase is not paid, the player gives up and the level ends lost, back to the lobby.
+		using (var game = new Game(18))
 		{
-			game.Open(board => board.MaxMoves = 1);
+			game.Open(board => board.MaxMoves = 1, 17);
 			game.Drag(game.Chain(3));
 			Assert.True(Until(() => game.Forms.IsFormOnTop(FormType.EndMoveForm)), "no offer of moves: " + game.State);
 			Assert.Equal(0, game.Moves);
@@ -702,12 +706,16 @@ ResultLevelForm
 			Until(() => false, 0.05f, 1);
 			Assert.Equal(0, game.Moves);
 			Assert.True(game.Location.IsOpen);
-			((Button)TestGame.Field(endMove, "cancelButton")).onClick.Invoke();
-			Assert.True(Until(() => !game.Location.IsOpen), "the level did not end");
+			string log = Logged(() =>
+			{
+				((Button)TestGame.Field(endMove, "cancelButton")).onClick.Invoke();
+				Assert.True(Until(() => !game.Location.IsOpen), "the level did not end");
+			});
+			Assert.Contains("custom event LevelCompleteData {\"LevelId\":17,\"Success\":false", log);
 			Assert.True(game.Forms.Get(FormType.ResultLevelForm).IsOpen);
 			Assert.True(game.Forms.IsFormOnTop(FormType.LobbyTopForm));
 			Assert.False((bool)TestGame.Field(game.Forms.Get(FormType.ResultLevelForm), "isWin"));
-			Assert.Equal(17, game.Player.CurrentLevel);
+			Assert.Equal(18, game.Player.CurrentLevel);
 		}
 	}
 
