@@ -291,7 +291,6 @@ class AuthServerConnector : MonoBehaviour
 
     public void Dispose()
     {
-        StopCoroutine(GetHashWWW());
-        StopCoroutine(AuthorizeWWW());
+        StopAllCoroutines();
     }
 }

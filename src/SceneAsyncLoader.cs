@@ -70,6 +70,6 @@ class SceneAsyncLoader : MonoBehaviour
 
 
     public void Dispose() {
-        StopCoroutine(Loading());
+        StopAllCoroutines();
     }
 }

@@ -371,6 +371,12 @@ namespace UnityEngine
 		{
 			if (routine != null) routine.done = true;
 		}
+
+		public void StopAllCoroutines()
+		{
+			foreach (var co in coroutines)
+				co.done = true;
+		}
 	}
 
 	public class Transform : Component, IEnumerable
