@@ -28,8 +28,8 @@ internal class Base64  {
             else
                 len = 3;
 
-            for (int j = 0; j < len; j++)
-                temp[j] = data[i+j];
+            for (int j = 0; j < 3; j++)
+                temp[j] = j < len ? data[i+j] : 0u;
 		
 		    i += len;
 
