@@ -395,7 +395,7 @@ internal class BirdShopFrom : GuiForm
 			scrollView.horizontalNormalizedPosition += shiftScroll;
 
 			// Overshoot is clamped to the target, which also ends the move. If start equals
-			// target, neither branch stops it.
+			// target, the move ends at once.
 			if (currentScrollPosition > nextScrollPosition)
 			{
 				if (scrollView.horizontalNormalizedPosition <= nextScrollPosition)
@@ -411,6 +411,10 @@ internal class BirdShopFrom : GuiForm
 					scrollView.horizontalNormalizedPosition = nextScrollPosition;
 					moveScroll = false;
 				}
+			}
+			else
+			{
+				moveScroll = false;
 			}
 		}
 	}
