@@ -73,6 +73,7 @@ class BirdUpgradeForm : GuiForm
     private readonly Stack<GameObject>           fireworkEffectFrames = new Stack<GameObject>();
     private readonly List<GameObject>            usedFireworkEffects = new List<GameObject>();
     private float                   progressBarHeight;
+    private float                   progressBarStartWidth;
 
     private PetData                 petData;
 
@@ -200,6 +201,7 @@ class BirdUpgradeForm : GuiForm
 			birdLevelProgressBar = birdLevelProgressBarGui.GetComponent<Image>();
 			// The original bar height is stored so that width changes keep the height the same.
 			progressBarHeight = birdLevelProgressBar.rectTransform.sizeDelta.y;
+			progressBarStartWidth = birdLevelProgressBar.rectTransform.sizeDelta.x;
 		}
 		
 		costPanelGui = RootControl.Find("CostPanel");
@@ -315,11 +317,14 @@ class BirdUpgradeForm : GuiForm
 		if (abilityOverlayImage != null)
 		{
 			// A subtype of -1 means the ability has no overlay icon, for example Selector or an
-			// unknown ability. The overlay is only ever disabled here, never re-enabled.
+			// unknown ability. Otherwise the overlay is enabled and its sprite is set.
 			if (abilityGemSubType == -1)
 				abilityOverlayImage.enabled = false;
 			else
+			{
+				abilityOverlayImage.enabled = true;
 				abilityOverlayImage.sprite = formManager.GetItemIcon(match3Manager.gemData.getIconNameByData(uniqueGemId));
+			}
 		}
 
 		// Подложка для заголовка фрукта
@@ -339,10 +344,14 @@ class BirdUpgradeForm : GuiForm
         {
             // Bar width grows linearly with grade on top of a fixed START_WIDTH base. For example,
             // with MaxPetLevel 30 and grade 10, the width is 810 / 30 * 10 = 270, so sizeDelta.x
-            // becomes 440. At grade 1 the bar keeps whatever width it already had. MaxPetLevel of
+            // becomes 440. At grade 1 the bar returns to its original width. MaxPetLevel of
             // zero would divide by zero and give an infinite width.
             float width = PROGRESS_BAR_MAX_WIDTH / petData.MaxPetLevel * petData.PetGrade;
             birdLevelProgressBar.rectTransform.sizeDelta = new Vector2(width + START_WIDTH, progressBarHeight);
+        }
+        else
+        {
+            birdLevelProgressBar.rectTransform.sizeDelta = new Vector2(progressBarStartWidth, progressBarHeight);
         }
 
 		birdNewGui.gameObject.SetActive(asNew);
