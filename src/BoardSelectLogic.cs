@@ -461,7 +461,7 @@ class BoardSelectLogic
 
 		for (i = 0; i < rows; i++) {
 			for (j = 0; j < cols; j++) {
-				frame = getFrame (j, i);
+				frame = getFrame (i, j);
 				if (frame != null && frame.Data != null && frame.Data.Playable && frame.Data.CanSelectOnMouseDown) {
 					List<BoardElementFrame> turn = new List<BoardElementFrame>();
 					turn.Add (frame);
