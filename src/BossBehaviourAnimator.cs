@@ -174,7 +174,11 @@ class BossBehaviourAnimator : IBehaviour
 
     public void Hit()
     {
-        if (currentState != State.Hit)
+        if (currentState == State.StartAppear || currentState == State.Appear)
+        {
+            bossAnimator.SetTrigger("Hit");
+        }
+        else if (currentState != State.Hit)
         {
             bossAnimator.SetTrigger("Hit");
             currentState = State.Hit;
