@@ -149,10 +149,10 @@ class ClientTransportManager:MonoBehaviour
             case AuthServerConnector.Errors.OldVersion:
                 messageKey = "old_version";
                 nextState = State.OldVersion;
-                if (ISystemHelper.Instance != null)
+                if (ISystemHelper.Instance != null && _localizationManager != null)
                 {
-                    // The update dialog requires a localization manager, because it is
-                    // dereferenced here without a null check.
+                    // The update dialog is shown only when a localization manager is set,
+                    // because its texts are translated by it.
                     ISystemHelper.Instance.ShowUpdateMessageBox(_localizationManager.Translate("google_play_update_title"), _localizationManager.Translate("google_play_update_text"), _localizationManager.Translate("lobby_yes"), _localizationManager.Translate("lobby_no"));
                 }
                 break;
@@ -214,7 +214,7 @@ class ClientTransportManager:MonoBehaviour
         if (commandListeners.ContainsKey(cmd.Name))
         {
             var handlers = commandListeners[cmd.Name];
-            foreach(CommandHandler h in handlers)
+            foreach(CommandHandler h in handlers.ToList())
             {
                 try
                 {
