@@ -59,11 +59,13 @@ public static class CommonConvertUtils
         int v;
         string[] szVal = values.Split(caSplitChars);
         int[] umRes = new int[szVal.Length];
+        int n = 0;
         for (int i = 0; i < szVal.Length; i++)
         {
             if (int.TryParse(szVal[i], out v))
-                umRes[i] = v;
+                umRes[n++] = v;
         }
+        Array.Resize(ref umRes, n);
 
         return umRes;
     }
