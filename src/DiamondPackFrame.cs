@@ -180,7 +180,10 @@ class DiamondPackFrame : GuiFrame
         GetTextByOfferType(packData.Offer);
 
         if (packImage != null)
+        {
             packImage.sprite = formManager.GetItemIcon(packData.BirdUniq);
+            packImage.gameObject.SetActive(true);
+        }
     }
 
 
@@ -232,7 +235,7 @@ class DiamondPackFrame : GuiFrame
         diamondCount.text = string.Empty;
         bonusCountText.text = string.Empty;
         priceOfferText.text = string.Empty;
-        // Only SetData on this tile never re-enables the image. Once hidden here, it stays hidden.
+        // The image is hidden here until SetData shows it again.
         packImage.gameObject.SetActive(false);
     }
 
