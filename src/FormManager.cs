@@ -252,6 +252,7 @@ class FormManager : IGameManager
 			if (preloadManager.IsReady(path))
 			{
 			IResource resource = resourceManager.GetAssetBundle(path);
+			resource.CustomData = name;
 			AssetBundleResource res = resource as AssetBundleResource;
 			this.InitGuiItem(res);
             }
@@ -881,7 +882,7 @@ class FormManager : IGameManager
 		}
 		// Localization is applied on the first ready frame and again after each ReInit, walking
 		// inactive children too, so hidden forms are translated before they appear; it waits while
-		// Canvas is still null but clears the flag anyway.
+		// Canvas is still null.
 		if (isLocalizatorReiniting && localizationManager != null && localizationManager.Ready)
 		{
 			if (Canvas != null)
@@ -896,8 +897,8 @@ class FormManager : IGameManager
 				{
 					aligners [i].Recalculate ();
 				}
+				isLocalizatorReiniting = false;
 			}
-			isLocalizatorReiniting = false;
 		}
 		
 		switch (state)
@@ -1538,26 +1539,28 @@ class FormManager : IGameManager
 	private MessageBoxCancelHandler OnCancel;
 	public void MessageBoxAccept()
 	{
-		if (OnAccept != null)
-		{
-			OnAccept();
-		}
-		// The handler runs before the box hides and the handlers are cleared afterwards, so a
-		// handler that opens a new message box loses its callbacks here.
+		MessageBoxAcceptHandler accept = OnAccept;
+		// The box hides and the handlers are cleared before the handler runs, so a handler that
+		// opens a new message box keeps its callbacks.
 		HideForm(FormType.MessageBox);
 		OnAccept = null;
 		OnCancel = null;
+		if (accept != null)
+		{
+			accept();
+		}
 	}
 	
 	public void MessageBoxCancel()
 	{
-		if (OnCancel != null)
-		{
-			OnCancel();
-		}
+		MessageBoxCancelHandler cancel = OnCancel;
 		HideForm(FormType.MessageBox);
 		OnAccept = null;
 		OnCancel = null;
+		if (cancel != null)
+		{
+			cancel();
+		}
 	}
 	#endregion
 }
