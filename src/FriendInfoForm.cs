@@ -132,7 +132,7 @@ internal class FriendInfoForm : GuiForm
         friendNameText.text = data.Name;
 
         String text = localizationManager.Translate("level_count");
-        levelText.text = String.Format(text, data.user.levelCurrent.ToString());
+        levelText.text = data.user != null ? String.Format(text, data.user.levelCurrent.ToString()) : String.Empty;
 
         text = localizationManager.Translate("missing_day");
         // lastLogin is in epoch seconds (as GetOnlineFriendsCount reads it); the line shows whole
@@ -163,6 +163,7 @@ internal class FriendInfoForm : GuiForm
     private void AddFavoriteBirdFrame(FriendData data)
     {
         int count = 0;
+        if (data.user != null)
         foreach (PetServerData petData in data.user.pets.Values)
         {
             if (petData.state == FAVORITE_PETS)
@@ -229,7 +230,7 @@ internal class FriendInfoForm : GuiForm
                 {
                     // Keeps any x already corrected above and only shifts y, so the card is pulled
                     // in on both axes when it overflows both.
-                    content.transform.localPosition = new Vector3(content.transform.localPosition.x, min.y + delta, 0);
+                    content.transform.localPosition = new Vector3(needCorrection ? content.transform.localPosition.x : min.x, min.y + delta, 0);
                     needCorrection = true;
                 }
             }
