@@ -81,14 +81,12 @@ class GuiControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Every node in the subtree must carry a GuiControl, or the component lookup fails on that
-    /// node.
+    /// Recolors the Graphic components on every node in the subtree, whether or not the node
+    /// carries a GuiControl.
     /// </summary>
     private static void SetColor(Color color, Transform t)
     {
-        var guiControl = t.gameObject.GetComponent<GuiControl>();
-
-        var graphics = guiControl.GetComponents<Graphic>();
+        var graphics = t.gameObject.GetComponents<Graphic>();
 
         if (graphics != null)
         {
