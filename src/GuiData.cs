@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 
@@ -92,14 +93,14 @@ class TutorialManager : IGameManager
                 float stateInfoPosY = 0f;
                 string posValue = item.GetString("pos", String.Empty);
                 // Each vector is a "x,y" pair. A missing value, a single component or a value that
-                // fails to parse leaves that component at 0. Parsing follows the current culture.
+                // fails to parse leaves that component at 0. Parsing uses the invariant culture.
                 if (!String.IsNullOrEmpty(posValue))
                 {
                     string[] posStr = posValue.Split(new char[] { ',' });
                     if (posStr.Length > 1)
                     {
-                        float.TryParse(posStr[0], out stateInfoPosX);
-                        float.TryParse(posStr[1], out stateInfoPosY);
+                        float.TryParse(posStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoPosX);
+                        float.TryParse(posStr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoPosY);
                     }
                 }
 
@@ -111,8 +112,8 @@ class TutorialManager : IGameManager
                     string[] sizeStr = sizeValue.Split(new char[] { ',' });
                     if (sizeStr.Length > 1)
                     {
-                        float.TryParse(sizeStr[0], out stateInfoSizeX);
-                        float.TryParse(sizeStr[1], out stateInfoSizeY);
+                        float.TryParse(sizeStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoSizeX);
+                        float.TryParse(sizeStr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoSizeY);
                     }
                 }
 
@@ -124,8 +125,8 @@ class TutorialManager : IGameManager
                     string[] anchorStr = anchorValue.Split(new char[] { ',' });
                     if (anchorStr.Length > 1)
                     {
-                        float.TryParse(anchorStr[0], out stateInfoAnchorX);
-                        float.TryParse(anchorStr[1], out stateInfoAnchorY);
+                        float.TryParse(anchorStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoAnchorX);
+                        float.TryParse(anchorStr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoAnchorY);
                     }
                 }
 
@@ -137,8 +138,8 @@ class TutorialManager : IGameManager
                     string[] centerImageStr = centerImageValue.Split(new char[] { ',' });
                     if (centerImageStr.Length > 1)
                     {
-                        float.TryParse(centerImageStr[0], out stateInfoCenterImageX);
-                        float.TryParse(centerImageStr[1], out stateInfoCenterImageY);
+                        float.TryParse(centerImageStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoCenterImageX);
+                        float.TryParse(centerImageStr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoCenterImageY);
                     }
                 }
 
@@ -150,8 +151,8 @@ class TutorialManager : IGameManager
                     string[] topTextStr = topTextValue.Split(new char[] { ',' });
                     if (topTextStr.Length > 1)
                     {
-                        float.TryParse(topTextStr[0], out stateInfoTopTextX);
-                        float.TryParse(topTextStr[1], out stateInfoTopTextY);
+                        float.TryParse(topTextStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoTopTextX);
+                        float.TryParse(topTextStr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoTopTextY);
                     }
                 }
 
@@ -163,8 +164,8 @@ class TutorialManager : IGameManager
                     string[] bottomTextStr = bottomTextValue.Split(new char[] { ',' });
                     if (bottomTextStr.Length > 1)
                     {
-                        float.TryParse(bottomTextStr[0], out stateInfoBottomTextX);
-                        float.TryParse(bottomTextStr[1], out stateInfoBottomTextY);
+                        float.TryParse(bottomTextStr[0], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoBottomTextX);
+                        float.TryParse(bottomTextStr[1], NumberStyles.Float, CultureInfo.InvariantCulture, out stateInfoBottomTextY);
                     }
                 }
 

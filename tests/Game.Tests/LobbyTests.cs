@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -160,12 +161,15 @@ BuyEnergyForm: FadeSpriteEffect
 	[Fact]
 	public void Tutorial_ANewPlayerIsGreeted_NextPointsAtTheFirstLevel_WhichStartsAtOnce_NextLeadsToItsFirstLine()
 	{
+		// On a device whose locale writes decimals with a comma.
+		CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
 		using (var game = new TestGame())
 		{
 			game.Boot(Match3Tests.LocationTree);
 			var tutorial = game.Manager<TutorialManager>();
 			Assert.Equal(FormType.TutorialForm, game.Top);
 			Assert.Equal(TutorialState.BoukanHello, tutorial.GetCurrentState());
+			Assert.Equal(new Vector2(0.5f, 0.5f), game.Node("TutorialForm", "content").GetComponent<RectTransform>().anchorMin);
 			Assert.Contains(Translator.Translate("bird_5_1"), Text(game.Node("TutorialForm", "topText")));
 
 			game.Click("TutorialForm", "nextButton");
