@@ -109,12 +109,10 @@ namespace Jalvivio.Common.Utils.Zlib {
                 using (var outZStream = new ZOutputStream(outStream, -1)) {
                     outZStream.Write(inStream, 0, inStream.Length);
                     outZStream.Flush();
-                    // Rewind so the compressed bytes are read from the start of the buffer.
-                    outStream.Position = 0;
-                    byte[] result = new byte[(int)outStream.Length];
-                    outStream.Read(result, 0, result.Length);
-                    return result;
                 }
+                // Read the whole buffer once the deflate stream has written its final block.
+                byte[] result = outStream.ToArray();
+                return result;
             }
         }
     }
