@@ -410,6 +410,7 @@ class LevelAnimManager {
 
   private void StopLevel() {
     this.pause = true;
+    EnableDecorOnLastTile(true);
     // Resets the order list to 0, 1, 2, 3 so the next StartLevel begins from the initial order.
     for (int i = 0; i < groundTileIndexList.Count; groundTileIndexList[i] = i, ++i) {
     }
