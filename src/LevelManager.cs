@@ -194,6 +194,9 @@ class LevelManager : IGameManager {
     IResource scene = sender as IResource;
     scene.OnReady -= new EventHandler(OnMapReady);
     scene.OnError -= new EventHandler(OnMapError);
+    Logger.Send("Could not load level scene !", "levelName - " + levelName, ErrorLevel.error);
+    levelName = string.Empty;
+    state = State.Idle;
   }
 
   public List<Entity> GetBosses() {
@@ -312,6 +315,7 @@ class LevelManager : IGameManager {
 
   public override void Dispose() {
     disposeAnimLevel();
+    levelName = string.Empty;
     state = State.Idle;
   }
 
