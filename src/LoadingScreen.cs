@@ -99,8 +99,8 @@ internal class LoadingScreen
         AppConfig appConfig)
     {
         // Without a UI camera or the prefab object, RootControl and all widgets stay null. Show
-        // and Hide then do nothing, but the localization handler and WaitClick would dereference
-        // null widgets.
+        // and Hide then do nothing, and the localization handler skips the widgets, but WaitClick
+        // would dereference null widgets.
         if (Utils3D.FindUiCamera() != null)
         {
             GameObject loadingScreenObject = GameObject.Find(PrefabName);
@@ -125,6 +125,11 @@ internal class LoadingScreen
 
     private void localizationReady(object sender, EventArgs e)
     {
+        if (RootControl == null)
+        {
+            return;
+        }
+
         percentSliderGui.gameObject.SetActive(true);
         hintPanelGui.gameObject.SetActive(true);
 
