@@ -459,6 +459,7 @@ class LobbySelectLevelForm : GuiForm
                     {
                         ff = createFriendFrame(item);
                         friendFrames.Add(ff);
+                        index++;
                     }
                     ff.SetData(item);
 
@@ -889,6 +890,19 @@ class LobbySelectLevelForm : GuiForm
         {
             discountTimerController.OnTimerEnd -= OnTimerEnd;
             discountTimerController = null;
+        }
+
+        if (playerData != null)
+        {
+            playerData.OnFriendsReceived -= playerData_OnFriendsReceived;
+            playerData.OnFacebookAuth -= playerData_OnFacebookAuth;
+            playerData.OnRemapLogin -= playerData_OnRemapLogin;
+            playerData.OnChange -= playerData_OnChange;
+        }
+
+        if (RootControl != null)
+        {
+            RootControl.OnUpdate -= OnUpdate;
         }
 
         minigameButton = null;
