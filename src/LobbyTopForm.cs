@@ -152,6 +152,7 @@ internal class LobbyTopForm:GuiForm
     // The timer is visible only while energy is below its maximum, and its text is rewritten only
     // when the restore time differs from the last value shown, so an unchanged value costs no
     // string work per frame.
+    if(energyTimer==null) return;
     energyTimer.enabled=playerData.Energy<playerData.EnergyMax;
     if(energyTimer.enabled && energySec!=playerData.EnergyRestoreTime())
     {
