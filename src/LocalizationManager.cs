@@ -151,13 +151,13 @@ class LocalizationManager : IGameManager
         foreach (XmlNode textNode in rootNode.ChildNodes)
         {
             List<string> keys = new List<string>();
-            if (textNode.Attributes["name"] != null)
+            if (textNode.Attributes != null && textNode.Attributes["name"] != null)
             {
                 keys.Add(textNode.Attributes["name"].InnerText);
             }
             string translation = string.Empty;
-            // FirstChild is null for an empty element, which throws here.
-            if (textNode.FirstChild.NodeType == XmlNodeType.Text)
+            // FirstChild is null for an empty element, so it is checked first.
+            if (textNode.FirstChild != null && textNode.FirstChild.NodeType == XmlNodeType.Text)
             {
                 translation = textNode.InnerText;
                 translation = translation.Replace("\\n", "\n");

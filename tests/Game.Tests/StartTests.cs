@@ -6,7 +6,8 @@ using Xunit;
 
 // The start: StartGameManager boots from the first scene's placeholders (example/FirstScene) and
 // the shipped data, through the stand-in player loop, to the lobby; a second start finds the profile.
-// The first start logs to an SOS viewer that doesn't listen (a port just closed): logging stays off.
+// The first start logs to an SOS viewer that doesn't listen (a port just closed): logging stays off;
+// its language files hold a comment and an empty text.
 [Collection("Engine")]
 public class StartTests
 {
@@ -22,6 +23,9 @@ public class StartTests
 			string mainXml = Path.Combine(Application.streamingAssetsPath, "cfg", "main.xml");
 			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace("<SosEnabled>false</SosEnabled>",
 				"<SosEnabled>true</SosEnabled><SosIp>127.0.0.1</SosIp><SosPort>" + sosPort + "</SosPort>"));
+			// The language files carry a translator's note and a text not yet written.
+			foreach (string lng in Directory.GetFiles(Path.Combine(Application.streamingAssetsPath, "lng")))
+				File.WriteAllText(lng, File.ReadAllText(lng).Replace("<root>", "<root>\n  <!-- to do -->\n  <t name=\"1\"></t>"));
 			game.Boot();
 			var start = game.Start;
 			var player = game.Player;
