@@ -2556,7 +2556,7 @@ internal class LocationForm : GuiForm
 
         // если бомб счетчик достиг лимита, игнорим
         if ((lockTimerBombs != null) && (lockTimerBombs.Count >= match3Manager.boardData.lockTimerBombParameters[1]))
-            ignoredTypes.Add(9);
+            ignoredTypes.Add(24);
 
         //по горизонтали новые гемы сверху
         for (int row = match3Manager.boardData.WIDTH - 1; row >= 0; row--)
