@@ -20,6 +20,7 @@ internal class LottoLogic {
     private PlayerPersistentData player;
     private LocalDataStorage storage;
     private PetPrototypesServerCollection petPrototypes;
+    private Random random = new Random();
 
     public LottoLogic(PlayerPersistentData player, PetPrototypesServerCollection petPrototypes, LocalDataStorage storage, XmlNodeCollection xml) {
         this.player = player;
@@ -128,7 +129,7 @@ internal class LottoLogic {
                 // Keeps picking a random candidate until its chance check passes. A check passes
                 // at least 1 time in 100, so the loop ends.
                 for (;award == null;) {
-                    int nextIndex = new Random().Next(uniqAwards.Count);
+                    int nextIndex = random.Next(uniqAwards.Count);
                     award = uniqAwards[nextIndex];
                     if (!award.checkChance()) {
                         award = null;
