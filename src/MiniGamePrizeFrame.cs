@@ -307,9 +307,14 @@ class MiniGamePrizeFrame : GuiFrame
         switch (MoveState)
         {
             case MinigamePrizeState.None:
-                // Reads the maximum from the label as it is now; text that is not a number leaves
-                // rewMax at 0 and the counter shows 0 throughout.
+                // A money prize takes the maximum from its amount; otherwise it is read from the
+                // label as it is now, and text that is not a number leaves rewMax at 0 and the
+                // counter shows 0 throughout.
                 int.TryParse(PrizeCountText.text, out rewMax);
+                if (count != -1)
+                {
+                    rewMax = count;
+                }
                 startTime = Time.time;
                 multiplicatorScale = new Vector3(FRAME_BIG_SCALE_1.x, FRAME_BIG_SCALE_1.y, FRAME_BIG_SCALE_1.z);
                 MoveState = MinigamePrizeState.FlyUpPulseToBig;        
