@@ -58,6 +58,7 @@ class MoveControlEffect : MonoBehaviour
             if (inTransition)
             {
                 RootControl.OnUpdate -= TransitionUpdate;
+                RootControl.OnUpdate -= ConstantSpeedTransitionUpdate;
             }
 
             Pause = false;
@@ -93,10 +94,11 @@ class MoveControlEffect : MonoBehaviour
             return;
         }
 
-        // The step below still runs on the finishing frame, and the target clamp keeps it from
-        // overshooting.
+        // On the finishing frame the control is placed on the target before the finish is
+        // reported.
         if (startTime >= finishTime)
         {
+            gameObject.transform.localPosition = targetPos;
 
             RootControl.OnUpdate -= TransitionUpdate;
             inTransition = false;
@@ -105,6 +107,7 @@ class MoveControlEffect : MonoBehaviour
             {
                 OnMoveFinish(null, EventArgs.Empty);
             }
+            return;
         }
 
         if (transitionTime > 0)
@@ -152,6 +155,7 @@ class MoveControlEffect : MonoBehaviour
         {
             if (inTransition)
             {
+                RootControl.OnUpdate -= TransitionUpdate;
                 RootControl.OnUpdate -= ConstantSpeedTransitionUpdate;
             }
 
@@ -167,6 +171,7 @@ class MoveControlEffect : MonoBehaviour
             targetPos = pos;
             moveSpeed = speed;
             currentMoveSpeed = moveSpeed;
+            isSlowdownActive = false;
 
             directionSqrMagnitude = (targetPos - startPos).sqrMagnitude;
             // Takes the first step at once, so a zero-length move finishes and unsubscribes during
