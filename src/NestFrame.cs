@@ -217,6 +217,7 @@ class NestFrame : GuiFrame
                     else
                     {
                         abilityOverlay.sprite = formManager.GetItemIcon(match3Manager.gemData.getIconNameByData(abilityData));
+                        abilityOverlay.color = Color.white;
                     }
                 }
 
