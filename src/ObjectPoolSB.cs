@@ -13,14 +13,17 @@ class ObjectPoolSB
     {
         var managedThreadId = Thread.CurrentThread.ManagedThreadId;
         ObjectPoolSBRingBuffer result = null;
-        if (!m_poolOfQueues.ContainsKey(managedThreadId))
+        lock (m_poolOfQueues)
         {
-            result = new ObjectPoolSBRingBuffer();
-            m_poolOfQueues.Add(managedThreadId, result);
-        }
-        else
-        {
-            result = m_poolOfQueues[managedThreadId];
+            if (!m_poolOfQueues.ContainsKey(managedThreadId))
+            {
+                result = new ObjectPoolSBRingBuffer();
+                m_poolOfQueues.Add(managedThreadId, result);
+            }
+            else
+            {
+                result = m_poolOfQueues[managedThreadId];
+            }
         }
 
         return result;
