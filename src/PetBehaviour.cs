@@ -94,12 +94,12 @@ class PetBehaviour : IBehaviour
                 }
                 break;
             case State.Attack:
-                // Throws if no "attack" child was found, since Attack sets this state regardless.
-                SpriteAnimationController attackAnimator = attackAnimation.GetComponent<SpriteAnimationController>();
+                // Returns to idle at once if no "attack" child was found, since Attack sets this state regardless.
+                SpriteAnimationController attackAnimator = attackAnimation == null ? null : attackAnimation.GetComponent<SpriteAnimationController>();
                 bool end = attackAnimator == null ? true : !attackAnimator.Playing;
                 if (end)
                 {
-                    logger.Send("goIdle - attackAnimator.Playing - " + attackAnimator.Playing);
+                    logger.Send("goIdle - attackAnimator.Playing - " + (attackAnimator != null && attackAnimator.Playing));
                     hideAnimation(attackAnimation);
                     showAnimation(idleAnimation);
                     currentState = State.Idle;
