@@ -130,6 +130,7 @@ class PhotoMaster
 			_counterShutter++;
 			if (_counterShutter >= _SHUTTER_CNT)
 			{
+				_camera.GetComponent<Camera>().Render();
 				_camera.SetActive(false);
 				// Plane and light are shown before OnFrameReady, so handlers see the photo
 				// displayed.

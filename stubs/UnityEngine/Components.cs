@@ -97,6 +97,9 @@ namespace UnityEngine
 		public RenderTexture targetTexture { get; set; }
 		public Rect pixelRect { get; set; } = new Rect(0, 0, Screen.width, Screen.height);
 
+		// Nothing is drawn: the stand-in has no renderer.
+		public void Render() { }
+
 		// A plain projection: world x/y map to screen pixels around the screen centre.
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
