@@ -18,7 +18,7 @@ class PlayerLoginData
 		for(int i = 0; i < listValues.Length; i++)
 		{
 			string value = listValues[i];
-			string[] attribute = value.Split('=');
+			string[] attribute = value.Split(new char[] { '=' }, 2);
 
 			if(attribute.Length < 2)
 			{
