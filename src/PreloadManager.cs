@@ -152,7 +152,7 @@ class PreloadManager
         res.OnError -= OnMapErrorInternal;
 
         PreloadDesc desc = FindDesc(res.Url);
-        desc.isReady = true;
+        if (desc != null) desc.isReady = true;
 
         if (logger != null) logger.Send("Preloading ~ Level is preloaded successfully", ErrorLevel.trace);
 
@@ -165,6 +165,8 @@ class PreloadManager
         IResource res = sender as IResource;
         res.OnReady -= OnMapReadyInternal;
         res.OnError -= OnMapErrorInternal;
+
+        resources.RemoveAll(d => d.path == res.Url);
 
         if (OnMapError != null)
 		    OnMapError(sender, e);
