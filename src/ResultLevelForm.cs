@@ -579,7 +579,9 @@ class ResultLevelForm : GuiForm
 
 	public override void Show()
 	{
+		flyingFrame.OnFrameMoveFinish -= FlyingFrameMoveFinish;
 		flyingFrame.OnFrameMoveFinish += FlyingFrameMoveFinish;
+		RootControl.OnUpdate -= new EventHandler(OnUpdate);
 		RootControl.OnUpdate +=	new EventHandler(OnUpdate);
 		// The first prize flight starts TIME_TO_WAIT seconds after the form is shown.
 		waitTime = Time.time + TIME_TO_WAIT;
