@@ -28,6 +28,11 @@ class RollTextEffect : MonoBehaviour
 
     public void Dispose()
     {
+        if (inTransition)
+        {
+            RootControl.OnUpdate -= OnUpdate;
+            inTransition = false;
+        }
         RootControl = null;
         moneyValueLabel = null;
     }
