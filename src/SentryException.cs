@@ -9,12 +9,12 @@ internal class SentryException
     public String Module;
 
     /// <summary>
-    /// Only the message and source are kept. The stack trace is not read here.
+    /// Only the message, type and source are kept. The stack trace is not read here.
     /// </summary>
     public SentryException(Exception e)
     {
         this.Module = e.Source;
-        this.Type = e.Message;
+        this.Type = e.GetType().Name;
         this.Value = e.Message;
     }
 
