@@ -255,10 +255,12 @@ class StartGameManager : MonoBehaviour
 			var lobbyMusicSourceController = musicRoot.GetComponent<LobbyMusicSourceController>();
 			
 			if(lobbyMusicSourceController != null)
+			{
 				lobbyMusicSourceController.Init(persistentData, true);
 			
-			soundManager.SetMusicSource(lobbyMusicSourceController);
-			lobbyMusicSourceController.PlayMainTheme();
+				soundManager.SetMusicSource(lobbyMusicSourceController);
+				lobbyMusicSourceController.PlayMainTheme();
+			}
 		}
 	}
 
