@@ -111,8 +111,7 @@ namespace Jalvivio.Common.Utils.Zlib {
                     outZStream.Flush();
                 }
                 // Read the whole buffer once the deflate stream has written its final block.
-                byte[] result = outStream.ToArray();
-                return result;
+                return outStream.ToArray();
             }
         }
     }
