@@ -373,7 +373,7 @@ class FormManager : IGameManager
 			for (int i = 1; i < 7; i++)
 			{
 			IResource res = resourceManager.GetAssetBundle(pathBuilder.GetLevelBack(i.ToString()));
-			res.CustomData = (object)i;
+			res.CustomData = i;
 			res.OnReady += this.onLevelBackReady;
 			res.OnError += this.onLevelBackError;
 			res.Load();
