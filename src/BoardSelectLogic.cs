@@ -233,7 +233,7 @@ class BoardSelectLogic
 	/// <summary>
 	/// Returns the cell a gem drops into: straight down (col+1) if it is empty and no top wall is
 	/// there, else diagonally when the line above the target stays filled and the walls allow the
-	/// step. (0,0) means no place. With col -1, row 3 the straight check looks at (3,0).
+	/// step. null means no place. With col -1, row 3 the straight check looks at (3,0).
 	/// </summary>
 	public LogicPoint getBottomPlace (BoardElementData gem){
 		int cCol = gem.Col;
@@ -242,14 +242,14 @@ class BoardSelectLogic
 		if (!isFullFrame(cRow, cCol+1) && getTopWall(cRow,cCol+1) == 0) {
 			return new LogicPoint(cRow, cCol+1);
 		}
-		if (cCol == - 1) return new LogicPoint(0,0);
+		if (cCol == - 1) return null;
 		if (!isFullFrame(cRow-1, cCol+1) && isEmptyLine(cRow-1,cCol+1) && canMovePointFromWalls(gem,1,-1)) {
 			return new LogicPoint(cRow-1, cCol + 1);
 		}
 		if (!isFullFrame(cRow+1, cCol+1) && isEmptyLine(cRow+1,cCol+1) && canMovePointFromWalls(gem,1, 1)) {
 			return new LogicPoint(cRow+1, cCol + 1);
 		}
-		return new LogicPoint(0,0);
+		return null;
 	}
 
 	/// <summary>

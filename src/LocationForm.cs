@@ -2577,7 +2577,7 @@ internal class LocationForm : GuiForm
 
             LogicPoint bottomPlace = match3Manager.selectLogic.getBottomPlace(data);
 
-            if (!bottomPlace.IsZero())
+            if (bottomPlace != null)
             {
                 BoardElementFrame createdFrame = CreateGem(data, row, 0);
 
@@ -2659,7 +2659,7 @@ internal class LocationForm : GuiForm
                 logicPoint = match3Manager.selectLogic.getBottomPlace(data);
             }
 
-            if (!logicPoint.IsZero())
+            if (logicPoint != null)
 			{
                 toCol = logicPoint.x;
 				toRow = logicPoint.y;
@@ -2741,7 +2741,7 @@ internal class LocationForm : GuiForm
 
                         // The fall sound plays only when this gem has no further place to drop to,
                         // so it sounds on landing.
-                        if((formManager != null) && (posUnderTargetFrame.IsZero()))
+                        if((formManager != null) && (posUnderTargetFrame == null))
                         {
                             formManager.PlaySound("gem_fall");
                         }

@@ -269,12 +269,12 @@ public class Match3Tests
 		LogicPoint to = logic.getBottomPlace(frames[0][1].Data);
 		Assert.Equal(1, to.x);
 		Assert.Equal(1, to.y);
-		Assert.True(logic.getBottomPlace(frames[2][1].Data).IsZero());
+		Assert.Null(logic.getBottomPlace(frames[2][1].Data));
 
 		// A top wall over the empty cell stops the straight drop; the line above it is open, so
 		// nothing slides in sideways either.
 		logic = Logic(frames, Walls(new[] { 1, 1, 1, 0 }));
-		Assert.True(logic.getBottomPlace(frames[0][1].Data).IsZero());
+		Assert.Null(logic.getBottomPlace(frames[0][1].Data));
 
 		// Under a wall block nothing falls straight in, so a neighbour slides in diagonally.
 		frames = Board(
@@ -297,7 +297,7 @@ public class Match3Tests
 		Assert.Equal(1, to.x);
 		Assert.Equal(0, to.y);
 		spawned.Row = 0;
-		Assert.True(logic.getBottomPlace(spawned).IsZero());
+		Assert.Null(logic.getBottomPlace(spawned));
 
 		// On every shipped level a falling piece lands on the board (LocationForm indexes
 		// frames[col][row] with the answer): nothing lies under the last line.
@@ -330,7 +330,7 @@ public class Match3Tests
 					if (!gem.CanFall)
 						continue;
 					to = logic.getBottomPlace(gem);
-					Assert.True(to.IsZero() || (to.y < board.HEIGHT && to.x >= 0 && to.x < board.WIDTH), "level " + level);
+					Assert.True(to == null || (to.y < board.HEIGHT && to.x >= 0 && to.x < board.WIDTH), "level " + level);
 				}
 			}
 		}
@@ -605,10 +605,11 @@ ResultLevelForm
 	[Fact]
 	public void Play_DraggingAChainOfThree_SpendsAMove_CountsTheGoal_AndRefillsTheBoard()
 	{
-		// Level 17: plain gems between walls; 15 each of colours 1 to 3 to take.
+		// Level 17: plain gems between walls; 15 each of colours 1 to 3 to take. The top line's
+		// first three cells made colour 3, so the chain takes the top-left cell (0,0) too.
 		using (var game = new Game(17))
 		{
-			game.Open();
+			game.Open(board => board.Gems.ForEach(g => { if (g.Col == 0 && g.Row < 3) g.ElementType = new[] { 3, 1, 0 }; }));
 			Assert.Equal(25, game.Moves);
 			Assert.Equal(15, game.Goals[3]);
 
