@@ -165,6 +165,21 @@ class MobileUpdateManager : IGameManager
         return bundleInfo;
     }
 
+    /*
+     * Null when the downloaded bundle's CRC-32 is the one update.xml names, else the error.
+     */
+    string checkBundleCrc()
+    {
+        ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
+        crc32.Update(File.ReadAllBytes(pathBuilder.GetZipBundlePath(currentBundleInfo.zipName)));
+        string crc = crc32.Value.ToString("x8");
+
+        if (string.Equals(crc, currentBundleInfo.crc, StringComparison.OrdinalIgnoreCase))
+            return null;
+
+        return String.Format("bundle crc - {0}, update.xml crc - {1}", crc, currentBundleInfo.crc);
+    }
+
     private void setErrorState(string error, string errorInfo)
     {
         if (Logger != null)
@@ -267,6 +282,9 @@ class MobileUpdateManager : IGameManager
 
                 if (bundleComplete == true)
                 {
+                    if (string.IsNullOrEmpty(loadError))
+                        loadError = checkBundleCrc();
+
                     if (string.IsNullOrEmpty(loadError))
                     {
                         state = State.UnzipBundle;

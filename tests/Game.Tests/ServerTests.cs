@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -122,6 +126,43 @@ public class ServerTests
 			foreach (string bundle in new[] { "Scenes/match3background_1", "pets/Blue_1_1", "bosses/boss_1", "fx/hit", "fx/smoke" })
 				Assert.True(File.Exists(Path.Combine(sd, bundle + ".unity3d")), bundle);
 			Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "zip")));
+		}
+	}
+
+	[Fact]
+	public void ContentUpdate_ABundleWhoseCrcIsNotTheOneItsXmlNames_IsNotApplied_AndTheLoadingScreenSaysSo()
+	{
+		using (var game = new TestGame())
+		using (var update = new HttpListener())
+		{
+			// An update server whose update.xml names another crc than the bundle it serves has.
+			byte[] zip = new System.Net.Http.HttpClient().GetByteArrayAsync(game.Server.BaseUrl + "/update-sd/bundles-sd.zip").Result;
+			byte[] xml = Encoding.UTF8.GetBytes("<update><base name=\"bundles-sd.zip\" crc=\"0badc0de\" checkinfo=\"\"/></update>");
+			var tcp = new TcpListener(IPAddress.Loopback, 0);
+			tcp.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)tcp.LocalEndpoint).Port + "/";
+			tcp.Stop();
+			update.Prefixes.Add(url);
+			update.Start();
+			bool zipServed = false;
+			Task.Run(() =>
+			{
+				for (var ctx = update.GetContext(); ; ctx = update.GetContext())
+				{
+					byte[] body = ctx.Request.Url.AbsolutePath.EndsWith(".zip") ? zip : xml;
+					zipServed |= body == zip;
+					ctx.Response.OutputStream.Write(body, 0, body.Length);
+					ctx.Response.Close();
+				}
+			});
+			string mainXml = Path.Combine(Application.streamingAssetsPath, "cfg", "main.xml");
+			File.WriteAllText(mainXml, File.ReadAllText(mainXml).Replace(game.Server.BaseUrl + "/update", url + "update"));
+
+			game.Boot(() => zipServed && TestGame.Field(game.Start, "updateManager") == null);
+
+			Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "update-sd.xml")));
+			Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "sd")));
+			Assert.Equal("Could not download the update", TestGame.Text(GameObject.Find("LoadingScreen").transform.Find("HintText")));
 		}
 	}
 }
