@@ -279,8 +279,8 @@ abstract class GuiFrame
 
     /// <summary>
     /// A nested Canvas with overrideSorting draws this frame above its siblings. A GraphicRaycaster
-    /// is needed, or the nested canvas gets no clicks. An existing Canvas keeps its own sorting
-    /// settings.
+    /// is needed, or the nested canvas gets no clicks. An existing Canvas, such as one that
+    /// RestoreSortingOrder turned back, is raised the same way.
     /// </summary>
     public virtual void MoveOnTop()
     {
@@ -290,9 +290,9 @@ abstract class GuiFrame
             if (curCanvas == null)
             {
                 curCanvas = RootControl.gameObject.AddComponent<Canvas>();
-                curCanvas.overrideSorting = true;
-                curCanvas.sortingOrder = 10;
             }
+            curCanvas.overrideSorting = true;
+            curCanvas.sortingOrder = 10;
 
             UnityEngine.UI.GraphicRaycaster gr = RootControl.gameObject.GetComponent<UnityEngine.UI.GraphicRaycaster>();
             if (gr == null)
