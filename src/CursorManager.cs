@@ -26,6 +26,14 @@ internal class CursorManager : IGameManager
         this.pathBuilder = pathBuilder;
     }
 
+    /// <summary>
+    /// The form manager is made after this manager (LevelManager, which it needs, takes this one).
+    /// </summary>
+    public void SetFormManager( FormManager formManager )
+    {
+        this.formManager = formManager;
+    }
+
     public override void Start()
     {
         var cursor = resourceManager.GetPrefab( pathBuilder.GetCursorPath() );

@@ -96,6 +96,10 @@ class StartGameManager : MonoBehaviour
 			inAppPurchaseManager, facebook, tutorialManager, loadingScreen, gameAnalytics, transport,
 			rateApp, fyber);
 		formManager.guiResHD = hdGui;
+		if(cursorManager != null)
+		{
+			cursorManager.SetFormManager(formManager);
+		}
 
 		managers.Add(formManager);
 	}
