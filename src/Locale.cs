@@ -28,7 +28,7 @@ class Locale
     public static readonly Regex reGerman = CreateRegex(sGerman, false);
     public static readonly Regex reNotGerman = CreateRegex(sGerman, true);
     // Chinese
-    public static readonly string sChinese = "一-龥\u20000-\u2A6D6";
+    public static readonly string sChinese = "一-龥\uD840-\uD869\uDC00-\uDFFF";   // U+20000-U+2A6D6 lie in the surrogates D840-D869 + DC00-DFFF
     public static readonly Regex reChinese = CreateRegex(sChinese, false);
     public static readonly Regex reNotChinese = CreateRegex(sChinese, true);
     // English

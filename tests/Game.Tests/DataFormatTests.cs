@@ -1,7 +1,7 @@
 using System.Xml;
 using Xunit;
 
-// The readers of the game's data files, which the start-up and the screens rest on.
+// The readers of the game's data files and texts, which the start-up and the screens rest on.
 public class DataFormatTests
 {
 	[Fact]
@@ -26,5 +26,16 @@ public class DataFormatTests
 		Assert.Equal("00:05", Utils.getDateTime(5, false, false, true, true, true, false));
 		Assert.Equal("26:00:00", Utils.getDateTime(26 * 3600, false, true, true, true, false, true));
 		Assert.Equal(string.Empty, Utils.getDateTime(-1, false, true, true, true, true, false));
+	}
+
+	[Fact]
+	public void Locale_ChineseRegex_TakesHanziAndExtensionB_NotCyrillicOrGreek()
+	{
+		var chinese = Locale.GetRegexByLanguage((int)Codepages.Chinese, false);
+		Assert.Matches(chinese, "中文");
+		Assert.Matches(chinese, "\U00020000");
+		Assert.DoesNotMatch(chinese, "привет");
+		Assert.DoesNotMatch(chinese, "αβγ");
+		Assert.DoesNotMatch(Locale.GetRegexByLanguage((int)Codepages.Chinese, true), "中文\U0002A6D6");
 	}
 }
