@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -136,7 +137,10 @@ public class ServerTests
 		using (var update = new HttpListener())
 		{
 			// An update server whose update.xml names another crc than the bundle it serves has.
-			byte[] zip = new System.Net.Http.HttpClient().GetByteArrayAsync(game.Server.BaseUrl + "/update-sd/bundles-sd.zip").Result;
+			var ms = new MemoryStream();
+			using (var archive = new ZipArchive(ms, ZipArchiveMode.Create, true))
+				archive.CreateEntry("fx/hit.unity3d");
+			byte[] zip = ms.ToArray();
 			byte[] xml = Encoding.UTF8.GetBytes("<update><base name=\"bundles-sd.zip\" crc=\"0badc0de\" checkinfo=\"\"/></update>");
 			var tcp = new TcpListener(IPAddress.Loopback, 0);
 			tcp.Start();
