@@ -109,7 +109,9 @@ class MobileUpdateManager : IGameManager
 
         try
         {
-            FileUtils.Unzip(pathBuilder.GetZipBundlePath(currentBundleInfo.zipName), pathBuilder.GetUnZipBundlePath(), null, onZipProgress);
+            exceptionStr = checkBundleCrc();
+            if (exceptionStr == null)
+                FileUtils.Unzip(pathBuilder.GetZipBundlePath(currentBundleInfo.zipName), pathBuilder.GetUnZipBundlePath(), null, onZipProgress);
         }
         catch (System.Exception e)
         {
@@ -282,9 +284,6 @@ class MobileUpdateManager : IGameManager
 
                 if (bundleComplete == true)
                 {
-                    if (string.IsNullOrEmpty(loadError))
-                        loadError = checkBundleCrc();
-
                     if (string.IsNullOrEmpty(loadError))
                     {
                         state = State.UnzipBundle;
